@@ -1,0 +1,10 @@
+using TalveLio;
+
+namespace Babies.Bath
+{
+  ////////////////////////////////////////////////////////////////////////////////////////////////
+
+  public class HoseStreamParticlePool : AbstractComponentPool<HoseStreamParticle>
+  {
+  }
+}

@@ -1,0 +1,9 @@
+namespace Babies.PuppetWorld
+{
+/// <summary>
+/// Scene hook for the puppet world; all behavior comes from the base controller.
+/// </summary>
+public class PuppetWorldSceneController : CalterelApp.BaseSceneController
+{
+}
+}

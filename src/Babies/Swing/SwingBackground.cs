@@ -1,0 +1,10 @@
+namespace Babies.Swing
+{
+  using UnityEngine;
+
+  using UI;
+
+public class SwingBackground : SwingGraphic
+{
+}
+}

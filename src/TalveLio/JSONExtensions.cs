@@ -1,0 +1,35 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using Newtonsoft.Json.Utilities;
+
+namespace TalveLio
+{
+	/// <summary>
+	/// Maps property names to PascalCase JSON names through UnderscoreWordsToPascalCase; base(true)
+	/// shares the contract cache between instances.
+	/// </summary>
+	public class PascalCasePropertyNameContractResolver : DefaultContractResolver
+	{
+		public PascalCasePropertyNameContractResolver()
+			: base(true) { }
+
+		protected internal override string ResolvePropertyName(string propertyName)
+		{
+			return propertyName.UnderscoreWordsToPascalCase();
+		}
+	}
+
+	/// <summary>
+	/// Does the reverse mapping, from PascalCase property names to underscore names.
+	/// </summary>
+	public class UnderscoreLowerCasePropertyNameContractResolver : DefaultContractResolver
+	{
+		public UnderscoreLowerCasePropertyNameContractResolver()
+			: base(true) { }
+
+		protected internal override string ResolvePropertyName(string propertyName)
+		{
+			return propertyName.PascalToUnderscoreCase();
+		}
+	}
+}
