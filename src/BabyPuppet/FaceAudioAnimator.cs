@@ -2,7 +2,7 @@ using UnityEngine;
 
 using System.Collections.Generic;
 
-using CalterelAudio;
+using SagoAudio;
 
 
 namespace BabyPuppet

@@ -26,7 +26,7 @@ namespace BabyPuppet
 
 		[HideInInspector, SerializeField] public List<FacePartAnimation> FacePartAnimations;
 
-		[HideInInspector, SerializeField] public List<CalterelAudio.AudioAnimation> AudioAnimations;
+		[HideInInspector, SerializeField] public List<SagoAudio.AudioAnimation> AudioAnimations;
 
 		#endregion
 
@@ -48,7 +48,7 @@ namespace BabyPuppet
 
 		#region Querying Methods
 
-		public CalterelAudio.AudioAnimation GetAudioAnimation()
+		public SagoAudio.AudioAnimation GetAudioAnimation()
 		{
 			// A random audio animation is chosen each time. Returns null when there is none.
 			return (AudioAnimations.Count > 0) ? AudioAnimations[Random.Range(0, AudioAnimations.Count)] : null;

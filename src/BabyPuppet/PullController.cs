@@ -2,7 +2,7 @@ using UnityEngine;
 
 using System.Collections.Generic;
 
-using CalterelTouch;
+using SagoTouch;
 
 
 namespace BabyPuppet
@@ -239,7 +239,7 @@ namespace BabyPuppet
 			// The pull eases toward at most DistanceLimit from the grab point. With a limit of
 			// 0.5, a finger 1.0 away clamps to 1 and the target lands 0.5 away. If the finger sits
 			// on the grab point, the normal is zero and the target equals the grab point.
-			Vector2 targetPoint = (Vector2)CalterelEasing.Sine.EaseOut(
+			Vector2 targetPoint = (Vector2)SagoEasing.Sine.EaseOut(
 				grabPoint,
 				grabPoint + DistanceLimit * normal,
 				Mathf.Clamp01(offset.magnitude / DistanceLimit)
@@ -298,7 +298,7 @@ namespace BabyPuppet
 			Vector2 offset = touchPoint - grabPoint;
 			Vector2 normal = offset.normalized;
 
-			Vector2 targetPoint = (Vector2)CalterelEasing.Sine.EaseOut(
+			Vector2 targetPoint = (Vector2)SagoEasing.Sine.EaseOut(
 				grabPoint,
 				grabPoint + DistanceLimit * normal,
 				Mathf.Clamp01(offset.magnitude / DistanceLimit)

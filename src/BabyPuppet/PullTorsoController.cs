@@ -91,7 +91,7 @@ namespace BabyPuppet
 				pointA = Torso.EndPoint;
 				// Each frame eases from the current end point toward the target. With 4 frames,
 				// progress runs 0.25, 0.5, 0.75, 1.
-				pointB = (Vector2)CalterelEasing.Sine.EaseInOut(
+				pointB = (Vector2)SagoEasing.Sine.EaseInOut(
 					pointA,
 					targetPoint,
 					++count / (float)frames

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using Newtonsoft.Json.Utilities;
 
 namespace TalveLio
 {
@@ -11,9 +10,9 @@ namespace TalveLio
 	public class PascalCasePropertyNameContractResolver : DefaultContractResolver
 	{
 		public PascalCasePropertyNameContractResolver()
-			: base(true) { }
+			: base() { }
 
-		protected internal override string ResolvePropertyName(string propertyName)
+		protected override string ResolvePropertyName(string propertyName)
 		{
 			return propertyName.UnderscoreWordsToPascalCase();
 		}
@@ -25,9 +24,9 @@ namespace TalveLio
 	public class UnderscoreLowerCasePropertyNameContractResolver : DefaultContractResolver
 	{
 		public UnderscoreLowerCasePropertyNameContractResolver()
-			: base(true) { }
+			: base() { }
 
-		protected internal override string ResolvePropertyName(string propertyName)
+		protected override string ResolvePropertyName(string propertyName)
 		{
 			return propertyName.PascalToUnderscoreCase();
 		}

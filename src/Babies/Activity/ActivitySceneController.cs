@@ -1,8 +1,8 @@
 using UnityEngine;
-using WellaNia;
-using PelneTra;
+using SagoNavigation;
+using SagoTouch;
 using BabyPuppet;
-using Touch = PelneTra.Touch;
+using Touch = SagoTouch.Touch;
 
 namespace Babies.Activity
 {
@@ -60,9 +60,9 @@ namespace Babies.Activity
 		{
 			base.Awake();
 
-			if(JalteTra.AudioManager.Instance)
+			if(SagoAudio.AudioManager.Instance)
 			{
-				JalteTra.AudioManager.Instance.Init();
+				SagoAudio.AudioManager.Instance.Init();
 			}
 
 			// Applies the testing baby before any Puppet lookup can cache one.

@@ -1,10 +1,10 @@
 using UnityEngine;
 using BabyPuppet;
 using System.Collections;
-using CalterelTouch;
-using CalterelAudio;
+using SagoTouch;
+using SagoAudio;
 
-using Touch = CalterelTouch.Touch;
+using Touch = SagoTouch.Touch;
 
 namespace Babies.Birthday {
 	/// <summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System;
 using System.Collections;
-using CalterelAudio;
+using SagoAudio;
 
 using Object = UnityEngine.Object;
 

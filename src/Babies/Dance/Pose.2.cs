@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using BabyPuppet;
-using SagoMath;
 
 namespace Babies.Dance
 {

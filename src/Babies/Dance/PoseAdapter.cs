@@ -1,7 +1,6 @@
 using UnityEngine;
 using BabyPuppet;
 using System.Collections.Generic;
-using SagoMath;
 
 namespace Babies.Dance
 {

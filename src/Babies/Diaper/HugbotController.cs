@@ -67,12 +67,12 @@ namespace Babies.Diaper
             while (timer <= slideTime) {
                 float lerpVal;
                 if (slideIn) {
-                    lerpVal = CalterelEasing.Sine.EaseInOut(0, 1, timer / slideTime);
+                    lerpVal = SagoEasing.Sine.EaseInOut(0, 1, timer / slideTime);
                 }
                 else {
                     // Easing 1 to 0 runs the same lerp in reverse, from To back to From, with the
                     // tilt going from 8.4 degrees back to 0.
-                    lerpVal = CalterelEasing.Sine.EaseInOut(1, 0, timer / slideTime);
+                    lerpVal = SagoEasing.Sine.EaseInOut(1, 0, timer / slideTime);
                 }
                 var angleLerp = Mathf.Lerp(0, angle, lerpVal);
                 Transform.position = Vector3.Lerp(outPos, inPos, lerpVal);

@@ -1,4 +1,4 @@
-using CalterelTouch;
+using SagoTouch;
 using System.Collections;
 using UnityEngine;
 
@@ -35,7 +35,7 @@ namespace Babies.Diaper
         }
 
         public TissueBox Box { get; set; }
-        public CalterelTouch.Touch Touch { get; set; }
+        public SagoTouch.Touch Touch { get; set; }
         private StainController StainController { get; set; }
         private Collider2D TriggerCollider { get; set; }
         private float StainCapacity
@@ -111,7 +111,7 @@ namespace Babies.Diaper
             Start();
         }
 
-        public void SupplyTouch(CalterelTouch.Touch touch)
+        public void SupplyTouch(SagoTouch.Touch touch)
         {
             Touch = touch;
         }
@@ -175,7 +175,7 @@ namespace Babies.Diaper
             while (timer <= scaleTime) {
                 timer += Time.deltaTime;
                 // Only x is scaled, so the tissue unfolds sideways with an overshoot.
-                TissueMesh.localScale = new Vector3(CalterelEasing.Back.EaseOut(0f, 1f, timer / scaleTime), 1f, 1f);
+                TissueMesh.localScale = new Vector3(SagoEasing.Back.EaseOut(0f, 1f, timer / scaleTime), 1f, 1f);
                 yield return null;
             }
         }
@@ -190,8 +190,8 @@ namespace Babies.Diaper
             float timer = Mathf.Epsilon;
             while (timer <= scaleTime) {
                 timer += Time.deltaTime;
-                TissueMesh.localScale = Vector3.one * CalterelEasing.Back.EaseOut(tissueScale, 0f, timer / scaleTime);
-                CrumpleMesh.localScale = Vector3.one * CalterelEasing.Back.EaseOut(0f, 1f, timer / scaleTime);
+                TissueMesh.localScale = Vector3.one * SagoEasing.Back.EaseOut(tissueScale, 0f, timer / scaleTime);
+                CrumpleMesh.localScale = Vector3.one * SagoEasing.Back.EaseOut(0f, 1f, timer / scaleTime);
                 yield return null;
             }
         }

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Activity = Babies.Activity;
 using BabyPuppet;
-using CalterelTouch;
+using SagoTouch;
 using TalveLio;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -226,7 +226,7 @@ namespace Babies.Drink
 
         public virtual MeshRenderer StencilRenderer { get { return m_StencilRenderer; } }
 
-        public virtual CalterelTouch.Touch Touch { get; set; }
+        public virtual SagoTouch.Touch Touch { get; set; }
 
         public virtual Vector2 TouchOffset { get; protected set; }
 
@@ -274,12 +274,12 @@ namespace Babies.Drink
             }
         }
 
-        public Vector3 TouchToWorldPoint(CalterelTouch.Touch touch)
+        public Vector3 TouchToWorldPoint(SagoTouch.Touch touch)
         {
             return CameraUtils.TouchToWorldPoint(touch, Transform, Scene.Camera);
         }
 
-        public virtual bool OnTouchBegan(CalterelTouch.Touch touch)
+        public virtual bool OnTouchBegan(SagoTouch.Touch touch)
         {
             if (Touch == null)
             {
@@ -302,7 +302,7 @@ namespace Babies.Drink
             return false;
         }
 
-        public virtual void OnTouchMoved(CalterelTouch.Touch touch)
+        public virtual void OnTouchMoved(SagoTouch.Touch touch)
         {
             Scene.OnDragBottle(this);
 
@@ -324,7 +324,7 @@ namespace Babies.Drink
             Velocity = new Vector3(Mathf.Clamp(velocity.x, -10f, 10f), Mathf.Clamp(velocity.y, -10f, 10f), 0f);
         }
 
-        public virtual void OnTouchEnded(CalterelTouch.Touch touch)
+        public virtual void OnTouchEnded(SagoTouch.Touch touch)
         {
             if (touch == Touch)
             {
@@ -376,7 +376,7 @@ namespace Babies.Drink
             }
         }
 
-        public virtual void OnTouchCancelled(CalterelTouch.Touch touch)
+        public virtual void OnTouchCancelled(SagoTouch.Touch touch)
         {
             OnTouchEnded(touch);
         }
@@ -938,8 +938,8 @@ namespace Babies.Drink
             start = new Vector3(position.x - MaxWidth * 0.5f, position.y + penetrationDist);
             end   = new Vector3(start.x + MaxWidth,           start.y);
 
-            CalterelDebug.Debug.DrawCross(start, Color.red, 0.1f);
-            CalterelDebug.Debug.DrawCross(end,   Color.red, 0.1f);
+            SagoDebug.Debug.DrawCross(start, Color.red, 0.1f);
+            SagoDebug.Debug.DrawCross(end,   Color.red, 0.1f);
         }
 
         void SetMilkSurfaceLine()

@@ -19,7 +19,7 @@ namespace Babies.Drink
             var maxAmp = 0.75f;
             var freq = 2.5f;
             // Eased amplitude: nod up to 0.75 at 2.5 Hz, shake up to 1.5 at 3 Hz.
-            var amp = CalterelEasing.Sine.EaseInOut(0, 1, t);
+            var amp = SagoEasing.Sine.EaseInOut(0, 1, t);
             var offset = amp * maxAmp * Mathf.Sin(freq * 2f * Mathf.PI * Time.time) * Vector2.up;
             return offset;
         }
@@ -28,7 +28,7 @@ namespace Babies.Drink
         {
             var maxAmp = 1.5f;
             var freq = 3f;
-            var amp = CalterelEasing.Sine.EaseInOut(0, 1, t);
+            var amp = SagoEasing.Sine.EaseInOut(0, 1, t);
             var offset = amp * maxAmp * Mathf.Sin(freq * 2f * Mathf.PI * Time.time) * Vector2.right;
             return offset;
         }

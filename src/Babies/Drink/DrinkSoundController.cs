@@ -1,5 +1,5 @@
 using UnityEngine;
-using CalterelAudio;
+using SagoAudio;
 
 namespace Babies.Drink {
     public class DrinkSoundController : MonoBehaviour {

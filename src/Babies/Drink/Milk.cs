@@ -139,11 +139,11 @@ namespace Babies.Drink {
             for(i = 1; i < vMiddle + 1; i++) {
                 // Weight falls from 1 at the left edge to 1/6 next to the centre, so the edges
                 // move most.
-                MilkVerts[i] = AgitateVert(MilkVerts[i], true, CalterelEasing.Quadratic.EaseOut(0, 1, ((vMiddle + 1) - i) / 6f));
+                MilkVerts[i] = AgitateVert(MilkVerts[i], true, SagoEasing.Quadratic.EaseOut(0, 1, ((vMiddle + 1) - i) / 6f));
             }
             i = 8;
             for(i = 8; i < vMiddle + 8; i++) {
-                MilkVerts[i] = AgitateVert(MilkVerts[i], false, CalterelEasing.Quadratic.EaseOut(0, 1, ((i - 8) + 1) / 6f));
+                MilkVerts[i] = AgitateVert(MilkVerts[i], false, SagoEasing.Quadratic.EaseOut(0, 1, ((i - 8) + 1) / 6f));
             }
             Mesh.vertices = MilkVerts;
         }

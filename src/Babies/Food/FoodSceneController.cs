@@ -5,7 +5,6 @@ using Babies.Activity;
 using BabyPuppet;
 using SagoTouch;
 using Babies;
-using SagoSkinning;
 using Touch = SagoTouch.Touch;
 
 namespace Babies.Food

@@ -8,10 +8,10 @@ namespace Babies.Menu {
         /// </summary>
         public static MenuSoundController Instance { get; private set; }
 
-        private CalterelAudio.AudioSet m_AudioSet;
-        public CalterelAudio.AudioSet AudioSet {
+        private SagoAudio.AudioSet m_AudioSet;
+        public SagoAudio.AudioSet AudioSet {
             // Looked up once in children on first use, then cached.
-            get { m_AudioSet = m_AudioSet ?? GetComponentInChildren<CalterelAudio.AudioSet>(); return m_AudioSet; }
+            get { m_AudioSet = m_AudioSet ?? GetComponentInChildren<SagoAudio.AudioSet>(); return m_AudioSet; }
         }
 
         private Transform m_Transform;

@@ -158,7 +158,7 @@ namespace Babies.Play {
                     elapsed += Time.fixedDeltaTime;
                     t = Mathf.Clamp(elapsed / duration, 0f, 1f);
                     // Eases the spring from 0.3 back to 0 so the top sinks back.
-                    Top.SpringJoint.distance = CalterelEasing.Cubic.EaseIn(DistanceOn, DistanceOff, t);
+                    Top.SpringJoint.distance = SagoEasing.Cubic.EaseIn(DistanceOn, DistanceOff, t);
                     yield return null;
                 }
             }

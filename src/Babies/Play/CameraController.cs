@@ -66,7 +66,7 @@ namespace Babies.Play {
             while (elapsed < duration) {
                 elapsed += Time.deltaTime;
                 t = Mathf.Clamp(elapsed/duration, 0f, 1f);
-                OrthographicSize = CalterelEasing.Cubic.EaseInOut(inital, target, t);
+                OrthographicSize = SagoEasing.Cubic.EaseInOut(inital, target, t);
                 yield return null;
             }
             StopCoroutine("ZoomAsync");

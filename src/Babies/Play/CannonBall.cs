@@ -1,5 +1,5 @@
 using UnityEngine;
-using CalterelTouch;
+using SagoTouch;
 
 namespace Babies.Play {
     /// <summary>
@@ -57,7 +57,7 @@ namespace Babies.Play {
             }
         }
 
-        public bool OnTouchBegan(CalterelTouch.Touch touch) {
+        public bool OnTouchBegan(SagoTouch.Touch touch) {
             // Takes the touch only if it lands on the ball's collider; returning false lets other
             // observers have it.
             if (Collider.OverlapPoint(CameraUtils.TouchToWorldPoint(touch, Transform, Camera))) {
@@ -67,13 +67,13 @@ namespace Babies.Play {
             return false;
         }
 
-        public void OnTouchMoved(CalterelTouch.Touch touch) {
+        public void OnTouchMoved(SagoTouch.Touch touch) {
         }
 
-        public void OnTouchEnded(CalterelTouch.Touch touch) {
+        public void OnTouchEnded(SagoTouch.Touch touch) {
         }
 
-        public void OnTouchCancelled(CalterelTouch.Touch touch) {
+        public void OnTouchCancelled(SagoTouch.Touch touch) {
         }
     }
 }

@@ -187,7 +187,7 @@ namespace Babies.Play {
             OnCannonBallCollisionEnter2D(ball, collision);
         }
 
-        public void OnCannonBallTouchBegan(CannonBall ball, CalterelTouch.Touch touch) {
+        public void OnCannonBallTouchBegan(CannonBall ball, SagoTouch.Touch touch) {
             ExplodeBall(ball);
         }
     }

@@ -12,9 +12,9 @@ namespace Babies.Play {
             get { m_Transform = m_Transform ?? GetComponent<Transform>(); return m_Transform; }
         }
 
-        private CalterelAudio.AudioSet m_AudioSet;
-        public CalterelAudio.AudioSet AudioSet {
-            get { m_AudioSet = m_AudioSet ?? GetComponentInChildren<CalterelAudio.AudioSet>(); return m_AudioSet; }
+        private SagoAudio.AudioSet m_AudioSet;
+        public SagoAudio.AudioSet AudioSet {
+            get { m_AudioSet = m_AudioSet ?? GetComponentInChildren<SagoAudio.AudioSet>(); return m_AudioSet; }
         }
 
         private void OnEnable() { Instance = this; }

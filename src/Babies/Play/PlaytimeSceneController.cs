@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.CrashLog;
 using System.Collections;
 using System.Collections.Generic;
 using BabyPuppet;

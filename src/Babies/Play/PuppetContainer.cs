@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.CrashLog;
 using System;
 
 namespace Babies.Play

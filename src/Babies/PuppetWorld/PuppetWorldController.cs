@@ -2,15 +2,15 @@ namespace Babies.PuppetWorld
 {
   using System.Collections.Generic;
 
-  using CalterelEasing;
+  using SagoEasing;
 
-  using CalterelTouch;
+  using SagoTouch;
 
   using TalveLio;
 
   using UnityEngine;
 
-  using Touch = CalterelTouch.Touch;
+  using Touch = SagoTouch.Touch;
 
 /// <summary>
 /// Turns horizontal drags and edge hovering of grabbed babies into strip scrolling.

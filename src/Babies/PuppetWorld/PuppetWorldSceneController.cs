@@ -3,7 +3,7 @@ namespace Babies.PuppetWorld
 /// <summary>
 /// Scene hook for the puppet world; all behavior comes from the base controller.
 /// </summary>
-public class PuppetWorldSceneController : CalterelApp.BaseSceneController
+public class PuppetWorldSceneController : SagoApp.BaseSceneController
 {
 }
 }

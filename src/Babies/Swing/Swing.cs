@@ -3,13 +3,13 @@ namespace Babies.Swing
   using System;
   using System.Collections.Generic;
 
-  using CalterelTouch;
+  using SagoTouch;
 
   using UnityEngine;
 
   using Utils;
 
-  using Touch = CalterelTouch.Touch;
+  using Touch = SagoTouch.Touch;
 
 /// <summary>
 /// A draggable weight on a bungee with gravity that classifies its own motion from a rolling

@@ -2,7 +2,6 @@ namespace Babies.Swing
 {
   using UnityEngine;
 
-  using UI;
 
 public class SwingBackground : SwingGraphic
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using CalterelAudio;
+using SagoAudio;
 using MelvoRo;
 
 namespace Babies.Utils {

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using TalveLio;
-using CalterelEngine;
+using MelvoRo;
 
 namespace Babies.World {
 	/// <summary>

@@ -5,7 +5,7 @@ using System.Linq;
 
 using UnityEngine;
 
-using CalterelAudio;
+using SagoAudio;
 
 namespace MelvoRo.Audio {
     public class MeshAnimatorAudioPlayer : MonoBehaviour, IMeshAnimatorObserver {

@@ -1,0 +1,8 @@
+namespace BabyPuppet
+{
+    public enum BodyPartMotionKey
+    {
+        Swivel,
+        Stretch
+    }
+}

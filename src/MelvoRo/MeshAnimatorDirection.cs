@@ -1,0 +1,6 @@
+namespace MelvoRo {
+    public enum MeshAnimatorDirection {
+        Forward,
+        Reverse
+    }
+}

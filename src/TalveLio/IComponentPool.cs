@@ -1,0 +1,7 @@
+namespace TalveLio
+{
+	public interface IComponentPool
+	{
+		void Repool(IComponentPoolElement element);
+	}
+}

@@ -1,0 +1,225 @@
+// Stand-in for the game engine's runtime services (Debug, Application, Screen, Input, Resources, scene
+// loading, layers, attributes, events, immediate-mode GUI and gizmos), written for this project so the
+// game's scripts run under plain .NET. Input and the screen size come from the host; GUI and gizmos draw
+// nothing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine {
+	public class Debug {
+		public static void Log(object message) { Player.Log("log " + message); }
+		public static void Log(object message, Object context) { Log(message); }
+		public static void LogWarning(object message) { Player.Log("warning " + message); }
+		public static void LogWarning(object message, Object context) { LogWarning(message); }
+		public static void LogError(object message) { Player.Errors.Add(message + ""); Player.Log("error " + message); }
+		public static void LogError(object message, Object context) { LogError(message); }
+		public static void LogException(Exception exception) { Player.Exception(exception); }
+		public static void DrawRay(Vector3 start, Vector3 dir) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
+		public static void DrawLine(Vector3 start, Vector3 end) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
+		public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
+	}
+
+	public static class Application {
+		public static bool isPlaying { get { return true; } }
+		public static string loadedLevelName { get { return Player.ActiveScene; } }
+		public static bool CanStreamedLevelBeLoaded(string levelName) { return Player.HasScene(levelName); }
+		public static int targetFrameRate { get; set; } = -1;
+	}
+
+	public static class Screen {
+		public static int width { get; private set; } = 1024;
+		public static int height { get; private set; } = 768;
+		public static float dpi { get { return 132f; } }
+		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
+	}
+
+	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+
+	public struct Touch {
+		public int fingerId { get; set; }
+		public Vector2 position { get; set; }
+		public Vector2 deltaPosition { get; set; }
+		public TouchPhase phase { get; set; }
+		public int tapCount { get; set; }
+	}
+
+	public class Gyroscope {
+		public bool enabled { get; set; }
+		public Vector3 userAcceleration { get; set; }
+		public Vector3 gravity { get; set; } = new Vector3(0f, -1f, 0f);
+	}
+
+	public enum KeyCode { None = 0, Space = 32, Escape = 27, A = 97, Q = 113 }
+
+	/// <summary>Touches and the gyro's acceleration as the host sets them, one finger at a time.</summary>
+	public static class Input {
+		static readonly List<Touch> s_Touches = new List<Touch>();
+		static Vector2? s_Down, s_Move;
+		static bool s_Up;
+		static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>();
+
+		public static Gyroscope gyro { get; } = new Gyroscope();
+		public static Vector3 acceleration { get { return gyro.gravity + gyro.userAcceleration; } }
+		public static Touch[] touches { get { return s_Touches.ToArray(); } }
+		public static int touchCount { get { return s_Touches.Count; } }
+		public static Touch GetTouch(int index) { return s_Touches[index]; }
+		public static bool multiTouchEnabled { get; set; }
+		public static bool GetKeyDown(KeyCode key) { return s_Keys.Contains(key); }
+
+		/// <summary>Host: the finger goes down at a screen point on the next frame.</summary>
+		public static void TouchDown(Vector2 position) { s_Down = position; }
+		/// <summary>Host: the finger moves to a screen point on the next frame.</summary>
+		public static void TouchMove(Vector2 position) { s_Move = position; }
+		/// <summary>Host: the finger lifts on the next frame.</summary>
+		public static void TouchUp() { s_Up = true; }
+		/// <summary>Host: a key goes down on the next frame.</summary>
+		public static void KeyDown(KeyCode key) { s_Keys.Add(key); }
+
+		internal static void Clear() { s_Touches.Clear(); s_Down = s_Move = null; s_Up = false; s_Keys.Clear(); gyro.userAcceleration = Vector3.zero; }
+
+		internal static void BeginFrame() {
+			if (s_Down.HasValue && s_Touches.Count == 0) {
+				s_Touches.Add(new Touch { fingerId = 0, position = s_Down.Value, phase = TouchPhase.Began, tapCount = 1 });
+				s_Down = null;
+				return;
+			}
+			if (s_Touches.Count == 0) return;
+			Touch t = s_Touches[0];
+			if (s_Move.HasValue) {
+				t.deltaPosition = s_Move.Value - t.position;
+				t.position = s_Move.Value;
+				t.phase = TouchPhase.Moved;
+				s_Move = null;
+			} else if (s_Up) {
+				t.deltaPosition = Vector2.zero;
+				t.phase = TouchPhase.Ended;
+				s_Up = false;
+			} else {
+				t.deltaPosition = Vector2.zero;
+				t.phase = TouchPhase.Stationary;
+			}
+			s_Touches[0] = t;
+		}
+
+		internal static void EndFrame() {
+			s_Touches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
+			s_Keys.Clear();
+		}
+	}
+
+	public static class Resources {
+		public static T Load<T>(string path) where T : Object {
+			Object res = Player.LoadResource(path);
+			if (res is GameObject go && typeof(Component).IsAssignableFrom(typeof(T))) return go.GetComponent<T>();
+			return res as T;
+		}
+		public static Object Load(string path) { return Player.LoadResource(path); }
+		public static ResourceRequest LoadAsync(string path, Type type) {
+			Object res = Player.LoadResource(path);
+			return new ResourceRequest { m_Asset = type.IsInstanceOfType(res) ? res : null };
+		}
+		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
+	}
+
+	public struct LayerMask {
+		static readonly string[] s_Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Toy", "IgnoreCannon" };
+		int m_Mask;
+		public int value { get { return m_Mask; } set { m_Mask = value; } }
+		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
+		public static implicit operator LayerMask(int mask) { return new LayerMask { m_Mask = mask }; }
+		public static int NameToLayer(string layerName) { return Array.IndexOf(s_Names, layerName); }
+		public static string LayerToName(int layer) { return layer >= 0 && layer < s_Names.Length ? s_Names[layer] : ""; }
+		public static int GetMask(params string[] names) { return names.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l); }
+	}
+
+	// Attributes the editor reads; they change nothing while playing.
+	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
+	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public abstract class PropertyAttribute : Attribute { }
+	public sealed class HeaderAttribute : PropertyAttribute { public readonly string header; public HeaderAttribute(string header) { this.header = header; } }
+	public sealed class TooltipAttribute : PropertyAttribute { public readonly string tooltip; public TooltipAttribute(string tooltip) { this.tooltip = tooltip; } }
+	public sealed class RangeAttribute : PropertyAttribute {
+		public readonly float min, max;
+		public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+	}
+	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
+	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+
+	public class Texture : Object { }
+
+	public class GUIStyle { }
+	public sealed class GUILayoutOption { }
+	public class GUISkin : ScriptableObject { public GUIStyle box { get; } = new GUIStyle(); }
+	public static class GUI {
+		public static Color color { get; set; } = Color.white;
+		public static GUISkin skin { get; } = ScriptableObject.CreateInstance<GUISkin>();
+	}
+	public static class GUILayout {
+		public static void BeginArea(Rect screenRect, GUIStyle style) { }
+		public static void EndArea() { }
+		public static void Label(string text, params GUILayoutOption[] options) { }
+	}
+	public static class Gizmos {
+		public static Color color { get; set; }
+		public static Matrix4x4 matrix { get; set; }
+		public static void DrawLine(Vector3 from, Vector3 to) { }
+		public static void DrawRay(Vector3 from, Vector3 direction) { }
+		public static void DrawWireCube(Vector3 center, Vector3 size) { }
+		public static void DrawWireSphere(Vector3 center, float radius) { }
+	}
+
+	public class Animator : Behaviour {
+		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+		public void SetFloat(string name, float value) { m_Floats[name] = value; }
+		public float GetFloat(string name) { return m_Floats.TryGetValue(name, out float v) ? v : 0f; }
+		public void SetTrigger(string name) { Player.Log(this.name + " animator trigger " + name); }
+	}
+}
+
+namespace UnityEngine.Events {
+	public delegate void UnityAction();
+
+	[Serializable]
+	public class UnityEvent {
+		List<UnityAction> m_Calls = new List<UnityAction>();
+		public void AddListener(UnityAction call) { m_Calls.Add(call); }
+		public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
+		public void Invoke() { foreach (UnityAction call in m_Calls.ToArray()) call(); }
+	}
+}
+
+namespace UnityEngine.SceneManagement {
+	public enum LoadSceneMode { Single, Additive }
+
+	public struct Scene {
+		public string name { get; internal set; }
+		public bool isLoaded { get { return Player.LoadedScenes.Contains(name); } }
+		public GameObject[] GetRootGameObjects() {
+			string n = name;
+			return Player.LiveObjects().Where(go => go.transform.parent == null && go.m_Scene == n).ToArray();
+		}
+	}
+
+	/// <summary>Loading a scene runs the builder the host registered under its name, at once.</summary>
+	public static class SceneManager {
+		public static Scene GetActiveScene() { return new Scene { name = Player.ActiveScene }; }
+		public static bool SetActiveScene(Scene scene) { Player.ActiveScene = scene.name; return true; }
+		public static Scene GetSceneByName(string name) { return new Scene { name = name }; }
+		public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
+		public static void LoadScene(string sceneName, LoadSceneMode mode) {
+			if (mode == LoadSceneMode.Single) {
+				foreach (string s in Player.LoadedScenes.ToArray()) UnloadScene(s);
+				Player.ActiveScene = sceneName;
+			}
+			Player.BuildScene(sceneName);
+		}
+		public static bool UnloadScene(string sceneName) {
+			foreach (GameObject go in GetSceneByName(sceneName).GetRootGameObjects()) go.DestroyNow();
+			return Player.LoadedScenes.Remove(sceneName);
+		}
+	}
+}
