@@ -14,6 +14,8 @@ namespace Host {
 			if (s_Registered) return;
 			s_Registered = true;
 			Player.RegisterScene("Title", Title);
+			Player.RegisterScene("PuppetSetup", PuppetSetup);
+			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 		}
 
 		/// <summary>Forgets what ran before, then loads the scene; false when no builder has that name.</summary>

@@ -18,7 +18,7 @@ namespace Host {
 			MenuButton(root.transform, BabyName.Harvey, 2.5f);
 			GameObject sound = Build.Object("Sound", root.transform);
 			Build.Add<MenuSoundController>(sound);
-			Build.Add<AudioSet>(sound, s => { Sound(s, "Button In"); Sound(s, "Selected"); });
+			Build.Add<AudioSet>(sound, s => { Build.Sound(s, "Button In"); Build.Sound(s, "Selected"); });
 		}
 
 		static void MenuButton(Transform parent, BabyName baby, float x) {
@@ -27,26 +27,9 @@ namespace Host {
 			Build.Add<TouchArea>(go);
 			Build.Add<BounceScaleBehaviour>(go);
 			Build.Add<MeshAnimatorMultiplexer>(go);
-			Animator(go.transform, "Idle", 3f, 3f, 12, 12, true, true);
-			Animator(go.transform, "Selected", 3f, 3f, 12, 12, false, true).gameObject.SetActive(false);
-			Build.Add<AudioSet>(Build.Object("Voiceover", go.transform), s => Sound(s, "Voiceover", baby + " Voiceover"));
-		}
-
-		/// <summary>A mesh animator showing a quad, with an animation of blank frames at a rate.</summary>
-		static MeshAnimator Animator(Transform parent, string name, float width, float height, int frames, int fps, bool loop, bool autoPlay) {
-			GameObject go = Build.Quad(Build.Object(name, parent), width, height);
-			var animation = ScriptableObject.CreateInstance<MeshAnimation>();
-			animation.name = name;
-			animation.FramesPerSecond = fps;
-			animation.Frames = new MeshAnimationFrame[frames];
-			for (int i = 0; i < frames; i++) animation.Frames[i] = new MeshAnimationFrame();
-			Build.Add<MeshAnimationSource>(go, s => s.Animation = animation);
-			return Build.Add<MeshAnimator>(go, a => { a.IsLoop = loop; a.AutoPlay = autoPlay; });
-		}
-
-		/// <summary>An entry of an audio set: a silent clip under a name.</summary>
-		static void Sound(AudioSet set, string name, string clip = null) {
-			set.Entries.Add(new AudioSet.Entry { Name = name, Clips = new[] { Build.Clip(clip ?? name) } });
+			Build.Animator(go.transform, "Idle", 3f, 3f, 12, 12, true, true);
+			Build.Animator(go.transform, "Selected", 3f, 3f, 12, 12, false, true).gameObject.SetActive(false);
+			Build.Add<AudioSet>(Build.Object("Voiceover", go.transform), s => Build.Sound(s, "Voiceover", baby + " Voiceover"));
 		}
 	}
 }

@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 using SagoTouch;
+using Touch = SagoTouch.Touch;
 
 
 namespace BabyPuppet

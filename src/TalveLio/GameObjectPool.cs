@@ -3,46 +3,17 @@ using UnityEngine;
 
 namespace TalveLio
 {
-	// Reuses copies of one original: Destroy deactivates an object and keeps it, and Instantiate
-	// hands a kept object out again before it clones a new one. Each IPooledObject component of an
-	// object handed out is told its pool.
+	// Keeps the objects given back to it: Destroy deactivates an object instead of destroying it.
 	public class GameObjectPool
 	{
-		readonly Stack<GameObject> m_Pooled = new Stack<GameObject>();
-
-		public GameObjectPool(GameObject original)
-		{
-			Original = original;
-		}
-
-		public GameObject Original { get; private set; }
-
-		public GameObject Instantiate()
-		{
-			GameObject gameObject = null;
-			while(!gameObject && m_Pooled.Count > 0)
-			{
-				gameObject = m_Pooled.Pop();
-			}
-			if(!gameObject)
-			{
-				gameObject = Object.Instantiate(Original);
-			}
-
-			foreach(IPooledObject pooledObject in gameObject.GetComponentsInChildren<IPooledObject>(true))
-			{
-				pooledObject.GameObjectPool = this;
-			}
-			gameObject.SetActive(true);
-			return gameObject;
-		}
+		readonly List<GameObject> m_Pooled = new List<GameObject>();
 
 		public void Destroy(GameObject gameObject)
 		{
 			if(!gameObject || m_Pooled.Contains(gameObject)) return;
 
 			gameObject.SetActive(false);
-			m_Pooled.Push(gameObject);
+			m_Pooled.Add(gameObject);
 		}
 	}
 }

@@ -4,8 +4,7 @@ using Newtonsoft.Json.Serialization;
 namespace TalveLio
 {
 	/// <summary>
-	/// Maps property names to PascalCase JSON names through UnderscoreWordsToPascalCase; base(true)
-	/// shares the contract cache between instances.
+	/// Maps property names to PascalCase JSON names through UnderscoreWordsToPascalCase.
 	/// </summary>
 	public class PascalCasePropertyNameContractResolver : DefaultContractResolver
 	{

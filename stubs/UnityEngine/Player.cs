@@ -110,7 +110,7 @@ namespace UnityEngine {
 		}
 
 		internal static void ActivateComponent(Component c) {
-			if (c.m_GameObject.m_IsAsset || s_Building != null || !c.IsAlive) return;
+			if (c.m_GameObject.m_IsAsset || s_Building != null || !c.IsAlive || !c.gameObject.activeInHierarchy) return;
 			if (!c.m_Awoken) {
 				c.m_Awoken = true;
 				if (c is MonoBehaviour mb) s_Behaviours.Add(mb);

@@ -134,6 +134,28 @@ namespace UnityEngine {
 
 	public class MeshRenderer : Renderer { }
 
+	public class LineRenderer : Renderer {
+		[SerializeField] Vector3[] m_Positions = new Vector3[0];
+		public bool useWorldSpace { get; set; } = true;
+		public Color startColor { get; set; } = Color.white;
+		public Color endColor { get; set; } = Color.white;
+		public float startWidth { get; set; } = 1f;
+		public float endWidth { get; set; } = 1f;
+		public void SetVertexCount(int count) { System.Array.Resize(ref m_Positions, count); }
+		public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
+		public Vector3 GetPosition(int index) { return m_Positions[index]; }
+		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
+		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
+		public override Bounds bounds {
+			get {
+				Matrix4x4 m = useWorldSpace ? Matrix4x4.identity : transform.localToWorldMatrix;
+				var b = new Bounds(m_Positions.Length > 0 ? m.MultiplyPoint3x4(m_Positions[0]) : transform.position, Vector3.zero);
+				foreach (Vector3 p in m_Positions) b.Encapsulate(m.MultiplyPoint3x4(p));
+				return b;
+			}
+		}
+	}
+
 	public class MeshFilter : Component {
 		[SerializeField] Mesh m_Mesh;
 		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
