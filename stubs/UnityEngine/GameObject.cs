@@ -188,7 +188,6 @@ namespace UnityEngine {
 		public void Invoke(string methodName, float time) {
 			Player.Schedule(time, this, () => Player.SendMessage(this, methodName));
 		}
-		public void CancelInvoke() { Player.CancelScheduled(this); }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]

@@ -38,7 +38,6 @@ namespace UnityEngine {
 			obj.m_DestroyPending = true;
 			Player.s_DestroyQueue.Add(obj);
 		}
-		public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) obj.DestroyNow(); }
 		internal virtual void DestroyNow() { m_Destroyed = true; }
 
 		public static void DontDestroyOnLoad(Object target) {
@@ -61,6 +60,7 @@ namespace UnityEngine {
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object {
 			return (T)Clone(original, go => { go.transform.position = position; go.transform.rotation = rotation; });
 		}
+
 		public static T Instantiate<T>(T original, Transform parent) where T : Object {
 			return (T)Clone(original, go => go.transform.SetParent(parent, false));
 		}

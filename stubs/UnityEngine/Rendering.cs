@@ -33,9 +33,6 @@ namespace UnityEngine {
 				return null;
 			}
 		}
-		public static Camera[] allCameras {
-			get { return Player.LiveObjects().Where(go => go.activeInHierarchy).Select(go => go.GetComponent<Camera>()).Where(c => c && c.enabled).ToArray(); }
-		}
 
 		// Half the view's size at a distance in front of the camera.
 		Vector2 HalfSize(float depth) {
@@ -95,7 +92,6 @@ namespace UnityEngine {
 		}
 		public bool receiveShadows { get; set; }
 		public ShadowCastingMode shadowCastingMode { get; set; }
-		public int sortingOrder { get; set; }
 
 		public virtual Bounds bounds {
 			get {
@@ -143,7 +139,6 @@ namespace UnityEngine {
 		public float endWidth { get; set; } = 1f;
 		public void SetVertexCount(int count) { System.Array.Resize(ref m_Positions, count); }
 		public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-		public Vector3 GetPosition(int index) { return m_Positions[index]; }
 		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
 		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
 		public override Bounds bounds {
@@ -202,8 +197,6 @@ namespace UnityEngine {
 		public void SetColor(string name, Color value) { if (name == "_Color") m_Color = value; else m_Properties[name] = value; }
 		public int GetInt(string name) { return m_Properties.TryGetValue(name, out object v) ? (int)v : 0; }
 		public void SetInt(string name, int value) { m_Properties[name] = value; }
-		public float GetFloat(string name) { return m_Properties.TryGetValue(name, out object v) ? (float)v : 0f; }
-		public void SetFloat(string name, float value) { m_Properties[name] = value; }
 	}
 
 	public sealed class Shader : Object {
@@ -231,8 +224,6 @@ namespace UnityEngine {
 		public bool loop { get { return m_Loop; } set { m_Loop = value; } }
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 		public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
-		public bool mute { get; set; }
-		public bool playOnAwake { get; set; }
 		public float time { get { return m_Playing ? Time.time - (float)m_Start : 0f; } }
 		public bool isPlaying {
 			get {
@@ -250,7 +241,6 @@ namespace UnityEngine {
 			if (delay <= 0f) Player.Log("sound " + c.name);
 			else Player.Schedule(delay, this, () => { if (m_Playing && m_Clip == c) Player.Log("sound " + c.name); });
 		}
-		public void PlayOneShot(AudioClip c) { if (c) Player.Log("sound " + c.name); }
 		public void Stop() { m_Playing = false; }
 	}
 }

@@ -33,7 +33,6 @@ namespace UnityEngine {
 	public static class Screen {
 		public static int width { get; private set; } = 1024;
 		public static int height { get; private set; } = 768;
-		public static float dpi { get { return 132f; } }
 		public static void SetResolution(int w, int h, bool fullscreen) { width = w; height = h; }
 	}
 
@@ -48,9 +47,7 @@ namespace UnityEngine {
 	}
 
 	public class Gyroscope {
-		public bool enabled { get; set; }
 		public Vector3 userAcceleration { get; set; }
-		public Vector3 gravity { get; set; } = new Vector3(0f, -1f, 0f);
 	}
 
 	public enum KeyCode { None = 0, Space = 32, Escape = 27, A = 97, Q = 113 }
@@ -63,11 +60,9 @@ namespace UnityEngine {
 		static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>();
 
 		public static Gyroscope gyro { get; } = new Gyroscope();
-		public static Vector3 acceleration { get { return gyro.gravity + gyro.userAcceleration; } }
 		public static Touch[] touches { get { return s_Touches.ToArray(); } }
 		public static int touchCount { get { return s_Touches.Count; } }
 		public static Touch GetTouch(int index) { return s_Touches[index]; }
-		public static bool multiTouchEnabled { get; set; }
 		public static bool GetKeyDown(KeyCode key) { return s_Keys.Contains(key); }
 
 		/// <summary>Host: the finger goes down at a screen point on the next frame.</summary>
@@ -132,8 +127,6 @@ namespace UnityEngine {
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 		public static implicit operator LayerMask(int mask) { return new LayerMask { m_Mask = mask }; }
 		public static int NameToLayer(string layerName) { return Array.IndexOf(s_Names, layerName); }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < s_Names.Length ? s_Names[layer] : ""; }
-		public static int GetMask(params string[] names) { return names.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l); }
 	}
 
 	// Attributes the editor reads; they change nothing while playing.
@@ -175,7 +168,6 @@ namespace UnityEngine {
 	public class Animator : Behaviour {
 		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
 		public void SetFloat(string name, float value) { m_Floats[name] = value; }
-		public float GetFloat(string name) { return m_Floats.TryGetValue(name, out float v) ? v : 0f; }
 		public void SetTrigger(string name) { Player.Log(this.name + " animator trigger " + name); }
 	}
 }

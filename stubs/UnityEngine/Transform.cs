@@ -52,9 +52,6 @@ namespace UnityEngine {
 		public Vector3 InverseTransformPoint(Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 		public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-		public Vector3 TransformVector(Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
-		public Vector3 InverseTransformVector(Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
 
 		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
 		public void Translate(Vector3 translation, Space relativeTo = Space.Self) {
@@ -95,16 +92,6 @@ namespace UnityEngine {
 		}
 		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
-		public bool IsChildOf(Transform p) {
-			for (Transform t = this; t; t = t.m_Parent) if (t == p) return true;
-			return false;
-		}
-		public int GetSiblingIndex() { return m_Parent ? m_Parent.m_Children.IndexOf(this) : 0; }
-		public void SetSiblingIndex(int index) {
-			if (!m_Parent) return;
-			m_Parent.m_Children.Remove(this);
-			m_Parent.m_Children.Insert(Mathf.Clamp(index, 0, m_Parent.m_Children.Count), this);
-		}
 
 		public Transform Find(string n) {
 			Transform t = this;
