@@ -14,8 +14,6 @@ namespace UnityEngine {
 		public static float FrameStep = 1f / 60f;
 		public static TextWriter Output = Console.Out;
 		public static readonly List<string> Errors = new List<string>();
-		/// <summary>Called after each fixed-step's FixedUpdate messages (physics).</summary>
-		public static event Action FixedStep;
 
 		internal static readonly List<GameObject> s_Objects = new List<GameObject>();
 		internal static readonly List<Object> s_DestroyQueue = new List<Object>();
@@ -57,7 +55,7 @@ namespace UnityEngine {
 		public static void Reset() {
 			foreach (GameObject go in s_Objects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
 			s_Objects.Clear(); s_Behaviours.Clear(); s_Timers.Clear(); s_DestroyQueue.Clear(); s_Resources.Clear();
-			Coroutines.Clear(); Errors.Clear(); LoadedScenes.Clear(); Input.Clear();
+			Coroutines.Clear(); Errors.Clear(); LoadedScenes.Clear(); Input.Clear(); Physics2D.Reset();
 			ActiveScene = ""; s_Time = s_FixedTime = 0; Time.Set(0f, 0f, 0);
 			Random.InitState(0);
 		}
@@ -148,7 +146,7 @@ namespace UnityEngine {
 				s_FixedTime += Time.fixedDeltaTime;
 				Time.Set((float)s_FixedTime, Time.fixedDeltaTime, Time.frameCount);
 				Each("FixedUpdate");
-				FixedStep?.Invoke();
+				Physics2D.Simulate(Time.fixedDeltaTime);
 				Coroutines.Resume(Coroutines.Wait.Fixed);
 			}
 			Time.Set((float)s_Time, FrameStep, Time.frameCount);

@@ -151,6 +151,33 @@ namespace UnityEngine {
 		}
 	}
 
+	// Holds the particles it is given; Play and Stop only switch it on and off (nothing is emitted or drawn).
+	public class ParticleSystem : Component {
+		public struct Particle {
+			public Vector3 position { get; set; }
+		}
+
+		[SerializeField] Color m_StartColor = Color.white;
+		Particle[] m_Particles = new Particle[0];
+
+		public Color startColor { get { return m_StartColor; } set { m_StartColor = value; } }
+		public bool isPlaying { get; private set; }
+		public int particleCount { get { return m_Particles.Length; } }
+		public void Play() { isPlaying = true; }
+		public void Stop() { isPlaying = false; }
+		public int GetParticles(Particle[] particles) {
+			int n = Math.Min(particles.Length, m_Particles.Length);
+			Array.Copy(m_Particles, particles, n);
+			return n;
+		}
+		public void SetParticles(Particle[] particles, int size) {
+			m_Particles = new Particle[size];
+			Array.Copy(particles, m_Particles, size);
+		}
+	}
+
+	public class ParticleSystemRenderer : Renderer { }
+
 	public class MeshFilter : Component {
 		[SerializeField] Mesh m_Mesh;
 		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }

@@ -38,7 +38,8 @@ namespace UnityEngine {
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
-	public struct Touch {
+	// The engine's touch record; the game reads touches through SagoTouch, so only the stand-in sees it.
+	internal struct Touch {
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
 		public Vector2 deltaPosition { get; set; }
@@ -60,9 +61,7 @@ namespace UnityEngine {
 		static readonly HashSet<KeyCode> s_Keys = new HashSet<KeyCode>();
 
 		public static Gyroscope gyro { get; } = new Gyroscope();
-		public static Touch[] touches { get { return s_Touches.ToArray(); } }
-		public static int touchCount { get { return s_Touches.Count; } }
-		public static Touch GetTouch(int index) { return s_Touches[index]; }
+		internal static Touch[] touches { get { return s_Touches.ToArray(); } }
 		public static bool GetKeyDown(KeyCode key) { return s_Keys.Contains(key); }
 
 		/// <summary>Host: the finger goes down at a screen point on the next frame.</summary>
