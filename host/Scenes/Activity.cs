@@ -1,5 +1,7 @@
-// What every activity scene shares: the Continue button, loaded from its resource when a scene holds none.
+// What every activity scene shares: the babies' choosers, and the Continue button, loaded from its resource when a
+// scene holds none.
 using Babies.Activity;
+using BabyPuppet;
 using SagoApp;
 using SagoLayout;
 using SagoTouch;
@@ -7,6 +9,16 @@ using UnityEngine;
 
 namespace Host {
 	public static partial class Scenes {
+		/// <summary>An activity's babies: a chooser per baby under parent, at a local position, each holding that baby's
+		/// puppet with the scene's face behaviours; the activity keeps the active baby's chooser on.</summary>
+		static void Choosers(Transform parent, Vector3 position, params (string Name, System.Type Type)[] faces) {
+			foreach (BabyName baby in System.Enum.GetValues(typeof(BabyName))) {
+				GameObject chooser = Build.Object(baby + " Chooser", parent, position);
+				Build.Add<ActivityBabyChooser>(chooser, c => c.Name = baby);
+				Puppet(chooser.transform, baby, Vector3.zero, faces);
+			}
+		}
+
 		/// <summary>The "Activity/Continue Button" prefab: hidden until a scene has come in, at the bottom right.</summary>
 		static Object ContinueButton() {
 			GameObject root = Build.Object("Continue Button");

@@ -1,6 +1,5 @@
 // PuppetSetup: the makers' test scene for the baby puppet. A drag moves the target the baby looks and
 // reaches at, a tap away from the baby steps its mood; the body parts are grabbed by their handles.
-using System;
 using Babies.Activity;
 using Babies.PuppetSetup;
 using BabyPuppet;
@@ -13,11 +12,7 @@ namespace Host {
 			GameObject root = Build.Object("PuppetSetup");
 			Camera camera = Build.Camera(root.transform);
 			Transform target = Build.Object("Target", root.transform).transform;
-			foreach (BabyName baby in Enum.GetValues(typeof(BabyName))) {
-				GameObject chooser = Build.Object(baby + " Chooser", root.transform, new Vector3(0f, -2f, 0f));
-				Build.Add<ActivityBabyChooser>(chooser, c => c.Name = baby);
-				Puppet(chooser.transform, baby, Vector3.zero);
-			}
+			Choosers(root.transform, new Vector3(0f, -2f, 0f));
 			// Below the puppet's handles (Rig.PullPriority), which swallow the touches they grab.
 			Build.Add<PuppetSetupSceneController>(root, c => {
 				c.IsTouchEnabled = true;
