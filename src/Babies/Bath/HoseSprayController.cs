@@ -57,12 +57,12 @@ namespace Babies.Bath {
 
         private void UpdateTriggerValue() {
 
-            // This eases toward 1 while grabbed and toward 0 when released, by 10% per frame. From
-            // 0 it reads 0.1, then 0.19, and so on, so spraying starts a few frames after
-            // grabbing.
+            // This eases toward 1 while grabbed and toward 0 when released, by TriggerResponse per
+            // frame. With 0.1, from 0 it reads 0.1, then 0.19, and so on, so spraying starts a few
+            // frames after grabbing.
             var target = Nozzle.IsGrabbed ? 1 : 0;
             var error = target - TriggerValue;
-            var response = 0.1f;
+            var response = TriggerResponse;
             TriggerValue += response * error;
         }
 
