@@ -1,0 +1,133 @@
+using System.Linq;
+using Babies.PuppetWorld;
+using BabyPuppet;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Tests {
+	// PuppetWorld: 120 px to the unit, screen (512, 384) is world (0, 0). Robin stands at x -2 and Harvey at x 1 on the
+	// floor (y -2.5); the socket on tile 0 is at (2.5, 0.5), screen (812, 444).
+	public class PuppetWorldTests {
+		const string Robin = "272 100", Harvey = "632 100", AtSocket = "812 460"; // a finger there holds the baby's origin on the socket
+
+		static Baby Get(string baby) { return Play.Get<Baby>(baby + " Baby"); }
+		static PuppetWorldTile Tile(int i) { return Play.Get<PuppetWorldTile>("Tile " + i); }
+		static BabySocket Socket { get { return Play.Get<BabySocket>("Socket 0"); } }
+		static string Face(string baby) { return Play.Get<Puppet>(baby).FaceBehaviour.name; }
+
+		static void Then(string script) {
+			Script.Run(script);
+			Assert.Empty(Player.Errors);
+		}
+
+		[Fact]
+		public void DraggingTheBackgroundScrollsTheStripWhichGlidesOnAndWrapsItsTiles() {
+			Play.Run("PuppetWorld", "wait 0.1");
+			Assert.Equal(new[] { true, false, false, true }, Enumerable.Range(0, 4).Select(i => Tile(i).gameObject.activeSelf));
+			float start = Tile(3).Center.x;
+			Then("drag 100 300 900 300 0.3"); // 6.67 units right
+			float released = Tile(3).Center.x;
+			Assert.InRange(released - start, 6f, 6.67f);
+			Then("wait 1.5");
+			float glided = Tile(3).Center.x;
+			Assert.True(glided > released + 1f);
+			Then("wait 0.5");
+			Assert.Equal(glided, Tile(3).Center.x, 2);
+			// Tile 0 went out on the right; tile 2, the strip's far end, came round on the left.
+			Assert.Equal(new[] { false, false, true, true }, Enumerable.Range(0, 4).Select(i => Tile(i).gameObject.activeSelf));
+			Assert.Equal(glided - PuppetWorldTile.Size.x, Tile(2).Center.x, 2);
+		}
+
+		[Fact]
+		public void AGrabbedBabyLeavesItsSocketTrailsItsLimbsAndScrollsTheStripNearTheEdge() {
+			Play.Run("PuppetWorld", "wait 0.1");
+			Baby harvey = Get("Harvey");
+			harvey.AttachToSocket(Socket);
+			float tile = Tile(0).Center.x;
+			Then("down " + AtSocket + "\nmove 900 460");
+			Assert.True(harvey.IsGrabbed);
+			Assert.False(harvey.IsAttached);
+			Assert.Null(Socket.Baby);
+			Assert.Equal("Grab", Face("Harvey"));
+			// Pulled right, the body trails: the torso leans back (counterclockwise).
+			Then("move 1000 460");
+			Puppet puppet = Play.Get<Puppet>("Harvey");
+			Assert.True(puppet.Torso.LocalRotation > 5f);
+			Assert.Equal(tile, Tile(0).Center.x, 1); // the touch was the baby's alone (no more than a start of autoscroll)
+			Then("wait 0.5");
+			Assert.True(Tile(0).Center.x < tile - 0.2f); // the strip brings in what lies right
+			// Held below the floor, the baby stays on it.
+			Then("move 512 0\nwait 0.5");
+			Assert.Equal(-2.5f, harvey.Position.y, 3);
+		}
+
+		[Fact]
+		public void ALetGoBabyFallsAndLandsWithASpinThatGrowsWithTheDrop() {
+			Play.Run("PuppetWorld", "wait 0.1");
+			Baby robin = Get("Robin");
+			Torso torso = Play.Get<Puppet>("Robin").Torso;
+			float Drop(float height) {
+				Then("down " + Robin + "\nmove 272 " + (100 + 120 * height) + "\nwait 0.3\nup");
+				Assert.False(robin.IsGrabbed);
+				Assert.True(robin.Position.y > -2.5f + height / 2f);
+				while (robin.Position.y > -2.5f) {
+					Assert.Equal("Grab", Face("Robin"));
+					Then("wait 0.0167");
+				}
+				Assert.Equal("Land", Face("Robin"));
+				float spin = torso.RadialVelocity;
+				Then("wait 0.3");
+				return spin;
+			}
+			float high = Drop(3f), low = Drop(0.1f);
+			Assert.True(high < low);
+			Assert.True(low < 0f);
+		}
+
+		[Fact]
+		public void ABabyDroppedSlowlyNearASocketSnapsInAndTheHintShowsWhileItIsNear() {
+			Play.Run("PuppetWorld", "wait 0.1\ndown " + Robin + "\nwait 0.2");
+			Transform hint = Play.Get<Transform>("Hint 0");
+			Assert.Equal(0f, hint.localScale.x); // 5.3 units away
+			Then("move 850 430\nwait 0.5"); // under half a unit off
+			Assert.True(hint.localScale.x > 0.5f);
+			Then("up");
+			Baby robin = Get("Robin");
+			Assert.True(robin.IsAttached);
+			Assert.Same(robin, Socket.Baby);
+			Assert.Equal(new Vector3(2.5f, 0.5f, 0f), robin.Transform.position);
+			Assert.Equal("Attach", Face("Robin"));
+			Then("wait 0.5");
+			Assert.True(hint.localScale.x < 0.01f);
+			// Shown for a held baby near, hidden again when it goes.
+			Then("down " + Harvey + "\nmove 700 300\nwait 0.5");
+			Assert.True(hint.localScale.x > 0.5f);
+			Then("move 100 100\nwait 0.5");
+			Assert.True(hint.localScale.x < 0.01f);
+		}
+
+		[Fact]
+		public void ASocketTakesOneStillBabyInItsRadiusAndOnlyOnAVisibleTile() {
+			Play.Run("PuppetWorld", "wait 0.1");
+			Baby robin = Get("Robin"), harvey = Get("Harvey");
+			BabySocket socket = Socket;
+			robin.AttachToSocket(socket);
+			Vector3 at = socket.Transform.position + Vector3.back;
+			harvey.Transform.position = at;
+			Assert.False(socket.CanAttachBaby(harvey));
+			robin.RemoveFromSocket();
+			Assert.True(socket.CanAttachBaby(harvey));
+			harvey.Velocity = new Vector2(0.06f, 0f);
+			Assert.False(socket.CanAttachBaby(harvey));
+			harvey.Velocity = Vector2.zero;
+			harvey.Transform.position = at + new Vector3(0.8f, 0.7f, 0f);
+			Assert.False(socket.CanAttachBaby(harvey));
+			var world = Play.Get<PuppetWorld>("PuppetWorld");
+			Assert.Contains(socket, world.EnabledSockets);
+			Then("drag 100 300 900 300 0.3\nwait 2");
+			Assert.False(Tile(0).gameObject.activeSelf);
+			Assert.DoesNotContain(socket, world.EnabledSockets);
+		}
+	}
+}
