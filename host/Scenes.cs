@@ -16,6 +16,7 @@ namespace Host {
 			Player.RegisterScene("Title", Title);
 			Player.RegisterScene("PuppetSetup", PuppetSetup);
 			Player.RegisterScene("Bath", Bath);
+			Player.RegisterScene("PuppetWorld", PuppetWorld);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 		}
 
