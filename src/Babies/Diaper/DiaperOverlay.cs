@@ -95,6 +95,7 @@ namespace Babies.Diaper
             DiaperAnimator.Stop();
             DiaperAnimator.gameObject.transform.localScale = Vector3.one;
             DiaperAnimator.gameObject.SetActive(true);
+            DiaperStretchMesh.gameObject.SetActive(true);
             PulledDiaperOff = false;
             DirtyDiaperOnPuppet = true;
         }

@@ -88,6 +88,7 @@ namespace Babies.Diaper
             // is never left waiting.
             if (nextPos.y < -3f || Mathf.Abs(nextPos.x) > 6f)
             {
+                Trashcan.RemoveFromIncoming(this);
                 SceneController.DisposedOfDiaper();
                 this.gameObject.SetActive(false);
             }

@@ -188,10 +188,10 @@ namespace Babies.Diaper
                     float lerpVal = pathTimer / pathTime;
                     if (!forwards) {
                         lerpVal = 1 - lerpVal;
-                        // The floor is DefaultArmExtension * pathTime = 0.3 in path units, not
-                        // 0.4, so a retract ends with the tip at 0.3 of the path.
-                        if (lerpVal < DefaultArmExtension * pathTime) {
-                            lerpVal = DefaultArmExtension * pathTime;
+                        // A retract ends with the tip at DefaultArmExtension, where ReadyArm
+                        // puts it.
+                        if (lerpVal < DefaultArmExtension) {
+                            lerpVal = DefaultArmExtension;
                         }
                     }
                     lerpVal -= i * SegmentLength;

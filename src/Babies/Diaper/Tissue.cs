@@ -99,6 +99,7 @@ namespace Babies.Diaper
             }
             // A tissue outside y -3 to 5 is counted as disposed.
             if (Transform.position.y < -3f || Transform.position.y > 5f) {
+                Trashcan.RemoveFromIncoming(this);
                 DestroyTissue();
             }
         }

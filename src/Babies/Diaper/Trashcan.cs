@@ -185,9 +185,9 @@ namespace Babies.Diaper
 			if (CurrentRotation != TargetRotation)
 			{
 
-				// The lid moves 40% of the remaining gap each frame, so it eases toward the
-				// target.
-				float deltaRotation = Mathf.Abs(CurrentRotation - TargetRotation) * RotationResponse;
+				// The lid moves 40% of the remaining gap each frame, and at least 0.1 degree, so it
+				// eases toward the target and reaches it.
+				float deltaRotation = Mathf.Max(Mathf.Abs(CurrentRotation - TargetRotation) * RotationResponse, 0.1f);
 				float newRotation = Mathf.MoveTowards(CurrentRotation, TargetRotation, deltaRotation);
 
 				float oldRotation = CurrentRotation;
