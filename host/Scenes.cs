@@ -17,6 +17,7 @@ namespace Host {
 			Player.RegisterScene("PuppetSetup", PuppetSetup);
 			Player.RegisterScene("Bath", Bath);
 			Player.RegisterScene("PuppetWorld", PuppetWorld);
+			Player.RegisterScene("Diaper", Diaper);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 		}
 
