@@ -42,6 +42,13 @@ namespace UnityEngine {
 		/// <summary>Registers what Resources.Load returns for a path; it is made once, as an asset (no messages).</summary>
 		public static void RegisterResource(string path, Func<Object> make) { s_ResourceMakers[path] = make; s_Resources.Remove(path); }
 
+		/// <summary>Makes an object as an asset (a prefab): no messages, in no scene, as a resource is made.</summary>
+		public static T Asset<T>(Func<T> make) where T : Object {
+			bool was = s_BuildingAsset;
+			s_BuildingAsset = true;
+			try { return make(); } finally { s_BuildingAsset = was; }
+		}
+
 		internal static Object LoadResource(string path) {
 			if (!s_Resources.TryGetValue(path, out Object res) && s_ResourceMakers.TryGetValue(path, out Func<Object> make)) {
 				bool was = s_BuildingAsset;
@@ -156,6 +163,7 @@ namespace UnityEngine {
 				s_Timers.Remove(t);
 				if (t.Owner is null || t.Owner) try { t.Action(); } catch (Exception e) { Exception(e); }
 			}
+			Animator.UpdateAll();
 			Each("LateUpdate");
 			Renderer.UpdateVisibility();
 			EndFrame();

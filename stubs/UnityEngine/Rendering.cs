@@ -180,8 +180,20 @@ namespace UnityEngine {
 
 	public class MeshFilter : Component {
 		[SerializeField] Mesh m_Mesh;
+		Mesh m_Instance;
 		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-		public Mesh mesh { get { return m_Mesh; } set { m_Mesh = value; } }
+		/// <summary>The filter's own copy of its shared mesh, made on first use (then also its shared mesh).</summary>
+		public Mesh mesh {
+			get {
+				if (m_Mesh && m_Mesh != m_Instance) {
+					m_Instance = Instantiate(m_Mesh);
+					m_Instance.name = m_Mesh.name + " Instance";
+					m_Mesh = m_Instance;
+				}
+				return m_Mesh;
+			}
+			set { m_Mesh = value; }
+		}
 	}
 
 	public class Mesh : Object {

@@ -1,7 +1,7 @@
 // Stand-in for the game engine's runtime services (Debug, Application, Screen, Input, Resources, scene
-// loading, layers, attributes, events, immediate-mode GUI and gizmos), written for this project so the
-// game's scripts run under plain .NET. Input and the screen size come from the host; GUI and gizmos draw
-// nothing.
+// loading, layers, attributes, events, immediate-mode GUI and gizmos, animators), written for this project
+// so the game's scripts run under plain .NET. Input and the screen size come from the host; GUI and gizmos
+// draw nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -164,10 +164,65 @@ namespace UnityEngine {
 		public static void DrawWireSphere(Vector3 center, float radius) { }
 	}
 
+	// An animator's data: its clips. A trigger plays the clip of its name once (the transitions the data stands for).
+	public class RuntimeAnimatorController : Object {
+		[SerializeField] AnimationClip[] m_Clips = new AnimationClip[0];
+		public AnimationClip[] animationClips { get { return m_Clips; } set { m_Clips = value; } }
+	}
+
+	// A clip of blank art: a length (set by its maker, as it has no curves) and events that call a method by name.
+	public class AnimationClip : Object {
+		[SerializeField] float m_Length;
+		[SerializeField] AnimationEvent[] m_Events = new AnimationEvent[0];
+		public float length { get { return m_Length; } set { m_Length = value; } }
+		public AnimationEvent[] events { get { return m_Events; } set { m_Events = value; } }
+	}
+
+	[Serializable]
+	public class AnimationEvent {
+		[SerializeField] float m_Time;
+		[SerializeField] string m_FunctionName;
+		public float time { get { return m_Time; } set { m_Time = value; } }
+		public string functionName { get { return m_FunctionName; } set { m_FunctionName = value; } }
+	}
+
+	// Runs after Update each frame while enabled: at rest it takes a pending trigger and plays that clip, sending
+	// each event to the behaviours on its object as the clip's time passes it; a trigger waits while it plays.
 	public class Animator : Behaviour {
+		[SerializeField] RuntimeAnimatorController m_Controller;
 		readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+		readonly List<string> m_Triggers = new List<string>();
+		AnimationClip m_Clip;
+		float m_ClipTime;
+
+		public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
 		public void SetFloat(string name, float value) { m_Floats[name] = value; }
-		public void SetTrigger(string name) { Player.Log(this.name + " animator trigger " + name); }
+		public void SetTrigger(string name) {
+			Player.Log(this.name + " animator trigger " + name);
+			if (!m_Triggers.Contains(name)) m_Triggers.Add(name);
+		}
+
+		internal static void UpdateAll() {
+			foreach (GameObject go in Player.LiveObjects())
+				foreach (Animator a in go.GetComponents<Animator>())
+					if (a.isActiveAndEnabled) a.Advance(Time.deltaTime);
+		}
+
+		void Advance(float dt) {
+			if (m_Clip == null) {
+				m_Clip = m_Controller ? m_Controller.animationClips.FirstOrDefault(c => m_Triggers.Contains(c.name)) : null;
+				if (m_Clip == null) return;
+				m_Triggers.Remove(m_Clip.name);
+				m_ClipTime = 0f;
+			}
+			AnimationClip clip = m_Clip;
+			float from = m_ClipTime;
+			m_ClipTime += dt;
+			if (m_ClipTime >= clip.length) m_Clip = null;
+			foreach (AnimationEvent e in clip.events.Where(e => e.time >= from && e.time < m_ClipTime).OrderBy(e => e.time))
+				foreach (MonoBehaviour mb in GetComponents<MonoBehaviour>())
+					if (this && mb) Player.SendMessage(mb, e.functionName);
+		}
 	}
 }
 
