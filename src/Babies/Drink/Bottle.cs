@@ -710,12 +710,12 @@ namespace Babies.Drink
                 case BottleState.PrepareToDrink:
                 case BottleState.Drinking:
                     // Pulling the bottle away counts as the player ending the drink; any other
-                    // exit is the baby finishing.
+                    // exit but the start of drinking is the baby finishing.
                     if (newState == BottleState.Dragging)
                     {
                         PuppetMaster.OnDrinkEndByPlayer(this);
                     }
-                    else
+                    else if (newState != BottleState.Drinking)
                     {
                         PuppetMaster.OnDrinkEndByBaby(this);
                     }

@@ -49,7 +49,7 @@ namespace Babies.Drink {
                 // The first call creates the index and returns its Current entry without
                 // advancing; later calls advance with Next.
                 if(m_RandomMilkColourIndex == null) {
-                    m_RandomMilkColourIndex = new RandomArrayIndex(m_MilkColours.Length);
+                    m_RandomMilkColourIndex = new TalveLio.RandomArrayIndex(m_MilkColours.Length);
                     return m_MilkColours[m_RandomMilkColourIndex.Current];
                 }
                 else {
@@ -258,18 +258,18 @@ namespace Babies.Drink {
         [NonSerialized]
         protected PuppetMaster m_PuppetMaster;
         [NonSerialized]
-        protected RandomArrayIndex m_RandomBottleIndex;
+        protected TalveLio.RandomArrayIndex m_RandomBottleIndex;
         [NonSerialized]
-        protected RandomArrayIndex m_RandomMilkColourIndex;
+        protected TalveLio.RandomArrayIndex m_RandomMilkColourIndex;
         [NonSerialized]
-        protected RandomArrayIndex m_RandomNonBottleIndex;
+        protected TalveLio.RandomArrayIndex m_RandomNonBottleIndex;
         [NonSerialized]
         protected List<MoodKey> m_MilkColourAppeals;
 
         protected virtual GameObject NextBottlePrefab {
             get {
                 if(m_RandomBottleIndex == null) {
-                    m_RandomBottleIndex = new RandomArrayIndex(m_BottlePrefabs.Length);
+                    m_RandomBottleIndex = new TalveLio.RandomArrayIndex(m_BottlePrefabs.Length);
                     return m_BottlePrefabs[m_RandomBottleIndex.Current];
                 }
                 else {
@@ -281,7 +281,7 @@ namespace Babies.Drink {
         protected virtual GameObject NextNonBottlePrefab {
             get {
                 if(m_RandomNonBottleIndex == null) {
-                    m_RandomNonBottleIndex = new RandomArrayIndex(m_NonBottlePrefabs.Length);
+                    m_RandomNonBottleIndex = new TalveLio.RandomArrayIndex(m_NonBottlePrefabs.Length);
                     return m_NonBottlePrefabs[m_RandomNonBottleIndex.Current];
                 }
                 else {

@@ -333,8 +333,7 @@ namespace Babies.Drink
         }
 
         private bool IsTooSoonForExpressionChange {
-            // This throttle applies only after NewBottleHasBeenTargeted is set. Nothing in this
-            // class sets it, so it stays false here unless a subclass or other code sets it.
+            // This throttle applies only once a bottle has been targeted (SetTarget).
             get { return (Puppet.FaceExpression.TimeSinceEnabled < MinExpressionDuration && NewBottleHasBeenTargeted); }
         }
 
@@ -378,6 +377,9 @@ namespace Babies.Drink
 
         private void SetTarget(Bottle bottle)
         {
+            if (bottle) {
+                NewBottleHasBeenTargeted = true;
+            }
             Puppet.Target = bottle ? bottle.Transform : null;
         }
 
