@@ -15,6 +15,7 @@ namespace Host {
 			s_Registered = true;
 			Player.RegisterScene("Title", Title);
 			Player.RegisterScene("PuppetSetup", PuppetSetup);
+			Player.RegisterScene("Drink", Drink);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 		}
 
