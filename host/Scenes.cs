@@ -18,6 +18,7 @@ namespace Host {
 			Player.RegisterScene("Bath", Bath);
 			Player.RegisterScene("PuppetWorld", PuppetWorld);
 			Player.RegisterScene("Diaper", Diaper);
+			Player.RegisterScene("Drink", Drink);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 		}
 

@@ -100,12 +100,8 @@ namespace UnityEngine {
 				return mesh ? TransformBounds(mesh.bounds, transform.localToWorldMatrix) : new Bounds(transform.position, Vector3.zero);
 			}
 		}
-		public bool isVisible {
-			get {
-				Camera cam = Camera.main;
-				return m_Enabled && gameObject.activeInHierarchy && cam && cam.Sees(bounds);
-			}
-		}
+		public bool isVisible { get { return IsSeenBy(Camera.main); } }
+		bool IsSeenBy(Camera cam) { return m_Enabled && gameObject.activeInHierarchy && cam && cam.Sees(bounds); }
 
 		internal static Bounds TransformBounds(Bounds local, Matrix4x4 m) {
 			var result = new Bounds(m.MultiplyPoint3x4(local.center), Vector3.zero);
@@ -117,9 +113,10 @@ namespace UnityEngine {
 
 		// Sends OnBecameVisible and OnBecameInvisible when a renderer's visibility changes.
 		internal static void UpdateVisibility() {
+			Camera cam = Camera.main;
 			foreach (GameObject go in Player.LiveObjects())
 				foreach (Renderer r in go.GetComponents<Renderer>()) {
-					bool visible = r.isVisible;
+					bool visible = r.IsSeenBy(cam);
 					if (visible == r.m_WasVisible) continue;
 					r.m_WasVisible = visible;
 					foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
@@ -180,8 +177,20 @@ namespace UnityEngine {
 
 	public class MeshFilter : Component {
 		[SerializeField] Mesh m_Mesh;
+		Mesh m_Instance;
 		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
-		public Mesh mesh { get { return m_Mesh; } set { m_Mesh = value; } }
+		/// <summary>The filter's own copy of its shared mesh, made on first use (then also its shared mesh).</summary>
+		public Mesh mesh {
+			get {
+				if (m_Mesh && m_Mesh != m_Instance) {
+					m_Instance = Instantiate(m_Mesh);
+					m_Instance.name = m_Mesh.name + " Instance";
+					m_Mesh = m_Instance;
+				}
+				return m_Mesh;
+			}
+			set { m_Mesh = value; }
+		}
 	}
 
 	public class Mesh : Object {
