@@ -17,6 +17,7 @@ namespace Host {
 			Player.RegisterScene("PuppetSetup", PuppetSetup);
 			Player.RegisterScene("Bath", Bath);
 			Player.RegisterScene("PuppetWorld", PuppetWorld);
+			Player.RegisterScene("Dance", Dance);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 		}
 
