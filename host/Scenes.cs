@@ -19,6 +19,7 @@ namespace Host {
 			Player.RegisterScene("PuppetWorld", PuppetWorld);
 			Player.RegisterScene("Diaper", Diaper);
 			Player.RegisterScene("Drink", Drink);
+			Player.RegisterScene("Dance", Dance);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 		}
 
