@@ -15,7 +15,10 @@ namespace Host {
 			s_Registered = true;
 			Player.RegisterScene("Title", Title);
 			Player.RegisterScene("PuppetSetup", PuppetSetup);
+			Player.RegisterScene("Swing", Swing);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
+			Player.RegisterResource("PointMass", RopePointMass);
+			Player.RegisterResource("Link", RopeLink);
 		}
 
 		/// <summary>Forgets what ran before, then loads the scene; false when no builder has that name.</summary>

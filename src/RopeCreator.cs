@@ -25,6 +25,7 @@ public class RopeCreator : MonoBehaviour
             Vector3 lerpPoint = Vector3.Lerp(a.position, b.position, (float)i / (float)(RopeSegments - 1));
 
             SagoPointMass cur = PhysicsController.CreatePointMass();
+            PhysicsController.PointMasses.Add(cur);
             cur.Transform.parent = this.transform;
 
             if (i == 0)

@@ -68,7 +68,7 @@ namespace Babies.Swing
       }
     }
 
-    public float Timestamp { get; protected set; }
+    public float Timestamp { get; set; }
 
     public Transform Transform
     {

@@ -27,6 +27,8 @@ namespace Babies.Swing
     private void OnTriggerEnter2D(UnityEngine.Collider2D collider)
     {
       this.Timestamp = Time.realtimeSinceStartup;
+      foreach (SwingEye eye in this.Eyes)
+        eye.Timestamp = this.Timestamp;
       // Entries while any eye is not hidden only refresh the timestamp, extending the current
       // showing.
       if (!this.IsStateOfAllEyes(SwingEyeState.Hidden))

@@ -1,0 +1,7 @@
+namespace Babies.Swing {
+    public enum SwingBalloonState {
+        Idle,
+        Hit,
+        Respawn
+    }
+}

@@ -1,0 +1,7 @@
+namespace Babies.Swing {
+    public enum SwingSeedState {
+        Idle,
+        Hit,
+        Respawn
+    }
+}

@@ -1,0 +1,7 @@
+namespace Babies.Swing {
+    public enum SwingSquirrelState {
+        Idle,
+        Hit,
+        Respawn
+    }
+}
