@@ -18,7 +18,7 @@ namespace Host {
 			Build.Add<SwingCamera>(camera.gameObject);
 			Build.Add<SwingSceneController>(root, c => { c.ActiveBabyForTesting = BabyName.Harvey; c.TimeToWaitBetweenTriggers = 1f; });
 			Build.Add<SwingBackground>(Build.Quad(Build.Object("Background", root.transform, new Vector3(0f, 3f, 1f)), 26f, 14f));
-			Build.Add<SwingFence>(Build.Quad(Build.Object("Fence", root.transform, new Vector3(-2f, -1.2f, 0.5f)), 2f, 1f));
+			Build.Add<SwingFence>(Build.Quad(Build.Object("Fence", root.transform, new Vector3(-2f, 0f, 0.5f)), 2f, 1f));
 
 			// The beam the ropes hang from, and the swing on them: its seat takes the touches.
 			Transform beam = Build.Quad(Build.Object("Beam", root.transform, new Vector3(0f, 4.5f, 0f)), 3f, 0.2f).transform;
@@ -65,7 +65,7 @@ namespace Host {
 
 			// A balloon rising from the fence, with an idle and a popping animation per colour.
 			GameObject balloon = Build.Object("Balloon", root.transform);
-			Build.Add<BoxCollider2D>(balloon, b => { b.isTrigger = true; b.size = new Vector2(0.6f, 0.8f); });
+			Build.Add<BoxCollider2D>(balloon, b => { b.isTrigger = true; b.size = new Vector2(1.2f, 0.8f); });
 			GameObject shape = Build.Object("Shape", balloon.transform);
 			Build.Add<MeshAnimatorMultiplexer>(shape);
 			Build.Animator(shape.transform, "Idle", 0.6f, 0.8f, 6, 12, true, false);
@@ -73,7 +73,7 @@ namespace Host {
 			Build.Field(Build.Add<SwingBalloon>(balloon), "m_Colors", System.Array.ConvertAll(new[] { "Red", "Yellow", "Blue" },
 				color => new SwingBalloonColor { Idle = BalloonAnimation(color + " Idle", 6), Hit = BalloonAnimation(color + " Hit", 4) }));
 
-			// Two eyes peeking out of the bush; each also keeps itself up while the swing stays on it.
+			// Two eyes peeking out of the bush.
 			GameObject eyes = Build.Object("Eyes", root.transform, new Vector3(-4.5f, 4.5f, 0f));
 			Build.Add<BoxCollider2D>(eyes, b => { b.isTrigger = true; b.size = new Vector2(2f, 1.2f); });
 			Build.Add<SwingEyes>(eyes);
@@ -81,7 +81,6 @@ namespace Host {
 				GameObject eye = Build.Object(x < 0f ? "Eye Left" : "Eye Right", eyes.transform, new Vector3(x, 0f, 0f));
 				Build.Quad(Build.Object("Shape", eye.transform), 0.5f, 0.5f);
 				Build.Quad(Build.Object("Pupil", eye.transform, new Vector3(0f, 0f, -0.01f)), 0.2f, 0.2f);
-				Build.Add<CircleCollider2D>(eye, c => { c.isTrigger = true; c.radius = 0.3f; });
 				Build.Add<SwingEye>(eye);
 			}
 
