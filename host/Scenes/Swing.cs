@@ -1,5 +1,6 @@
 // Swing: the baby rides a swing on bungee ropes through a garden: scenery that plays when the swing passes
 // or is tapped, a pinecone and a squirrel to knock off, balloons rising from the fence, peek-a-boo eyes.
+using System.Linq;
 using Babies.Swing;
 using BabyPuppet;
 using MelvoRo;
@@ -28,10 +29,8 @@ namespace Host {
 			Build.Add<TouchArea>(swing, t => { t.Camera = camera; t.LocalBounds = new Bounds(new Vector3(0f, -0.15f, 0f), new Vector3(1.8f, 0.6f, 0f)); });
 			Build.Add<BoxCollider2D>(swing, b => { b.isTrigger = true; b.size = new Vector2(1.6f, 2f); b.offset = new Vector2(0f, 0.8f); });
 			Build.Add<Rigidbody2D>(swing, b => b.isKinematic = true);
-			var faces = new (string, System.Type)[9];
-			faces[0] = ("Idle", typeof(SwingFaceBehaviour));
-			for (int i = 0; i < 8; i++) faces[i + 1] = (((SwingEvent)i).ToString(), typeof(SwingFaceBehaviour));
-			Choosers(swing.transform, Vector3.zero, faces);
+			// The baby rides the swing, with a face for each swing event.
+			Choosers(swing.transform, Vector3.zero, new[] { "Idle" }.Concat(System.Enum.GetNames(typeof(SwingEvent))).Select(n => (n, typeof(SwingFaceBehaviour))).ToArray());
 
 			SagoPhysics ropes = Build.Add<SagoPhysics>(Build.Object("Ropes", root.transform), p => p.Damping = 0.9f);
 			foreach (float x in new[] { -0.7f, 0.7f }) {
