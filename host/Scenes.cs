@@ -20,7 +20,10 @@ namespace Host {
 			Player.RegisterScene("Diaper", Diaper);
 			Player.RegisterScene("Drink", Drink);
 			Player.RegisterScene("Dance", Dance);
+			Player.RegisterScene("Swing", Swing);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
+			Player.RegisterResource("PointMass", RopePointMass);
+			Player.RegisterResource("Link", RopeLink);
 		}
 
 		/// <summary>Forgets what ran before, then loads the scene; false when no builder has that name.</summary>
