@@ -43,7 +43,7 @@ namespace Host {
 					r.AttachEndpoint = true;
 				}).CreateAnchoredRope();
 			}
-			Build.Field(Build.Add<SwingShadow>(Build.Quad(Build.Object("Shadow", root.transform, new Vector3(0f, -1f, 0.2f)), 2f, 0.5f)), "m_Swing", swing.GetComponent<SwingBehaviour>());
+			Build.Set(Build.Add<SwingShadow>(Build.Quad(Build.Object("Shadow", root.transform, new Vector3(0f, -1f, 0.2f)), 2f, 0.5f)), ("m_Swing", swing.GetComponent<SwingBehaviour>()));
 
 			SwingScenery(root.transform, "Flower", new Vector3(-4f, 0.5f, 0f), "Wiggle", "Bloom");
 			SwingScenery(root.transform, "Birdhouse", new Vector3(4.5f, 4.5f, 0f), "Bird", "Peek");
@@ -69,8 +69,8 @@ namespace Host {
 			Build.Add<MeshAnimatorMultiplexer>(shape);
 			Build.Animator(shape.transform, "Idle", 0.6f, 0.8f, 6, 12, true, false);
 			Build.Animator(shape.transform, "Hit", 0.6f, 0.8f, 4, 12, false, false).gameObject.SetActive(false);
-			Build.Field(Build.Add<SwingBalloon>(balloon), "m_Colors", System.Array.ConvertAll(new[] { "Red", "Yellow", "Blue" },
-				color => new SwingBalloonColor { Idle = BalloonAnimation(color + " Idle", 6), Hit = BalloonAnimation(color + " Hit", 4) }));
+			Build.Set(Build.Add<SwingBalloon>(balloon), ("m_Colors", System.Array.ConvertAll(new[] { "Red", "Yellow", "Blue" },
+				color => new SwingBalloonColor { Idle = BalloonAnimation(color + " Idle", 6), Hit = BalloonAnimation(color + " Hit", 4) })));
 
 			// Two eyes peeking out of the bush.
 			GameObject eyes = Build.Object("Eyes", root.transform, new Vector3(-4.5f, 4.5f, 0f));
