@@ -47,6 +47,8 @@ namespace Babies.Play {
             while (Scene.ToyContainer.AnyToyIsMoving) {
                 yield return null;
             }
+            // At rest: the next zoom waits for a new move.
+            Scene.ToyContainer.AnyToyHasMoved = false;
 
             float min = 1.6f;
             float max = 2.4f;

@@ -242,7 +242,7 @@ namespace Babies.Play
 		{
 			var addedToy = false;
 			
-			// Every empty hand under the toy takes it, so one drop can fill both hands.
+			// The first empty hand under the toy takes it; one toy fills one hand.
 			foreach (var hand in PuppetContainer.Hands)
 			{
 				if (hand.Toy == null && hand.HitTest(toy))
@@ -253,6 +253,7 @@ namespace Babies.Play
 					
 					if (PuppetContainer.HandsFull)
 						OnHandsFull();					
+					break;
 				}
 			}
 
@@ -350,8 +351,8 @@ namespace Babies.Play
 		{
 			if (Puppet.Target == toy.Transform)
 			{
-				// Caps the mood at Normal; a lower mood stays as it is.
-				Puppet.Mood = (MoodKey) Mathf.Min((int)Puppet.Mood, (int)MoodKey.Normal);
+				// Caps the mood at Neutral; a lower mood stays as it is.
+				Puppet.Mood = (MoodKey) Mathf.Min((int)Puppet.Mood, (int)MoodKey.Neutral);
 				SetFaceBehaviour(PlaytimeEvent.OnToyThrownOffScreen);
 				StopLookingAtToy();
 				StopReachingForToy();

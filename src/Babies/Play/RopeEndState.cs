@@ -1,0 +1,8 @@
+namespace Babies.Play
+{
+	public enum RopeEndState
+	{
+		Up,
+		Down
+	}
+}
