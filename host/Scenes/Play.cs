@@ -117,13 +117,13 @@ namespace Host {
 			GameObject go = Build.Object(name, parent, new Vector3(x, 2.4f, 0f));
 			Build.Add<AudioSource>(go, a => a.clip = Build.Clip("Rope Down"));
 			Build.Add<RopeToySpawner>(go);
-			Build.Quad(Build.Object(name + " Art", go.transform, new Vector3(0f, -0.4f, 0f)), 0.05f, 0.8f);
+			Build.Quad(Build.Object(name + " Art", go.transform, new Vector3(0f, -0.3f, 0f)), 0.05f, 0.6f);
 			GameObject start = Build.Object(name + " Start", go.transform);
 			Rigidbody2D startBody = Build.Add<Rigidbody2D>(start, b => b.isKinematic = true);
 			Build.Add<RopeStart>(start);
-			GameObject end = Build.Object(name + " End", go.transform, new Vector3(0f, -0.8f, 0f));
+			GameObject end = Build.Object(name + " End", go.transform, new Vector3(0f, -0.6f, 0f));
 			Build.Add<Rigidbody2D>(end);
-			Build.Add<SpringJoint2D>(end, j => { j.connectedBody = startBody; j.distance = 0.8f; j.frequency = 2f; j.dampingRatio = 0.3f; });
+			Build.Add<SpringJoint2D>(end, j => { j.connectedBody = startBody; j.distance = 0.6f; j.frequency = 2f; j.dampingRatio = 1f; });
 			Build.Add<RopeEnd>(end);
 		}
 	}
