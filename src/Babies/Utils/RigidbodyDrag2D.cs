@@ -17,7 +17,7 @@ namespace Babies.Utils
 		[NonSerialized] protected Touch m_Touch;
 
 		public bool AllowDragOver { get; set; }
-		public Rigidbody2D Body { get { m_Body = m_Body ?? GetComponent<Rigidbody2D>(); return m_Body; } }
+		protected Rigidbody2D Body { get { m_Body = m_Body ?? GetComponent<Rigidbody2D>(); return m_Body; } }
 		public bool IsDragging { get { return m_Touch != null; } }
 
 		private void OnEnable()
