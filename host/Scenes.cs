@@ -15,7 +15,11 @@ namespace Host {
 			s_Registered = true;
 			Player.RegisterScene("Title", Title);
 			Player.RegisterScene("PuppetSetup", PuppetSetup);
+			Player.RegisterScene("World", World);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
+			Player.RegisterResource("World/Music", Music);
+			Player.RegisterResource("World/Shiny", Shiny);
+			Player.RegisterResource("World/Painting", Painting);
 		}
 
 		/// <summary>Forgets what ran before, then loads the scene; false when no builder has that name.</summary>

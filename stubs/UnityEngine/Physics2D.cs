@@ -1,5 +1,5 @@
-// Stand-in for the game engine's 2D physics (rigid bodies, collider shapes, joints, queries), written for
-// this project so the game's scripts run under plain .NET. Each fixed step moves the dynamic bodies under
+// Stand-in for the game engine's 2D physics (rigid bodies, collider shapes, joints, queries) and the 3D
+// collider base, written for this project so the game's scripts run under plain .NET. Each fixed step moves the dynamic bodies under
 // gravity, drag and forces, pulls jointed bodies toward their anchors, pushes overlapping solid shapes
 // apart, and sends the trigger and collision messages of the pairs that touch. Bodies are points with a
 // rotation: contacts change velocities, not spins.
@@ -187,6 +187,35 @@ namespace UnityEngine {
 		internal override IEnumerable<Shape2D> Shapes() {
 			for (int i = 0; i + 1 < m_Points.Length; i++) yield return Shape2D.Polygon(new[] { World(m_Points[i]), World(m_Points[i + 1]) });
 		}
+	}
+
+	// A 3D collider: a box (a unit cube at the object, through its transform) that rays can be cast at. No
+	// 3D physics step runs: nothing in the game adds a 3D collider, so no 3D trigger message is ever sent.
+	public class Collider : Component {
+		public Bounds bounds { get { return Renderer.TransformBounds(new Bounds(Vector3.zero, Vector3.one), transform.localToWorldMatrix); } }
+
+		// Where the ray enters the box within maxDistance (slab test).
+		public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
+			hitInfo = new RaycastHit();
+			Bounds b = bounds;
+			float near = 0f, far = maxDistance;
+			for (int i = 0; i < 3; i++) {
+				float o = ray.origin[i], d = ray.direction[i], min = b.min[i], max = b.max[i];
+				if (Mathf.Abs(d) < 1e-9f) { if (o < min || o > max) return false; continue; }
+				float t1 = (min - o) / d, t2 = (max - o) / d;
+				near = Mathf.Max(near, Mathf.Min(t1, t2));
+				far = Mathf.Min(far, Mathf.Max(t1, t2));
+				if (near > far) return false;
+			}
+			hitInfo = new RaycastHit { collider = this, distance = near, point = ray.GetPoint(near) };
+			return true;
+		}
+	}
+
+	public struct RaycastHit {
+		public Vector3 point { get; internal set; }
+		public float distance { get; internal set; }
+		public Collider collider { get; internal set; }
 	}
 
 	public class Collision2D {

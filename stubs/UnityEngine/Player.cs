@@ -55,7 +55,7 @@ namespace UnityEngine {
 		public static void Reset() {
 			foreach (GameObject go in s_Objects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
 			s_Objects.Clear(); s_Behaviours.Clear(); s_Timers.Clear(); s_DestroyQueue.Clear(); s_Resources.Clear();
-			Coroutines.Clear(); Errors.Clear(); LoadedScenes.Clear(); Input.Clear(); Physics2D.Reset();
+			Coroutines.Clear(); Errors.Clear(); LoadedScenes.Clear(); Input.Clear(); Physics2D.Reset(); AndroidJavaObject.Clear();
 			ActiveScene = ""; s_Time = s_FixedTime = 0; Time.Set(0f, 0f, 0);
 			Random.InitState(0);
 		}

@@ -1,7 +1,7 @@
-// Stand-in for the game engine's runtime services (Debug, Application, Screen, Input, Resources, scene
-// loading, layers, attributes, events, immediate-mode GUI and gizmos), written for this project so the
-// game's scripts run under plain .NET. Input and the screen size come from the host; GUI and gizmos draw
-// nothing.
+// Stand-in for the game engine's runtime services (Debug, Application, Screen, Input, Java classes on the
+// device, Resources, scene loading, layers, attributes, events, immediate-mode GUI and gizmos), written for
+// this project so the game's scripts run under plain .NET. Input, the screen size and the device's answers
+// come from the host; GUI and gizmos draw nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,6 +103,30 @@ namespace UnityEngine {
 			s_Touches.RemoveAll(t => t.phase == TouchPhase.Ended || t.phase == TouchPhase.Canceled);
 			s_Keys.Clear();
 		}
+	}
+
+	// A Java class on the device: a static method answers what the host set for that class and method, else
+	// the result type's default (no GPU name unless the host gives one).
+	public class AndroidJavaObject : IDisposable {
+		static readonly Dictionary<(string, string), object> s_Answers = new Dictionary<(string, string), object>();
+		readonly string m_ClassName;
+
+		internal AndroidJavaObject(string className) { m_ClassName = className; }
+
+		/// <summary>Host: what a static method of a Java class answers from now on.</summary>
+		public static void Answer(string className, string methodName, object value) { s_Answers[(className, methodName)] = value; }
+
+		public T CallStatic<T>(string methodName, params object[] args) {
+			return s_Answers.TryGetValue((m_ClassName, methodName), out object v) ? (T)v : default(T);
+		}
+
+		public void Dispose() { }
+
+		internal static void Clear() { s_Answers.Clear(); }
+	}
+
+	public class AndroidJavaClass : AndroidJavaObject {
+		public AndroidJavaClass(string className) : base(className) { }
 	}
 
 	public static class Resources {

@@ -25,9 +25,9 @@ namespace Babies.World
 			Texture texture = null;
 			if (WorldState.Current)
 			{
-				// Ingested data is excluded; a missing key or an entry that is not a texture gives
-				// null.
-				texture = WorldState.Current.Restore(GetKey(babyName), includeIngested: false) as Texture;
+				// A read leaves the photo in place; a missing key or an entry that is not a texture
+				// gives null.
+				texture = WorldState.Current.Restore(GetKey(babyName), remove: false) as Texture;
 			}
 			return texture;
 		}

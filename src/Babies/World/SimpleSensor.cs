@@ -67,7 +67,7 @@ namespace Babies.World {
 		// Methods	
 
 		public virtual void InvokeEvents() {
-			if (LastInvokeTime <= Time.time + MinTimeInterval) {
+			if (Time.time >= LastInvokeTime + MinTimeInterval) {
 				Events[CurrentEventIndex].Invoke();
 				CurrentEventIndex++;
 				LastInvokeTime = Time.time;
