@@ -1,0 +1,160 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Babies.Activity;
+using Babies.World;
+using BabyPuppet;
+using Host;
+using UnityEngine;
+using Xunit;
+using State = Babies.World.WorldBaby.WorldBabyState;
+
+namespace Tests {
+	// The World: Robin and Harvey start at x 5.5 and 10 (in shuffled order), the Bath trigger stands at 8 with its
+	// hint; the floor is at y -2.6, the ground below it (screen y 30) is where a drag moves the hero.
+	public class WorldTests {
+		static WorldBaby Baby(BabyName name) { return WorldBaby.All.First(b => b.BabyName == name); }
+		static Camera Camera { get { return Camera.main; } }
+
+		static void Then(string script) {
+			Script.Run(script);
+			Assert.Empty(Player.Errors);
+		}
+
+		// Plays waits of a quarter second until the condition holds, for at most the given seconds.
+		static void Until(System.Func<bool> done, float seconds) {
+			for (float t = 0f; t < seconds && !done(); t += 0.25f) Then("wait 0.25");
+			Assert.True(done());
+		}
+
+		// A script point at a world point, through the main camera.
+		static string At(Vector3 world) {
+			Vector3 p = Camera.WorldToScreenPoint(world);
+			return p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture);
+		}
+
+		static string On(WorldBaby baby) { return At(baby.Mux.Animator.Bounds.center); }
+		static string Ground(float x) { return At(new Vector3(x, -2.95f, 0f)); }
+		static float Volume(string track) { return Play.Get<AudioSource>("Audio Source - " + track).volume; }
+
+		[Fact]
+		public void TheActiveBabyIsTheHeroTheCameraStandsOnItAndTheMusicMixesByRegion() {
+			ActivityBabyChooser.ActiveBaby = BabyName.Robin;
+			var events = Play.Run("World", "wait 0.5");
+			Assert.Same(Baby(BabyName.Robin), WorldBaby.Hero);
+			Assert.Equal(WorldBaby.Hero.Position.x, Camera.transform.position.x, 3);
+			Assert.Contains(events, e => e.Text == "sound World Main Theme");
+			Assert.InRange(Volume("Main"), 0.9f, 1f);
+			Assert.Equal(0f, Volume("Outdoor"));
+			// Toward the garden: the home theme fades out and the outdoor one in.
+			Then("down 1000 30");
+			Until(() => Camera.transform.position.x > 14.5f, 6f);
+			Assert.InRange(Volume("Main"), 0f, 0.3f);
+			Assert.InRange(Volume("Outdoor"), 0.3f, 1f);
+		}
+
+		[Fact]
+		public void TheHeroCrawlsToTheFingerTheCameraFollowsAndPastTheEdgeEverythingWraps() {
+			Play.Run("World", "wait 0.2");
+			WorldBaby hero = WorldBaby.Hero;
+			float x = hero.Position.x, cameraX = Camera.transform.position.x;
+			Then("drag " + Ground(x) + " " + Ground(x + 3f) + " 0.2");
+			Assert.Equal(State.CrawlingFast, hero.State);
+			Then("wait 1.5");
+			Assert.Equal(State.Sitting, hero.State);
+			Assert.InRange(hero.Position.x, x + 2.9f, x + 3.1f);
+			Assert.True(Camera.transform.position.x > cameraX);
+
+			var hardWraps = new List<int>();
+			Play.Get<WrapController>("Wrap Controller").OnHardWrap += (dx, dy) => hardWraps.Add(dx);
+			Then("down 5 30");
+			Until(() => hardWraps.Count > 0, 6f);
+			Then("up\nwait 0.5");
+			Assert.Equal(new[] { 1 }, hardWraps);
+			cameraX = Camera.transform.position.x;
+			Assert.InRange(cameraX, Game.WidthInMeters - 8f, Game.WidthInMeters);
+			Assert.InRange(hero.Position.x - cameraX, -4.3f, 4.3f);
+			// The Bath trigger (at 8) and the hills and clouds are shown at their copies beside the camera.
+			Assert.Equal(8f + Game.WidthInMeters, Play.Get<Transform>("Bath").position.x, 2);
+			foreach (string layer in new[] { "Hills", "Clouds" })
+				foreach (Wrap wrap in Play.Get<Transform>(layer).GetComponentsInChildren<Wrap>())
+					Assert.InRange(wrap.Transform.position.x - cameraX, -Game.WidthInMeters / 2f - 1f, Game.WidthInMeters / 2f + 1f);
+		}
+
+		[Fact]
+		public void ATappedBabyBecomesTheHeroAndCheers() {
+			ActivityBabyChooser.ActiveBaby = BabyName.Robin;
+			Play.Run("World", "wait 0.3");
+			WorldBaby harvey = Baby(BabyName.Harvey);
+			Then("tap " + On(harvey));
+			Assert.Same(harvey, WorldBaby.Hero);
+			Assert.Equal(State.Happy, harvey.State);
+			Assert.Equal("Happy", harvey.Mux.Animator.name);
+			Then("wait 0.6");
+			Assert.Equal(State.Sitting, harvey.State);
+		}
+
+		[Fact]
+		public void ALiftedBabyIsCarriedThenFallsLandsAndShakesItOff() {
+			Play.Run("World", "wait 0.3");
+			WorldBaby hero = WorldBaby.Hero;
+			Vector3 start = hero.Position;
+			Then("down " + On(hero) + "\nmove " + At(start + new Vector3(0f, 1f, 0f)) + "\nmove " + At(start + new Vector3(0.2f, 2.5f, 0f)) + "\nwait 0.5");
+			Assert.Equal(State.Carrying, hero.State);
+			Assert.True(hero.Position.y > start.y + 1f);
+			Assert.True(hero.CarryDiaper.gameObject.activeSelf);
+			Assert.True(hero.CarryDiaper.localScale.y > 0.1f);
+			Then("up");
+			Assert.Equal(State.Dropped, hero.State);
+			Until(() => hero.State == State.ShakeItOff, 1.5f);
+			Assert.Equal(start.y, hero.Position.y, 3);
+			Assert.Equal("DropShakeOff", hero.Mux.Animator.name);
+			Until(() => hero.State == State.Sitting, 1f);
+		}
+
+		[Fact]
+		public void ATriggerTappedOrABabyDroppedOnItGoesToItsActivityAndTheWorldComesBackAsItWas() {
+			ActivityBabyChooser.ActiveBaby = BabyName.Harvey;
+			var events = Play.Run("World", "wait 0.3");
+			Assert.True(Play.Get<ActivityHint>("Bath Hint").IsShowing);
+			Assert.Contains(events, e => e.Text == "sound Bath Hint");
+			// A trigger whose hint is hidden (the hero is far away) does nothing.
+			Then("tap \"Diaper Trigger\"\nwait 0.2");
+			Assert.False(ActivityTrigger.IsAnyNavigating);
+
+			// An activity scene with a Continue button stands in for the Bath.
+			var bath = Play.Get<ActivityTrigger>("Bath Trigger");
+			bath.ActivityScene.LevelName = "PuppetSetup";
+			GameObject world = Play.Get<WorldSceneController>("World").gameObject;
+			WorldBaby robin = Baby(BabyName.Robin);
+			Then("tap " + On(robin) + "\nwait 0.6");
+			var positions = WorldBaby.All.ToDictionary(b => b.BabyName, b => b.Position);
+			Then("tap \"Bath Trigger\"");
+			Assert.Equal(BabyName.Robin, ActivityBabyChooser.ActiveBaby);
+			Then("wait 1");
+			Assert.False(world.activeSelf);
+			Assert.Empty(WorldBaby.All);
+			// The Dress scene takes a photo of the baby.
+			var photo = new Texture { name = "Robin's photo" };
+			BabyPhoto.SetPhoto(BabyName.Robin, photo);
+			Then("wait 1\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
+			Assert.True(world.activeSelf);
+			Assert.Equal(WorldSceneController.SceneControllerState.Normal, WorldSceneController.Current.State);
+			Assert.Equal(ActivityTrigger.ActivityTriggerState.Waiting, bath.State);
+			Assert.Equal(positions, WorldBaby.All.ToDictionary(b => b.BabyName, b => b.Position));
+			Assert.True(Play.Get<Transform>("Robin Photo").gameObject.activeSelf);
+			Assert.Same(photo, Play.Get<Renderer>("Robin Photo").material.mainTexture);
+
+			// Robin carried over the trigger and let go there: off to the activity again, and back.
+			Vector3 at = robin.Position;
+			Then("down " + On(robin) + "\nmove " + At(at + new Vector3(0f, 1f, 0f)) + "\nmove " + At(at + new Vector3(0.2f, 2.5f, 0f)));
+			Then("move " + At(new Vector3(8f, 0f, 0f)) + "\nwait 1\nup");
+			Assert.True(bath.IsNavigating);
+			Then("wait 2\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
+			Assert.True(world.activeSelf);
+			// Reading the photo leaves it for the next visit.
+			Assert.True(Play.Get<Transform>("Robin Photo").gameObject.activeSelf);
+			Assert.False(Play.Get<Transform>("Robin Default Picture").gameObject.activeSelf);
+		}
+	}
+}
