@@ -10,7 +10,7 @@ using Xunit;
 using State = Babies.World.WorldBaby.WorldBabyState;
 
 namespace Tests {
-	// The World: Robin and Harvey start at x 5.5 and 10 (in shuffled order), the Bath trigger stands at 8 with its
+	// The World: Robin and Harvey start at x 5.5 and 9 (in shuffled order), the Bath trigger stands at 7.5 with its
 	// hint; the floor is at y -2.6, the ground below it (screen y 30) is where a drag moves the hero.
 	public class WorldTests {
 		static WorldBaby Baby(BabyName name) { return WorldBaby.All.First(b => b.BabyName == name); }
@@ -36,6 +36,22 @@ namespace Tests {
 		static string On(WorldBaby baby) { return At(baby.Mux.Animator.Bounds.center); }
 		static string Ground(float x) { return At(new Vector3(x, -2.95f, 0f)); }
 		static float Volume(string track) { return Play.Get<AudioSource>("Audio Source - " + track).volume; }
+
+		// Drags along the ground, at most across the screen at a time, until the hero sits at x.
+		static void CrawlTo(float x) {
+			for (int i = 0; i < 6 && Mathf.Abs(WorldBaby.Hero.Position.x - x) > 0.3f; i++) {
+				float cameraX = Camera.transform.position.x;
+				Then("drag " + Ground(WorldBaby.Hero.Position.x) + " " + Ground(Mathf.Clamp(x, cameraX - 4f, cameraX + 4f)) + " 0.2");
+				Until(() => WorldBaby.Hero.State == State.Sitting, 5f);
+			}
+		}
+
+		// The baby that starts on the left (5.5 m) made the hero with a tap.
+		static WorldBaby LeftHero() {
+			WorldBaby left = WorldBaby.All.OrderBy(b => b.Position.x).First();
+			Then("tap " + On(left));
+			return left;
+		}
 
 		[Fact]
 		public void TheActiveBabyIsTheHeroTheCameraStandsOnItAndTheMusicMixesByRegion() {
@@ -74,8 +90,8 @@ namespace Tests {
 			cameraX = Camera.transform.position.x;
 			Assert.InRange(cameraX, Game.WidthInMeters - 8f, Game.WidthInMeters);
 			Assert.InRange(hero.Position.x - cameraX, -4.3f, 4.3f);
-			// The Bath trigger (at 8) and the hills and clouds are shown at their copies beside the camera.
-			Assert.Equal(8f + Game.WidthInMeters, Play.Get<Transform>("Bath").position.x, 2);
+			// The Bath trigger (at 7.5) and the hills and clouds are shown at their copies beside the camera.
+			Assert.Equal(7.5f + Game.WidthInMeters, Play.Get<Transform>("Bath").position.x, 2);
 			foreach (string layer in new[] { "Hills", "Clouds" })
 				foreach (Wrap wrap in Play.Get<Transform>(layer).GetComponentsInChildren<Wrap>())
 					Assert.InRange(wrap.Transform.position.x - cameraX, -Game.WidthInMeters / 2f - 1f, Game.WidthInMeters / 2f + 1f);
@@ -148,13 +164,144 @@ namespace Tests {
 			// Robin carried over the trigger and let go there: off to the activity again, and back.
 			Vector3 at = robin.Position;
 			Then("down " + On(robin) + "\nmove " + At(at + new Vector3(0f, 1f, 0f)) + "\nmove " + At(at + new Vector3(0.2f, 2.5f, 0f)));
-			Then("move " + At(new Vector3(8f, 0f, 0f)) + "\nwait 1\nup");
+			Then("move " + At(new Vector3(7.5f, 0f, 0f)) + "\nwait 1\nup");
 			Assert.True(bath.IsNavigating);
 			Then("wait 2\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
 			Assert.True(world.activeSelf);
 			// Reading the photo leaves it for the next visit.
 			Assert.True(Play.Get<Transform>("Robin Photo").gameObject.activeSelf);
 			Assert.False(Play.Get<Transform>("Robin Default Picture").gameObject.activeSelf);
+		}
+
+		[Fact]
+		public void BabiesLeftAloneWanderAndInTheSleepingAreaGoToSleepUntilATouchWakesThem() {
+			Play.Run("World", "wait 0.2");
+			WorldBaby hero = WorldBaby.Hero, other = WorldBaby.All.First(b => b != hero);
+			float otherX = other.Position.x;
+			CrawlTo(15.5f);
+			// The other, sitting alone for 4 s, crawls off; a tap stops it.
+			Until(() => other.State == State.Crawling, 3f);
+			Then("wait 0.5\ntap " + On(other));
+			Assert.Equal(State.Sitting, other.State);
+			Assert.True(Mathf.Abs(other.Position.x - otherX) > 0.3f);
+			// From 5 s on, a baby sitting in the sleeping area crawls to a free bed and goes to sleep.
+			Until(() => hero.State == State.Sleeping, 4f);
+			Assert.Contains("Sleep", hero.Mux.Animator.name);
+			Assert.True(Play.Get<SleepingArea>("Sleeping Area").SleepingSpots.Any(s => s.IsOccupied));
+			Then("tap " + On(hero));
+			Assert.Equal(State.Sitting, hero.State);
+			Assert.False(Play.Get<SleepingArea>("Sleeping Area").SleepingSpots.Any(s => s.IsOccupied));
+		}
+
+		[Fact]
+		public void ATouchableCyclesItsEventsSoTheFlowerBloomsAndWilts() {
+			Play.Run("World", "wait 0.3");
+			var flower = Play.Get<Flower>("Flower");
+			Assert.Equal(Flower.FlowerState.Inactive, flower.State);
+			Assert.False(flower.Visuals.gameObject.activeSelf);
+			Then("tap \"Watering Can\"\nwait 1.5");
+			Assert.Equal(Flower.FlowerState.Active, flower.State);
+			Assert.True(flower.Visuals.gameObject.activeSelf);
+			Assert.InRange(flower.Visuals.localScale.x, 0.9f, 1.1f);
+			Then("tap \"Watering Can\"\nwait 0.3");
+			Assert.Equal(Flower.FlowerState.Inactive, flower.State);
+			Assert.False(flower.Visuals.gameObject.activeSelf);
+			Then("tap \"Watering Can\"");
+			Assert.Equal(Flower.FlowerState.Activating, flower.State);
+		}
+
+		[Fact]
+		public void TheGateFiresOnEntryAtMostEveryTwoSecondsAndABumpedLadleSwingsAndSounds() {
+			Play.Run("World", "wait 0.2");
+			WorldBaby hero = LeftHero();
+			var flower = Play.Get<Flower>("Gate Flower");
+			var ladle = Play.Get<Transform>("Ladle");
+			// Through the gate (at 3.5) to the ladle (at 2): the gate's flower blooms, the ladle is knocked.
+			Then("wait 2\ndrag " + Ground(hero.Position.x) + " " + Ground(2f) + " 0.2");
+			while (hero.Position.x > 2.05f) Then("wait 0.05");
+			Assert.NotEqual(Flower.FlowerState.Inactive, flower.State);
+			float fired = Play.Get<SimpleSensor>("Gate").LastInvokeTime;
+			// Straight back into the gate: no second event so soon; one after two seconds.
+			Then("drag " + Ground(hero.Position.x) + " " + Ground(5.5f) + " 0.2");
+			while (hero.Position.x < 2.5f) Then("wait 0.05");
+			Assert.True(Time.time < fired + 2f);
+			Until(() => hero.State == State.Sitting, 2f);
+			Assert.NotEqual(Flower.FlowerState.Inactive, flower.State);
+			Assert.NotEqual(0f, ladle.eulerAngles.z);
+			Assert.Contains("sound Ladle Clank", Player.Output.ToString());
+			Then("wait 0.5");
+			CrawlTo(2f);
+			Assert.Equal(Flower.FlowerState.Inactive, flower.State);
+		}
+
+		[Fact]
+		public void ADraggedLadleSwingsAfterTheFingerAndSounds() {
+			Play.Run("World", "wait 0.2");
+			LeftHero();
+			Then("wait 0.5\ndown \"Ladle Art\"\nmove " + At(new Vector3(3f, -0.9f, 0f)) + "\nwait 0.3");
+			Assert.Contains("sound Ladle Clank", Player.Output.ToString());
+			Assert.InRange(Play.Get<Transform>("Ladle").eulerAngles.z, 5f, 90f);
+		}
+
+		[Fact]
+		public void TheMirrorballSpinsItsReflectionsHalfAsManyOnASlowDevice() {
+			Play.Run("World", "wait 0.5");
+			var ball = Play.Get<Transform>("Mirrorball");
+			MirrorballProjection[] shinies = ball.GetComponentsInChildren<MirrorballProjection>();
+			Assert.Equal(20, shinies.Length);
+			float turn = ball.localEulerAngles.y;
+			Vector3 spot = shinies[0].Visuals.position;
+			Then("wait 0.1");
+			Assert.Equal(turn + 9f, ball.localEulerAngles.y, 1);
+			Assert.NotEqual(spot, shinies[0].Visuals.position);
+			Assert.Contains(shinies, s => s.MeshRenderer.enabled);
+
+			Assert.True(Scenes.Start("World"));
+			AndroidJavaObject.Answer("android.opengl.GLES10", "glGetString", "PowerVR SGX 540");
+			Then("wait 0.1");
+			Assert.Equal(10, Play.Get<Transform>("Mirrorball").GetComponentsInChildren<MirrorballProjection>().Length);
+		}
+
+		[Fact]
+		public void ThePaintingLoadsWhenSeenAndUnloadsWhenNot() {
+			Play.Run("World", "wait 0.2");
+			GameObject placeholder = Play.Get<Transform>("Gallery Placeholder").gameObject;
+			System.Func<bool> loaded = () => Player.LiveObjects().Any(g => g.name == "Painting(Clone)");
+			Assert.False(loaded());
+			CrawlTo(14.5f);
+			Until(loaded, 1f);
+			Assert.False(placeholder.activeSelf);
+			Assert.Equal("Gallery", Play.Get<Transform>("Painting(Clone)").parent.name);
+			CrawlTo(6f);
+			Until(() => !loaded(), 1f);
+			Assert.True(placeholder.activeSelf);
+		}
+
+		[Fact]
+		public void TheFingerHintShowsAfterAWhileWithoutTouchesAndGoesOnTheNext() {
+			Play.Run("World", "wait 0.5");
+			var hint = Play.Get<MovementHintController>("Finger Hint");
+			Assert.Equal(MovementHintController.MovementHintControllerState.Hidden, hint.State);
+			Then("wait 1.5");
+			Assert.Equal(MovementHintController.MovementHintControllerState.Showing, hint.State);
+			Assert.True(Play.Get<Renderer>("Finger").sharedMaterial.color.a > 0.5f);
+			Then("tap 512 30\nwait 0.5");
+			Assert.Equal(MovementHintController.MovementHintControllerState.Hidden, hint.State);
+			Assert.Equal(0f, Play.Get<Renderer>("Finger").sharedMaterial.color.a);
+		}
+
+		[Fact]
+		public void HomeClearsTheSavedStateAndGoesToTheTitle() {
+			Play.Run("World", "wait 0.5");
+			BabyPhoto.SetPhoto(BabyName.Robin, new Texture());
+			Then("tap \"Home Button\"\nwait 1.5");
+			string output = Player.Output.ToString();
+			Assert.Contains("navigate Title", output);
+			Assert.Contains("scene Title", output);
+			Assert.Null(BabyPhoto.GetPhoto(BabyName.Robin));
+			// What the World saved while it went is dropped too.
+			Assert.True(WorldState.Current.IsSavingSuspended);
+			Assert.Null(WorldState.Current.Restore(WorldBaby.MakeWorldStateKey(BabyName.Robin), false));
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace Host {
 	public static partial class Scenes {
 		// Each activity's trigger, by scene name and x along the world.
 		static readonly (string Scene, float X)[] s_Activities = {
-			("Bath", 8f), ("Diaper", 26f), ("Dress", 34f), ("Food", 42f), ("Drink", 50f), ("Dance", 64f), ("Play", 76f), ("Swing", 88f), ("Birthday", 100f)
+			("Bath", 7.5f), ("Diaper", 26f), ("Dress", 34f), ("Food", 42f), ("Drink", 50f), ("Dance", 64f), ("Play", 76f), ("Swing", 88f), ("Birthday", 100f)
 		};
 
 		// The babies' animations, each with a left and a right one when its name has {0}; the loops first.
@@ -44,7 +44,7 @@ namespace Host {
 
 			Transform world = Build.Add<WrapController>(Build.Object("Wrap Controller", root.transform)).transform;
 			Baby(world, BabyName.Robin, 5.5f);
-			Baby(world, BabyName.Harvey, 10f);
+			Baby(world, BabyName.Harvey, 9f);
 			Transform hills = Build.Add<ParallaxLayer>(Build.Object("Hills", world, new Vector3(0f, 0f, 5f)), l => Build.Field(l, "m_MoveFactor", 0.5f)).transform;
 			for (int i = 0; i < 5; i++) Build.Quad(Prop(hills, "Hill", new Vector3(i * 22.7f, -1f, 0f)), 12f, 3f);
 			Transform clouds = Build.Add<CloudManager>(Build.Object("Clouds", world, new Vector3(0f, 0f, 8f)), l => Build.Field(l, "m_MoveFactor", 0.75f)).transform;
@@ -104,7 +104,7 @@ namespace Host {
 
 		static void Props(Transform world) {
 			// A ladle hanging low enough for a crawling baby to bump.
-			GameObject ladle = Prop(world, "Ladle", new Vector3(1.5f, 0f, 0f));
+			GameObject ladle = Prop(world, "Ladle", new Vector3(2f, 0f, 0f));
 			GameObject art = Build.Quad(Build.Object("Ladle Art", ladle.transform, new Vector3(0f, -0.9f, 0f)), 0.3f, 1.8f);
 			Build.Add<BoxCollider2D>(art, c => { c.size = new Vector2(0.3f, 1.8f); c.isTrigger = true; });
 			Build.Add<Rigidbody2D>(ladle, r => r.isKinematic = true);
@@ -137,7 +137,7 @@ namespace Host {
 			Build.Add<Mirrorball>(ball, m => Build.Field(m, "m_ShinyPrefab", Resources.Load<GameObject>("World/Shiny")));
 
 			// A painting loaded from its resource while in view; the placeholder shows otherwise.
-			GameObject gallery = Prop(world, "Gallery", new Vector3(19f, 0.5f, 0f));
+			GameObject gallery = Prop(world, "Gallery", new Vector3(16f, 0.5f, 0f));
 			GameObject placeholder = Build.Quad(Build.Object("Gallery Placeholder", gallery.transform), 2f, 1.5f);
 			var painting = ScriptableObject.CreateInstance<ResourceReference>();
 			painting.ResourcePath = "World/Painting";
