@@ -25,6 +25,11 @@ namespace Host {
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 			Player.RegisterResource("PointMass", RopePointMass);
 			Player.RegisterResource("Link", RopeLink);
+			Player.RegisterScene("World", World);
+			Player.RegisterResource("Activity/Continue Button", ContinueButton);
+			Player.RegisterResource("World/Music", Music);
+			Player.RegisterResource("World/Shiny", Shiny);
+			Player.RegisterResource("World/Painting", Painting);
 		}
 
 		/// <summary>Forgets what ran before, then loads the scene; false when no builder has that name.</summary>
