@@ -15,6 +15,7 @@ namespace Host {
 			s_Registered = true;
 			Player.RegisterScene("Title", Title);
 			Player.RegisterScene("PuppetSetup", PuppetSetup);
+			Player.RegisterScene("Food", Food);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 		}
 

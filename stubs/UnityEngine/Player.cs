@@ -42,6 +42,13 @@ namespace UnityEngine {
 		/// <summary>Registers what Resources.Load returns for a path; it is made once, as an asset (no messages).</summary>
 		public static void RegisterResource(string path, Func<Object> make) { s_ResourceMakers[path] = make; s_Resources.Remove(path); }
 
+		/// <summary>Makes a prefab: the objects made meanwhile are assets (in no scene, no messages) until cloned.</summary>
+		public static T Asset<T>(Func<T> make) {
+			bool was = s_BuildingAsset;
+			s_BuildingAsset = true;
+			try { return make(); } finally { s_BuildingAsset = was; }
+		}
+
 		internal static Object LoadResource(string path) {
 			if (!s_Resources.TryGetValue(path, out Object res) && s_ResourceMakers.TryGetValue(path, out Func<Object> make)) {
 				bool was = s_BuildingAsset;

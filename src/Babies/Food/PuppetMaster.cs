@@ -13,10 +13,10 @@ namespace Babies.Food {
 		private Puppet Puppet { get { m_Puppet = m_Puppet ?? GetComponentInChildren<Puppet>(); return m_Puppet; } }
 		public bool IsIdle { get { return Puppet.FaceBehaviour.name == "Idle" || Puppet.FaceBehaviour.name == "OnNeglect"; } }
 		/// <summary>
-		/// The mouth shows open only for moods from Middle upward or exactly Low; moods between Low
-		/// and Middle want food with the mouth closed.
+		/// The mouth shows open only for moods from High upward or exactly Low; moods between Low
+		/// and High want food with the mouth closed.
 		/// </summary>
-		public bool IsMouthOpen { get { return Puppet.FaceBehaviour.name == "WantFood" && (Puppet.Mood >= MoodKey.Middle || Puppet.Mood == MoodKey.Low); } }
+		public bool IsMouthOpen { get { return Puppet.FaceBehaviour.name == "WantFood" && (Puppet.Mood >= MoodKey.High || Puppet.Mood == MoodKey.Low); } }
 		public bool WillEatFood { get { return Puppet.FaceBehaviour.name == "WantFood"; } }
 		public bool IsWary { get { return Puppet.FaceBehaviour.name == "AvoidFood"; } }
 		public bool IsChewing { get { return Puppet.FaceBehaviour.name == "Chew"; } }
@@ -82,7 +82,7 @@ namespace Babies.Food {
 				Wary(foodBlob.Transform);
 			else {
 				Hungry(foodBlob.Transform);
-				if (moodVal > (int)MoodKey.Sad)
+				if (moodVal > (int)MoodKey.Low)
 					Puppet.SetBodyBehaviour<ReachBodyBehaviour>();
 				else
 					Puppet.SetBodyBehaviour<IdleBodyBehaviour>();

@@ -66,9 +66,8 @@ namespace Babies.Food {
 						return;
 					}
 
-					// Lerp clamps its third argument to 0 to 1, so this uses the raw world y as
-					// the blend factor and not the y's position between Top and Bottom.
-					float diffTop = Mathf.Lerp(Top, Bottom, mousePosition.y);
+					// The y's position between Top and Bottom, as the blend factor.
+					float diffTop = Mathf.InverseLerp(Top, Bottom, mousePosition.y);
 					TargetStretch = Mathf.Lerp(StartStretch, EndScale, diffTop);
 
 					Vector3 targetPosition = new Vector3(TowelStretcher.position.x, mousePosition.y + 0.5f, TowelStretcher.position.z);
