@@ -43,7 +43,7 @@ namespace Tests {
 			for (int i = 0; i < 30 && Vector2.Distance(blob.Transform.position, Mouth) > 0.05f; i++) Then("move MouthSocket\nwait 0.1");
 		}
 
-		// Flings the held blob at the face: from 2 units right of it, a jump of the finger onto the face, let go.
+		// Flings the held blob at the face: from down on the right, a jump of the finger onto the face, let go.
 		static void Fling() { Then("move 712 300\nwait 0.5\nmove \"Face Food Overlay\"\nwait 0.05\nup\nwait 0.2"); }
 
 		[Fact]
