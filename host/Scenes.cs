@@ -22,6 +22,7 @@ namespace Host {
 			Player.RegisterScene("Dance", Dance);
 			Player.RegisterScene("Swing", Swing);
 			Player.RegisterScene("Play", Play);
+			Player.RegisterScene("Food", Food);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 			Player.RegisterResource("PointMass", RopePointMass);
 			Player.RegisterResource("Link", RopeLink);
