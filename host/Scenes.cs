@@ -21,6 +21,7 @@ namespace Host {
 			Player.RegisterScene("Drink", Drink);
 			Player.RegisterScene("Dance", Dance);
 			Player.RegisterScene("Swing", Swing);
+			Player.RegisterScene("Birthday", Birthday);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 			Player.RegisterResource("PointMass", RopePointMass);
 			Player.RegisterResource("Link", RopeLink);

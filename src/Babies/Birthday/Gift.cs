@@ -202,7 +202,7 @@ namespace Babies.Birthday {
 		#region Squish Properties
 		private float Squish {
 			get {
-				return 1.0f - Transform.localScale.y;
+				return 1.0f - RendererTransform.localScale.y;
 			}
 
 			set {

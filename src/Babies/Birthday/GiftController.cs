@@ -87,7 +87,7 @@ namespace Babies.Birthday {
 			}
 			
 			numLoops = 0;
-			if (category == null) {
+			if (category == PreviousGiftType) {
 				Debug.Log("Can not get a new Gift category! Is there only one?");
 			}
 			PreviousGiftType = category;
@@ -98,7 +98,7 @@ namespace Babies.Birthday {
 				toSpawn = category[UnityEngine.Random.Range(0, category.Count)];
 				numLoops++;
 			}
-			if (toSpawn == null) {
+			if (toSpawn == SpawnedGifts[category]) {
 				Debug.Log("Can not get a different gift than last time. Is there only one gift for this category?");
 			}
 			SpawnedGifts[category] = toSpawn;
@@ -111,15 +111,14 @@ namespace Babies.Birthday {
 			Gift giftScript = newGift.GetComponent<Gift>();
 			if (!giftScript.StartUnwrapped && Giftboxes.Count > 0) {
 				Giftbox giftbox = null;
-				// Unbounded: with a single box prefab each new instance still differs from the
-				// previous one, so this ends after one pass.
-				while (giftbox == null || giftbox == PreviousGiftbox) {
-					// Each try instantiates a box; extra instances from retries stay in the scene.
-					GameObject nextBox = Object.Instantiate(Giftboxes[UnityEngine.Random.Range(0, Giftboxes.Count)].gameObject);
-					giftbox = nextBox.GetComponent<Giftbox>();
+				numLoops = 0;
+				// At most 10 tries for a box prefab other than the last one; the gift gets a copy of it.
+				while (numLoops < 10 && (giftbox == null || giftbox == PreviousGiftbox)) {
+					giftbox = Giftboxes[UnityEngine.Random.Range(0, Giftboxes.Count)];
+					numLoops++;
 				}
 				PreviousGiftbox = giftbox;
-				giftScript.Wrap(giftbox);
+				giftScript.Wrap(Object.Instantiate(giftbox.gameObject).GetComponent<Giftbox>());
 			}
 			
 			StartCoroutine(GiftAudio());

@@ -4,9 +4,10 @@ using System.Collections.Generic;
 namespace Babies.Birthday {
 	public class HatController : MonoBehaviour {
 		private void Start() {
-			// GetComponentsInChildren includes this object's own Transform, so it can be picked
-			// too.
-			List<Transform> childHats = new List<Transform>((IEnumerable<Transform>) GetComponentsInChildren<Transform>());
+			// The hats start hidden, so inactive children are included; this object's own Transform
+			// is not a hat.
+			List<Transform> childHats = new List<Transform>((IEnumerable<Transform>) GetComponentsInChildren<Transform>(true));
+			childHats.Remove(transform);
 			
 			int randomChild = UnityEngine.Random.Range(0, childHats.Count);
 			
