@@ -23,6 +23,7 @@ namespace Host {
 			Player.RegisterScene("Swing", Swing);
 			Player.RegisterScene("Play", Play);
 			Player.RegisterScene("Food", Food);
+			Player.RegisterScene("Dress", Dress);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 			Player.RegisterResource("PointMass", RopePointMass);
 			Player.RegisterResource("Link", RopeLink);

@@ -24,6 +24,9 @@ namespace UnityEngine {
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }
+		public RenderTexture targetTexture { get; set; }
+		/// <summary>Renders the view into the target texture once; nothing is drawn.</summary>
+		public void Render() { }
 
 		/// <summary>The first enabled camera tagged MainCamera.</summary>
 		public static Camera main {

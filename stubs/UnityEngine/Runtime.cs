@@ -165,7 +165,15 @@ namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Method, AllowMultiple = true)] public sealed class ContextMenu : Attribute { public ContextMenu(string itemName) { } }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 
-	public class Texture : Object { }
+	public class Texture : Object {
+		public int width { get; protected set; }
+		public int height { get; protected set; }
+	}
+
+	// A texture a camera renders into (nothing is drawn: it stays blank).
+	public class RenderTexture : Texture {
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+	}
 
 	public class GUIStyle { }
 	public sealed class GUILayoutOption { }

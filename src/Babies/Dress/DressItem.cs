@@ -130,7 +130,7 @@ namespace Babies.Dress
                 return Transform.position;
             }
             set {
-                Transform.position = value + Transform.position.z * Vector3.forward;
+                Transform.position = (Vector3)value + Transform.position.z * Vector3.forward;
             }
         }
 

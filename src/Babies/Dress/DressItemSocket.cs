@@ -28,7 +28,7 @@ namespace Babies.Dress
             }
             // Keeps the current z and moves only x and y.
             set {
-                Transform.position = value + Transform.position.z * Vector3.forward;
+                Transform.position = (Vector3)value + Transform.position.z * Vector3.forward;
             }
         }
 
