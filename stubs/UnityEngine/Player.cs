@@ -58,7 +58,11 @@ namespace UnityEngine {
 
 		/// <summary>Forgets every object and restarts game time (between runs in one process).</summary>
 		public static void Reset() {
-			foreach (GameObject go in s_Objects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
+			// Again while objects are left: one going may make another (a World baby saving into a new WorldState).
+			for (int n = -1; s_Objects.Count != n;) {
+				n = s_Objects.Count;
+				foreach (GameObject go in s_Objects.ToArray()) if (go.transform.parent == null) go.DestroyNow();
+			}
 			s_Objects.Clear(); s_Behaviours.Clear(); s_Timers.Clear(); s_DestroyQueue.Clear(); s_Resources.Clear();
 			Coroutines.Clear(); Errors.Clear(); LoadedScenes.Clear(); Input.Clear(); Physics2D.Reset(); AndroidJavaObject.Clear();
 			ActiveScene = ""; s_Time = s_FixedTime = 0; Time.Set(0f, 0f, 0);
