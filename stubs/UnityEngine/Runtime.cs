@@ -166,13 +166,12 @@ namespace UnityEngine {
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 
 	public class Texture : Object {
-		public int width { get; protected set; }
 		public int height { get; protected set; }
 	}
 
 	// A texture a camera renders into (nothing is drawn: it stays blank).
 	public class RenderTexture : Texture {
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+		public RenderTexture(int width, int height, int depth) { this.height = height; }
 	}
 
 	public class GUIStyle { }
