@@ -24,6 +24,7 @@ namespace Host {
 			Player.RegisterScene("Play", Play);
 			Player.RegisterScene("Food", Food);
 			Player.RegisterScene("Birthday", Birthday);
+			Player.RegisterScene("Dress", Dress);
 			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 			Player.RegisterResource("PointMass", RopePointMass);
 			Player.RegisterResource("Link", RopeLink);

@@ -15,27 +15,18 @@ namespace Tests {
 		static Puppet Robin { get { return Play.Get<Puppet>("Robin"); } }
 		static LatherPatch Lather { get { return Play.Get<LatherPatch>("Lather"); } }
 
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
-		static T[] Active<T>() where T : Component {
-			return Player.LiveObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c).ToArray();
-		}
-
-		static float ScrubVolume { get { return Active<AudioPlayer>().Single(p => p.Source.clip.name == "Scrub").Volume; } }
+		static float ScrubVolume { get { return Play.Active<AudioPlayer>().Single(p => p.Source.clip.name == "Scrub").Volume; } }
 
 		[Fact]
 		public void ScrubbingLathersTheHeadTrailsBubblesAndMakesTheBabyWinceUntilItStops() {
 			Play.Run("Bath", "wait 1\ndrag Sponge Lather 0.5");
 			Assert.InRange(Lather.Amount, 0.2f, 1f);
-			Assert.NotEmpty(Active<TubBubble>());
+			Assert.NotEmpty(Play.Active<TubBubble>());
 			Assert.True(ScrubVolume > 0.1f);
 			Assert.Equal("OnWash", Robin.FaceBehaviour.name);
 			Assert.IsType<AvoidBodyBehaviour>(Robin.BodyBehaviour);
 			Assert.Same(Play.Get<Transform>("Sponge"), Robin.Target);
-			Then("wait 1.2");
+			Play.Then("wait 1.2");
 			Assert.Equal("OnWashEnd", Robin.FaceBehaviour.name);
 			Assert.True(ScrubVolume < 0.01f);
 		}
@@ -44,19 +35,19 @@ namespace Tests {
 		public void TheHoseRinsesTheLatherOffPushesTheHeadSplashesAndSpringsBack() {
 			Play.Run("Bath", "wait 1");
 			Lather.Lather(1f);
-			Then("down Nozzle\nmove " + OverHead + "\nwait 0.8");
+			Play.Then("down Nozzle\nmove " + OverHead + "\nwait 0.8");
 			Assert.Equal(0f, Lather.Amount);
-			Assert.NotEmpty(Active<TubBubble>());
-			Assert.NotEmpty(Active<HoseStreamParticle>());
-			Assert.NotEmpty(Active<HoseSplashParticle>());
-			Assert.NotEmpty(Active<HoseSprayParticle>());
+			Assert.NotEmpty(Play.Active<TubBubble>());
+			Assert.NotEmpty(Play.Active<HoseStreamParticle>());
+			Assert.NotEmpty(Play.Active<HoseSplashParticle>());
+			Assert.NotEmpty(Play.Active<HoseSprayParticle>());
 			Assert.Equal("OnWash", Robin.FaceBehaviour.name);
 			Assert.True(Robin.PanicLevel > 0.1f);
 			Assert.True(Robin.BodyPartsByKey[BodyPartKey.Head].LocalRotation < -2f);
 			AudioSet sounds = Play.Get<AudioSet>("Sound");
 			Assert.True(sounds.IsPlaying("Hose Spray"));
 			HoseNozzle nozzle = Play.Get<HoseNozzle>("Nozzle");
-			Then("up\nwait 2.5");
+			Play.Then("up\nwait 2.5");
 			Assert.False(sounds.IsPlaying("Hose Spray"));
 			Vector2 anchor = Play.Get<HoseAnchor>("Hose Anchor").Position;
 			Assert.Equal(anchor.x, nozzle.Position.x, 1);
@@ -70,7 +61,7 @@ namespace Tests {
 			Assert.True(Robin.Mood >= MoodKey.High);
 			Assert.IsType<ReachBodyBehaviour>(Robin.BodyBehaviour);
 			Assert.Equal("OnGrabItem", Robin.FaceBehaviour.name);
-			Then("up\nwait 2.5");
+			Play.Then("up\nwait 2.5");
 			Assert.Contains("sound Drop Toy", Player.Output.ToString());
 			Assert.Equal("OnSplashItem", Robin.FaceBehaviour.name);
 			BathToy toy = Play.Get<BathToyStash>("Toys").CurrentToy;
@@ -104,19 +95,19 @@ namespace Tests {
 			Assert.Null(Robin.Target);
 			Play.Run("Bath", "wait 2.9");
 			Assert.Equal("OnGrabItem", Robin.FaceBehaviour.name);
-			Then("wait 0.2");
+			Play.Then("wait 0.2");
 			Assert.Equal("OnPoke", Robin.FaceBehaviour.name);
 		}
 
 		[Fact]
 		public void TheSprayEasesInAtItsTriggerResponse() {
 			Play.Run("Bath", "wait 0.5");
-			Then("down Nozzle\nwait 0.05");
-			Assert.Empty(Active<HoseSprayParticle>());
+			Play.Then("down Nozzle\nwait 0.05");
+			Assert.Empty(Play.Active<HoseSprayParticle>());
 			Play.Run("Bath", "wait 0.5");
 			Play.Get<HoseSprayController>("Spray").TriggerResponse = 1f;
-			Then("down Nozzle\nwait 0.05");
-			Assert.NotEmpty(Active<HoseSprayParticle>());
+			Play.Then("down Nozzle\nwait 0.05");
+			Assert.NotEmpty(Play.Active<HoseSprayParticle>());
 		}
 
 		[Fact]
@@ -124,13 +115,13 @@ namespace Tests {
 			Play.Run("Bath", "wait 0.1");
 			HoseSplashController splash = Play.Get<HoseSplashController>("Splash");
 			splash.SplashAt(Vector2.zero);
-			HoseSplashParticle drop = Active<HoseSplashParticle>().Single();
-			Then("wait 1");
+			HoseSplashParticle drop = Play.Active<HoseSplashParticle>().Single();
+			Play.Then("wait 1");
 			Assert.False(drop.gameObject.activeSelf);
 			splash.SplashAt(Vector2.zero);
-			Assert.Same(drop, Active<HoseSplashParticle>().Single());
+			Assert.Same(drop, Play.Active<HoseSplashParticle>().Single());
 			Assert.Equal(drop.Scale, drop.TargetScale);
-			Then("wait 0.2");
+			Play.Then("wait 0.2");
 			Assert.True(drop.BaseScale > 0.5f);
 		}
 
@@ -144,12 +135,12 @@ namespace Tests {
 			lather.Lather(-0.2f);
 			lather.Bubble(null);
 			lather.Bubble(bubbles);
-			Assert.Single(Active<TubBubble>());
+			Assert.Single(Play.Active<TubBubble>());
 			lather.Lather(-5f);
 			Assert.Equal(0f, lather.Amount);
 			lather.Lather(-0.2f);
 			lather.Bubble(bubbles);
-			Assert.Single(Active<TubBubble>());
+			Assert.Single(Play.Active<TubBubble>());
 		}
 	}
 }

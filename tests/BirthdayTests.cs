@@ -17,20 +17,11 @@ namespace Tests {
 		static PoseAdapter Adapter { get { return Play.Get<PoseAdapter>("Open Gift Animator"); } }
 		static BirthdaySceneController Controller { get { return Play.Get<BirthdaySceneController>("Birthday"); } }
 
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
-		static T[] Active<T>() where T : Component {
-			return Player.LiveObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c).ToArray();
-		}
-
-		static Gift Gift { get { return Active<Gift>().SingleOrDefault(); } }
+		static Gift Gift { get { return Play.Active<Gift>().SingleOrDefault(); } }
 
 		// Runs until that game time.
 		static void Until(float time) {
-			Then("wait " + (time - Time.time).ToString(System.Globalization.CultureInfo.InvariantCulture));
+			Play.Then("wait " + (time - Time.time).ToString(System.Globalization.CultureInfo.InvariantCulture));
 		}
 
 		// When the given gift landed by the baby.
@@ -52,7 +43,7 @@ namespace Tests {
 			Assert.False(gift.transform.Find("Contents").gameObject.activeSelf);
 			Assert.Equal("OnNewGift", Robin.FaceBehaviour.name);
 			Assert.Same(gift.Transform, Robin.Target);
-			Then("wait 1");
+			Play.Then("wait 1");
 			Assert.Single(Player.Output.ToString().Split('\n'), l => l.EndsWith("sound New Gift"));
 			Assert.Equal(new Vector2(0f, -1.5f), gift.Position);
 			Assert.Same(gift, Gift);
@@ -84,7 +75,7 @@ namespace Tests {
 			Build.Animator(box.transform, "Particles", 1f, 1f, 1, 12, false, false);
 			Build.Add<Giftbox>(Build.Quad(box, 1f, 1f));
 			var controller = Build.Add<GiftController>(go);
-			Then("wait 0.05");
+			Play.Then("wait 0.05");
 			Assert.Equal("Gift(Clone)", controller.SpawnGift().name);
 			string[] logged = Player.Output.ToString().Split('\n');
 			Assert.DoesNotContain(logged, l => l.Contains("Can not get"));
@@ -106,7 +97,7 @@ namespace Tests {
 			Assert.Equal("Reach", Robin.BodyBehaviour.name);
 			Assert.Same(gift.Transform, Robin.Target);
 			Transform art = gift.GetComponentInChildren<Giftbox>().Renderer.transform;
-			Then("up");
+			Play.Then("up");
 			Assert.Equal("Idle", Robin.FaceBehaviour.name);
 			float low = 1f, high = 1f;
 			for (int i = 0; i < 60; i++) {
@@ -119,9 +110,9 @@ namespace Tests {
 			Assert.True(low < 0.95f);
 			Assert.True(high > 1.01f);
 			// Resting, it keeps the squash its weight gives.
-			Then("wait 1");
+			Play.Then("wait 1");
 			float rest = art.localScale.y;
-			Then("wait 0.1");
+			Play.Then("wait 0.1");
 			Assert.Equal(rest, art.localScale.y, 3);
 		}
 
@@ -132,7 +123,7 @@ namespace Tests {
 			Giftbox box = gift.GetComponentInChildren<Giftbox>();
 			Assert.False(gift.GetComponent<TouchArea>().enabled);
 			Assert.True(gift.Velocity.y > 0f);
-			Then("wait 1.4");
+			Play.Then("wait 1.4");
 			float land = Land;
 			Assert.Equal(-2.5f, gift.Position.x, 1);
 			Assert.Equal("OnUnwrapGift", Robin.FaceBehaviour.name);
@@ -141,7 +132,7 @@ namespace Tests {
 			GameObject particles = box.GetComponentInChildren<MelvoRo.MeshAnimator>(true).gameObject;
 			Until(land + 0.55f);
 			Assert.True(particles.activeSelf);
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.Equal(Vector3.zero, box.Renderer.transform.localScale);
 			Assert.Same(gift, Gift);
 		}
@@ -158,17 +149,17 @@ namespace Tests {
 			float intensity = Adapter.Intensity;
 			Assert.InRange(intensity, 0.87f, 0.89f);
 			for (int i = 0; i < 3; i++) {
-				Then("wait 0.4");
+				Play.Then("wait 0.4");
 				poses.Add(Adapter.TargetPose);
 			}
 			Assert.Equal(new[] { move.Poses[0], move.Poses[1], move.Poses[2], move.Poses[0] }, poses);
 			Assert.Equal(1f, Adapter.Intensity);
-			Then("wait 0.4");
+			Play.Then("wait 0.4");
 			Assert.Null(Adapter.TargetPose);
 			Assert.Equal(0.8f, Adapter.Intensity);
 			Assert.Equal("Idle", Robin.FaceBehaviour.name);
 			Assert.Null(Gift);
-			Then("wait 1.05");
+			Play.Then("wait 1.05");
 			Assert.NotNull(Gift);
 			Assert.Equal("OnNewGift", Robin.FaceBehaviour.name);
 		}
@@ -178,7 +169,7 @@ namespace Tests {
 			Play.Run("Birthday", "wait 1.2\ndown Box\nmove 1300 384\nwait 1.5");
 			Gift gift = Gift;
 			Assert.False(gift.GetComponentInChildren<Giftbox>().Renderer.isVisible);
-			Then("move 1500 384\nup");
+			Play.Then("move 1500 384\nup");
 			float left = -1f;
 			Vector3 last = Vector3.zero;
 			while (gift) {
@@ -190,7 +181,7 @@ namespace Tests {
 			Assert.Equal("OnDiscardGift", Robin.FaceBehaviour.name);
 			Assert.Equal(last, Robin.Target.position);
 			Assert.Null(Gift);
-			Then("wait 1.05");
+			Play.Then("wait 1.05");
 			Assert.NotNull(Gift);
 			Assert.NotSame(gift, Gift);
 		}
@@ -200,9 +191,9 @@ namespace Tests {
 			Play.Run("Birthday", "wait 1.2\ndrag Box 560 300 0.5");
 			Assert.Equal("Idle", Robin.FaceBehaviour.name);
 			Assert.Same(Gift.Transform, Robin.Target);
-			Then("wait 4.9");
+			Play.Then("wait 4.9");
 			Assert.Equal("Idle", Robin.FaceBehaviour.name);
-			Then("wait 0.2");
+			Play.Then("wait 0.2");
 			Assert.Equal("OnCantReachGift", Robin.FaceBehaviour.name);
 			Assert.Null(Robin.Target);
 			Transform hats = Robin.GetComponentInChildren<HatController>().transform;

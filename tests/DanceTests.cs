@@ -18,15 +18,6 @@ namespace Tests {
 		static DanceMoveController Moves { get { return Play.Get<DanceMoveController>("Moves"); } }
 		static PoseAdapter Adapter { get { return Play.Get<PoseAdapter>("Moves"); } }
 
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
-		static T[] Active<T>() where T : Component {
-			return Player.LiveObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c).ToArray();
-		}
-
 		// The notes the toys and the band sounded (the babies' voices aside).
 		static List<string> Notes(IEnumerable<string> lines) {
 			return lines.Where(l => l.Contains(" sound ") || l.StartsWith("sound ")).Where(l => !l.Contains("Voice")).ToList();
@@ -44,9 +35,9 @@ namespace Tests {
 			Assert.Single(Drums.GetComponentsInChildren<DanceItem>());
 			Assert.True(Drums.CurrentItem.gameObject.activeSelf);
 			Assert.Empty(Keys.GetComponentsInChildren<DanceItem>());
-			Then("wait 0.45");
+			Play.Then("wait 0.45");
 			Assert.Empty(Keys.GetComponentsInChildren<DanceItem>());
-			Then("wait 0.15");
+			Play.Then("wait 0.15");
 			Assert.Single(Keys.GetComponentsInChildren<DanceItem>());
 			Assert.Equal((Vector2)Keys.transform.position, Keys.CurrentItem.Position);
 		}
@@ -56,10 +47,10 @@ namespace Tests {
 			var events = Play.Run("Dance", "wait 0.8\ntap Drums\nwait 0.05");
 			List<string> notes = Notes(events.Select(e => e.Text));
 			Assert.NotEmpty(notes);
-			Assert.Equal(notes.Count, Active<DanceBubble>().Length);
+			Assert.Equal(notes.Count, Play.Active<DanceBubble>().Length);
 			Assert.Equal(1, Drums.CurrentItem.TriggerCount);
-			Then("wait 2");
-			Assert.Empty(Active<DanceBubble>());
+			Play.Then("wait 2");
+			Assert.Empty(Play.Active<DanceBubble>());
 		}
 
 		[Fact]
@@ -67,13 +58,13 @@ namespace Tests {
 			Play.Run("Dance", "wait 0.8\ndown Drums\nmove 400 134\nwait 0.5");
 			DanceItem toy = Drums.CurrentItem;
 			Assert.Equal(2, toy.TriggerCount);
-			Then("move 162 134\nwait 0.5");
+			Play.Then("move 162 134\nwait 0.5");
 			Assert.Equal(3, toy.TriggerCount);
-			Then("move 162 149\nwait 0.5\nup\nwait 0.5");
+			Play.Then("move 162 149\nwait 0.5\nup\nwait 0.5");
 			Assert.Equal(3, toy.TriggerCount);
-			Then("down Drums\nmove 162 600\nwait 0.8");
+			Play.Then("down Drums\nmove 162 600\nwait 0.8");
 			int held = toy.TriggerCount, notes = Notes().Count;
-			Then("up\nwait 1");
+			Play.Then("up\nwait 1");
 			Assert.Equal(held + 1, toy.TriggerCount);
 			Assert.True(Notes().Count > notes);
 		}
@@ -84,19 +75,19 @@ namespace Tests {
 			Assert.Equal(MoodKey.High, Harvey.Mood);
 			Assert.Equal("Warmup", Harvey.FaceBehaviour.name);
 			Assert.Same(Drums.CurrentItem.transform, Harvey.Target);
-			Then(Taps(1));
+			Play.Then(Taps(1));
 			Assert.Equal(MoodKey.VeryHigh, Harvey.Mood);
 			Assert.Equal(0f, Adapter.Intensity);
-			Then(Taps(1));
+			Play.Then(Taps(1));
 			Assert.Equal("Dance", Harvey.FaceBehaviour.name);
 			Assert.Equal(0.08f, Adapter.Intensity, 4);
 			Assert.NotNull(Adapter.CurrentPose);
 			Assert.Same(Moves.CurrentPose, Adapter.CurrentPose);
 			Assert.Contains(RestingRotations, r => Mathf.Abs(r) > 1f);
-			Then("wait 1.7");
+			Play.Then("wait 1.7");
 			Assert.Equal("Cooldown", Harvey.FaceBehaviour.name);
 			Assert.Equal(MoodKey.High, Harvey.Mood);
-			Then("wait 1.7");
+			Play.Then("wait 1.7");
 			Assert.Equal(MoodKey.VeryLow, Harvey.Mood);
 			Assert.Equal(0f, Adapter.Intensity);
 			Assert.All(RestingRotations, r => Assert.Equal(0f, r));
@@ -106,10 +97,10 @@ namespace Tests {
 		public void AToyLeftOutOfViewIsPushedAwayAndItsStashShowsTheNextOne() {
 			Play.Run("Dance", "wait 0.8");
 			DanceItem first = Keys.CurrentItem;
-			Then("down Keys\nmove 1000 134\nmove 1050 134\nwait 1\nup\nwait 0.1");
+			Play.Then("down Keys\nmove 1000 134\nmove 1050 134\nwait 1\nup\nwait 0.1");
 			Assert.InRange(first.Position.x, 5.2f, 5.6f);
 			Assert.True(first.Velocity.x > 0f);
-			Then("wait 1");
+			Play.Then("wait 1");
 			Assert.False(first.gameObject.activeSelf);
 			DanceItem next = Keys.CurrentItem;
 			Assert.NotSame(first, next);
@@ -121,12 +112,12 @@ namespace Tests {
 		public void APokeCountsAsATriggerOfTheFirstToyOnceThereIsOne() {
 			Play.Run("Dance", "tap Torso\nwait 0.1");
 			Assert.Equal("Cooldown", Harvey.FaceBehaviour.name);
-			Then("wait 0.7\ntap Torso\ntap Torso\nwait 0.05");
+			Play.Then("wait 0.7\ntap Torso\ntap Torso\nwait 0.05");
 			Assert.Equal("Warmup", Harvey.FaceBehaviour.name);
 			Assert.Equal(MoodKey.Low, Harvey.Mood);
 			Assert.Same(Drums.CurrentItem.transform, Harvey.Target);
 			Assert.Empty(Notes());
-			Assert.Empty(Active<DanceBubble>());
+			Assert.Empty(Play.Active<DanceBubble>());
 		}
 
 		[Fact]
@@ -135,9 +126,9 @@ namespace Tests {
 			var silent = ScriptableObject.CreateInstance<AudioAnimation>();
 			silent.Frames.Add(new AudioAnimation.Frame());
 			Drums.CurrentItem.GetComponent<DanceItemInstrument>().Score = silent;
-			Then("tap Drums\nwait 0.05");
+			Play.Then("tap Drums\nwait 0.05");
 			Assert.Equal(1, Drums.CurrentItem.TriggerCount);
-			Assert.Empty(Active<DanceBubble>());
+			Assert.Empty(Play.Active<DanceBubble>());
 			Assert.Equal("Cooldown", Harvey.FaceBehaviour.name);
 			Assert.Null(Harvey.Target);
 		}
@@ -153,7 +144,7 @@ namespace Tests {
 			DanceMove move = Moves.CurrentMove;
 			var seen = new List<DanceMove> { move };
 			for (int step = 2; step <= 14; step++) {
-				Then("wait 0.12");
+				Play.Then("wait 0.12");
 				Assert.Empty(Notes());
 				Moves.OnTriggerItem(toy);
 				if (Moves.CurrentMove != seen[seen.Count - 1]) seen.Add(Moves.CurrentMove);
@@ -177,7 +168,7 @@ namespace Tests {
 			instrument.Rest();
 			instrument.Step();
 			Assert.Equal("A B C A A", string.Join(" ", Notes().Select(l => l.Substring(l.LastIndexOf(' ') + 1))));
-			Assert.All(Active<AudioPlayer>().Where(p => p.Source.clip.name.Length == 1), p => Assert.Equal(0.5f, p.Volume));
+			Assert.All(Play.Active<AudioPlayer>().Where(p => p.Source.clip.name.Length == 1), p => Assert.Equal(0.5f, p.Volume));
 			instrument.Mode = DanceItemInstrument.PlaybackMode.Random;
 			int before = Notes().Count;
 			for (int i = 0; i < 20; i++) instrument.Step();

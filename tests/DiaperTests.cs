@@ -25,26 +25,21 @@ namespace Tests {
 		static string Printed { get { return Player.Output.ToString(); } }
 
 		// Plays more of the script in the scene that runs.
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
 		[Fact]
 		public void TheDiaperFillsTwoSecondsInAndIsFullOnceTheFussEnds() {
 			Play.Run("Diaper", "wait 1.9");
 			Assert.Equal("OnSceneEnter", Face);
-			Then("wait 0.2");
+			Play.Then("wait 0.2");
 			Assert.Equal("OnDiaperFill", Face);
 			Assert.True(Overlay.DiaperAnimator.IsPlaying);
 			Assert.True(Overlay.ParticleAnimator.IsPlaying);
 			// Grabbed while it fills, it stays on.
-			Then(Pull + "up\nwait 1.3");
+			Play.Then(Pull + "up\nwait 1.3");
 			Assert.Equal("OnDiaperFill", Face);
 			Assert.False(Controller.IsDiaperFull);
 			Assert.True(Overlay.DiaperAnimator.gameObject.activeSelf);
 			Assert.DoesNotContain("Grab Dirty Diaper", Printed);
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.Equal("OnPostDiaperFill", Face);
 			Assert.True(Controller.IsDiaperFull);
 			Assert.Equal(0.5f, StainAlpha, 3);
@@ -63,7 +58,7 @@ namespace Tests {
 			Assert.Equal("AvoidDiaper", Face);
 			Assert.IsType<AvoidBodyBehaviour>(Robin.BodyBehaviour);
 			Assert.Same(dirty.transform, Robin.Target);
-			Then("move 512 380\nwait 0.3"); // up to the face: the closer, the more it panics
+			Play.Then("move 512 380\nwait 0.3"); // up to the face: the closer, the more it panics
 			Assert.True(Robin.PanicLevel > 0.3f);
 		}
 
@@ -73,7 +68,7 @@ namespace Tests {
 			Assert.True(events.At("sound Throw Away") <= events.At("sound Trash Open"));
 			Assert.Equal(Trashcan.States.Open, Bin.LidState);
 			Assert.Equal(290f, Bin.Lid.eulerAngles.z, 3);
-			Then("wait 1");
+			Play.Then("wait 1");
 			Assert.Contains("sound Trash Drop Item", Printed);
 			Assert.Contains("sound Trash Close", Printed);
 			Assert.False(Play.Get<DirtyDiaper>("Dirty Diaper(Clone)").gameObject.activeSelf);
@@ -115,7 +110,7 @@ namespace Tests {
 			Assert.True(tissue.Tossed);
 			Assert.True(events.At("sound Tissue Crumple") < events.At("sound Trash Open"));
 			Assert.True(tissue.CrumpleMesh.localScale.x > 0.1f);
-			Then("wait 1");
+			Play.Then("wait 1");
 			Assert.False(tissue.gameObject.activeSelf);
 			Assert.Equal(0, box.ActiveTissueCount());
 			Assert.Equal("OnTissueDispose", Face);
@@ -126,7 +121,7 @@ namespace Tests {
 		public void ATissueThrownOffTheTopOnItsWayToTheBinLetsTheLidClose() {
 			Play.Run("Diaper", "wait 0.1\n" + Tissue + "move 700 500\nmove 862 534\nwait 0.6\nmove 862 604\nup\nwait 0.3");
 			Assert.Equal(Trashcan.States.Open, Bin.LidState); // it heads up and for the bin
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			Assert.Equal(0, Play.Get<TissueBox>("Tissue Box").ActiveTissueCount());
 			Assert.Equal(Trashcan.States.Closed, Bin.LidState);
 		}
@@ -143,7 +138,7 @@ namespace Tests {
 			var robot = Play.Get<HugbotController>("Hugbot");
 			Assert.False(robot.CleanDiaper.activeSelf);
 			Assert.Same(robot.HugbotOpenHand, robot.HugbotMeshFilter.sharedMesh);
-			Then("wait 3.6");
+			Play.Then("wait 3.6");
 			Assert.True(Vector3.Distance(robot.From.position, robot.Transform.position) < 0.01f);
 			Assert.Equal("OnDiaperFill", Face);
 			Assert.True(Overlay.DiaperAnimator.IsPlaying);
@@ -154,19 +149,19 @@ namespace Tests {
 			Play.Run("Diaper", "wait 2.5\n" + Head);
 			Assert.Equal("OnDiaperFill", Face);
 			Assert.Equal(MoodKey.Neutral, Robin.Mood);
-			Then("wait 1.5\n" + Head);
+			Play.Then("wait 1.5\n" + Head);
 			Assert.Equal("OnPoke", Face);
 			Assert.Equal(MoodKey.High, Robin.Mood);
-			Then("wait 0.5\n" + Head); // pokes rest 1.2 s
+			Play.Then("wait 0.5\n" + Head); // pokes rest 1.2 s
 			Assert.Equal(MoodKey.High, Robin.Mood);
 			// A finger on the bin holds its lid open.
-			Then("down 862 150\nwait 0.5");
+			Play.Then("down 862 150\nwait 0.5");
 			Assert.Equal(Trashcan.States.Open, Bin.LidState);
-			Then("up\nwait 0.5");
+			Play.Then("up\nwait 0.5");
 			Assert.Equal(Trashcan.States.Closed, Bin.LidState);
-			Then("wait 3.2"); // 5 s after the poke
+			Play.Then("wait 3.2"); // 5 s after the poke
 			Assert.Equal("OnPoke", Face);
-			Then("wait 0.4");
+			Play.Then("wait 0.4");
 			Assert.Equal("OnNeglect", Face);
 		}
 
@@ -200,14 +195,14 @@ namespace Tests {
 			Transform diaper = Build.Object("Clean Diaper", root).transform;
 			arm.HoldInHand(diaper);
 			arm.StartCoroutine(arm.FollowPathAsync(true));
-			Then("wait 0.8");
+			Play.Then("wait 0.8");
 			Assert.True(Vector2.Distance(new Vector2(1f, -1f), hand.position) < 0.15f);
 			Vector3 end = diaper.position;
 			Assert.Equal((Vector2)hand.position, (Vector2)end);
 			arm.DropObject();
 			Assert.Same(root, diaper.parent);
 			arm.StartCoroutine(arm.FollowPathAsync(false));
-			Then("wait 0.8");
+			Play.Then("wait 0.8");
 			Assert.Equal(ready, hand.position);
 			Assert.Equal(end, diaper.position);
 		}

@@ -23,28 +23,23 @@ namespace Tests {
 		// Whether the output so far holds a line with that text.
 		static bool Printed(string text) { return Player.Output.ToString().Split('\n').Any(l => l.Trim().EndsWith(" " + text)); }
 
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
 		static string At(Vector2 p) { return FormattableString.Invariant($"{p.x} {p.y}"); }
 
 		// Takes a blob out of its bowl and holds it, the finger 100 px above the bowl.
 		static FoodBlob Lift(BowlController bowl) {
 			FoodBlob blob = Blob(bowl);
 			Vector2 p = Script.ScreenPoint(blob.gameObject);
-			Then("down " + At(p) + "\nmove " + At(p + 100f * Vector2.up) + "\nwait 0.3");
+			Play.Then("down " + At(p) + "\nmove " + At(p + 100f * Vector2.up) + "\nwait 0.3");
 			return blob;
 		}
 
 		// Brings the held blob to the mouth as the baby moves, until they meet.
 		static void ToMouth(FoodBlob blob) {
-			for (int i = 0; i < 30 && Vector2.Distance(blob.Transform.position, Mouth) > 0.05f; i++) Then("move MouthSocket\nwait 0.1");
+			for (int i = 0; i < 30 && Vector2.Distance(blob.Transform.position, Mouth) > 0.05f; i++) Play.Then("move MouthSocket\nwait 0.1");
 		}
 
 		// Flings the held blob at the face: from down on the right, a jump of the finger onto the face, let go.
-		static void Fling() { Then("move 712 300\nwait 0.5\nmove \"Face Food Overlay\"\nwait 0.05\nup\nwait 0.2"); }
+		static void Fling() { Play.Then("move 712 300\nwait 0.5\nmove \"Face Food Overlay\"\nwait 0.05\nup\nwait 0.2"); }
 
 		[Fact]
 		public void TheBowlsSlideInOneByOneWithTheirMoodsAndTheirFoodDropsIn() {
@@ -52,7 +47,7 @@ namespace Tests {
 			Assert.Equal("Interested", Face);
 			Assert.Same(Scene.Bowls[0].Transform, Harvey.Target);
 			Assert.Equal(Scene.Bowls[0].FoodMood, Harvey.Mood);
-			Then("wait 3.5");
+			Play.Then("wait 3.5");
 			string[] bowlsIn = Player.Output.ToString().Split('\n').Where(l => l.EndsWith(" sound BowlsIn")).ToArray();
 			Assert.Equal(new[] { "2.5", "3.5", "4.5" }, bowlsIn.Select(l => l.Trim().Substring(0, 3)));
 			Assert.Equal(3, Scene.Bowls.Select(b => b.FoodType).Distinct().Count());
@@ -73,15 +68,15 @@ namespace Tests {
 		public void APickedUpBlobFollowsTheFingerAndTheBabyWantsOrAvoidsItByTheBowlsMood() {
 			Play.Run("Food", "wait 5.5");
 			FoodBlob blob = Blob(Wanted);
-			Then("down " + At(Script.ScreenPoint(blob.gameObject)));
+			Play.Then("down " + At(Script.ScreenPoint(blob.gameObject)));
 			Assert.True(Printed("sound PickUp"));
 			Assert.True(blob.IsGrabbed);
 			Assert.Equal("Interested", Face);
-			Then("move 512 200\nwait 0.5");
+			Play.Then("move 512 200\nwait 0.5");
 			Assert.InRange(Vector2.Distance(new Vector2(0f, -1.84f), blob.Transform.position), 0f, 0.01f);
 			Assert.Equal(("WantFood", "Reach", Wanted.FoodMood), (Face, Harvey.BodyBehaviour.name, Harvey.Mood));
 			Assert.Same(blob.Transform, Harvey.Target);
-			Then("up\nwait 1");
+			Play.Then("up\nwait 1");
 			Unwanted.FoodMood = MoodKey.VeryLow;
 			Lift(Unwanted);
 			Assert.Equal(("AvoidFood", "Avoid", MoodKey.VeryLow), (Face, Harvey.BodyBehaviour.name, Harvey.Mood));
@@ -94,7 +89,7 @@ namespace Tests {
 			Lift(Unwanted);
 			Assert.Equal(("WantFood", "Idle"), (Face, Harvey.BodyBehaviour.name));
 			Assert.True(Scene.PuppetMaster.IsMouthOpen);
-			Then("up\nwait 0.5");
+			Play.Then("up\nwait 0.5");
 			Lift(Neutral);
 			Assert.Equal(("WantFood", "Reach"), (Face, Harvey.BodyBehaviour.name));
 			Assert.False(Scene.PuppetMaster.IsMouthOpen);
@@ -107,14 +102,14 @@ namespace Tests {
 			Play.Run("Food", "wait 5.5");
 			FoodBlob blob = Lift(Wanted);
 			ToMouth(blob);
-			Then("up");
+			Play.Then("up");
 			Assert.False(blob.gameObject.activeSelf);
 			Assert.Equal("Chew", Face);
 			Assert.Null(Harvey.Target);
 			Assert.Equal(9, Scene.GetComponentsInChildren<Rigidbody2D>().Count(b => b.transform.parent == Scene.transform)); // the crumbs
-			Then("wait 1");
+			Play.Then("wait 1");
 			Assert.Equal("FedReaction", Face);
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			Assert.Equal("Idle", Face);
 			Assert.Equal(0, Splats);
 		}
@@ -125,10 +120,10 @@ namespace Tests {
 			FoodBlob blob = Lift(Wanted);
 			ToMouth(blob);
 			// Pulled down and brought back: let go just short of the mouth, in the air it gets there the same frame.
-			Then("move " + At(Script.ScreenPoint(blob.gameObject) - 45f * Vector2.up) + "\nwait 0.1");
-			for (int i = 0; i < 10 && Vector2.Distance(blob.Transform.position, Mouth) > 0.17f; i++) Then("move MouthSocket");
+			Play.Then("move " + At(Script.ScreenPoint(blob.gameObject) - 45f * Vector2.up) + "\nwait 0.1");
+			for (int i = 0; i < 10 && Vector2.Distance(blob.Transform.position, Mouth) > 0.17f; i++) Play.Then("move MouthSocket");
 			Assert.InRange(Vector2.Distance(blob.Transform.position, Mouth), 0.125f, 0.17f);
-			Then("up");
+			Play.Then("up");
 			Assert.False(blob.gameObject.activeSelf);
 			Assert.Equal("Chew", Face);
 			Assert.Equal(0, Splats);
@@ -145,13 +140,13 @@ namespace Tests {
 			Assert.InRange(Splats, 1, 9);
 			Transform face = Scene.FaceFoodOverlay.Transform;
 			Vector3 before = face.position;
-			Then("wait 1.6");
+			Play.Then("wait 1.6");
 			Assert.Equal("Idle", Face);
 			Assert.True(Vector2.Distance(before, face.position) > 0.1f);
 			Assert.All(Play.Get<Transform>("Food Splats").GetComponentsInChildren<FoodSplat>(), s => Assert.InRange(Vector2.Distance(s.Transform.position, face.position), 0f, 0.67f));
 
 			blob = Lift(Unwanted);
-			Then("up\nwait 1.5");
+			Play.Then("up\nwait 1.5");
 			Assert.False(blob.gameObject.activeSelf);
 			Assert.Equal("OnBlobDiscard", Face);
 		}
@@ -161,23 +156,23 @@ namespace Tests {
 			Play.Run("Food", "wait 5.5");
 			Lift(Neutral);
 			Fling();
-			Then("wait 1\ndown Stretcher\nmove 964 600\nwait 0.2\nmove 964 400\nwait 0.1");
+			Play.Then("wait 1\ndown Stretcher\nmove 964 600\nwait 0.2\nmove 964 400\nwait 0.1");
 			Assert.True(Printed("sound GrabPaperTowel"));
 			Towel towel = Play.Get<Towel>("Towel(Clone)");
 			Assert.Same(towel.Transform, Harvey.Target);
-			Then("move \"Face Food Overlay\"\nwait 0.5");
+			Play.Then("move \"Face Food Overlay\"\nwait 0.5");
 			Assert.Equal("OnClean", Face);
-			Then("wait 2");
+			Play.Then("wait 2");
 			Assert.Equal(0, Splats);
 			Assert.True(Printed("sound Sparkle"));
 			Assert.True(Play.Get<ParticleSystem>("Sparkle").isPlaying);
 			Assert.Equal("Interested", Face);
 			Assert.Equal(MoodKey.High, Harvey.Mood);
 			Assert.True(towel.TowelStain.material.color.a > 0f);
-			Then("up\nwait 0.5");
+			Play.Then("up\nwait 0.5");
 			Assert.True(Printed("sound TowelCrumple"));
 			Assert.True(towel.CrumpleMesh.localScale.x > 0.5f);
-			Then("wait 2");
+			Play.Then("wait 2");
 			Assert.False(towel);
 		}
 
@@ -187,7 +182,7 @@ namespace Tests {
 			Play.Run("Food", "down 964 634\nmove 964 609\nwait 1");
 			Transform stretcher = Play.Get<Transform>("Stretcher");
 			Assert.Equal(0.85f + 0.45f * 0.125f, stretcher.localScale.y, 2);
-			Then("move 964 484\nwait 1");
+			Play.Then("move 964 484\nwait 1");
 			Assert.Equal(0.85f + 0.45f * 0.75f, stretcher.localScale.y, 2);
 		}
 
@@ -198,13 +193,13 @@ namespace Tests {
 			foreach (BowlController bowl in old)
 				for (int i = 0; i < 8 && bowl.FoodBlobs.Any(b => b.gameObject.activeSelf && !b.IsInAir); i++) {
 					Lift(bowl);
-					Then("up");
+					Play.Then("up");
 				}
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			Assert.Equal("OnFinishedFood", Face);
-			Then("wait 1");
+			Play.Then("wait 1");
 			Assert.True(Printed("sound BowlsOut"));
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			Assert.Equal(3, Scene.Bowls.Count);
 			Assert.DoesNotContain(Scene.Bowls, b => old.Contains(b));
 			Assert.All(old, b => Assert.False(b));
@@ -214,9 +209,9 @@ namespace Tests {
 		[Fact]
 		public void FifteenSecondsAfterThePickUpTheBowlsAreReplaced() {
 			Play.Run("Food", "wait 3.5");
-			Then("tap " + At(Script.ScreenPoint(Scene.Bowls[0].FoodBlobs[0].gameObject)) + "\nwait 14.8");
+			Play.Then("tap " + At(Script.ScreenPoint(Scene.Bowls[0].FoodBlobs[0].gameObject)) + "\nwait 14.8");
 			Assert.NotEqual("OnFinishedFood", Face);
-			Then("wait 0.3");
+			Play.Then("wait 0.3");
 			Assert.Equal("OnFinishedFood", Face);
 		}
 
@@ -228,10 +223,10 @@ namespace Tests {
 			if (Harvey.Target) Assert.Equal((Wanted.Transform, "Reach"), (Harvey.Target, Harvey.BodyBehaviour.name));
 			else Assert.Equal("Idle", Harvey.BodyBehaviour.name);
 			MoodKey mood = Harvey.Mood;
-			Then("tap Torso");
+			Play.Then("tap Torso");
 			Assert.Equal("OnPoke", Face);
 			Assert.Equal(mood + 1, Harvey.Mood);
-			Then("tap Torso");
+			Play.Then("tap Torso");
 			Assert.Equal(mood + 1, Harvey.Mood); // not again within 2.5 s
 		}
 

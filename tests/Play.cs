@@ -29,5 +29,16 @@ namespace Tests {
 		}
 
 		public static T Get<T>(string objectName) where T : Component { return Script.Find(objectName).GetComponent<T>(); }
+
+		/// <summary>Plays more of the script in the running scene; the game must log no error.</summary>
+		public static void Then(string script) {
+			Script.Run(script);
+			Assert.Empty(Player.Errors);
+		}
+
+		/// <summary>The components of a type on the active objects.</summary>
+		public static T[] Active<T>() where T : Component {
+			return Player.LiveObjects().Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).Where(c => c).ToArray();
+		}
 	}
 }

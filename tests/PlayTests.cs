@@ -34,11 +34,6 @@ namespace Tests {
 			public void OnPokePuppet(Puppet puppet) { }
 		}
 
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
 		[Fact]
 		public void AToyPulledFarEnoughComesOffItsRopeAndAnotherHangsThereASecondLater() {
 			var events = Run(Wait + "down Ball\nmove 128 600"); // a small pull up
@@ -48,14 +43,14 @@ namespace Tests {
 			Assert.Equal("Ball", ball.name);
 			Assert.True(rope.RopeLength < 1f);
 			Assert.True(ball.GetComponent<DistanceJoint2D>());
-			Then("move 300 300\nwait 0.1");
+			Play.Then("move 300 300\nwait 0.1");
 			Assert.Null(rope.Toy);
 			Assert.Null(ball.Spawner);
 			Assert.Contains(ball, Scene.ToyContainer.Toys);
-			Then("wait 0.3\nup\nwait 0.4");
+			Play.Then("wait 0.3\nup\nwait 0.4");
 			Assert.False(ball.GetComponent<DistanceJoint2D>());
 			Assert.Null(rope.Toy);
-			Then("wait 0.4");
+			Play.Then("wait 0.4");
 			Assert.NotNull(rope.Toy);
 			Assert.NotSame(ball, rope.Toy);
 		}
@@ -67,16 +62,16 @@ namespace Tests {
 			Assert.Same(ball.transform, Scene.Puppet.Target);
 			Assert.IsType<ReachBodyBehaviour>(Scene.Puppet.BodyBehaviour);
 			Assert.Equal("OnToyDraggedFromSpawner", Face);
-			Then(OntoLeftHand);
+			Play.Then(OntoLeftHand);
 			Assert.Same(ball, Baby.LeftHand.Toy);
 			Assert.Same(Baby.LeftHand, ball.Hand);
 			Assert.Equal("OnToyAddedToHand", Face);
 			Assert.IsType<IdleBodyBehaviour>(Scene.Puppet.BodyBehaviour);
-			Then("wait 1");
+			Play.Then("wait 1");
 			Assert.True(ball.Body.isKinematic);
 			Assert.True(Vector2.Distance(ball.transform.position, Baby.LeftHand.Transform.position) < 0.05f);
 			Assert.False(Baby.HandsFull);
-			Then("down Bomb\nmove \"Right Hand\"\nwait 0.2\nmove \"Right Hand\"\nup");
+			Play.Then("down Bomb\nmove \"Right Hand\"\nwait 0.2\nmove \"Right Hand\"\nup");
 			Assert.Equal("Bomb", Baby.RightHand.Toy.name);
 			Assert.True(Baby.HandsFull);
 			Assert.Equal("OnHandsFull", Face);
@@ -103,7 +98,7 @@ namespace Tests {
 			Assert.Equal("OnToyDraggedFromHand", Face);
 			Assert.Same(ball.transform, Scene.Puppet.Target);
 			Assert.IsType<ReachBodyBehaviour>(Scene.Puppet.BodyBehaviour);
-			Then("move 512 600\nwait 0.3\nup\nwait 0.2");
+			Play.Then("move 512 600\nwait 0.3\nup\nwait 0.2");
 			Assert.True(Vector2.Distance(ball.transform.position, Baby.LeftHand.Transform.position) > 1f);
 		}
 
@@ -114,7 +109,7 @@ namespace Tests {
 			Scene.Puppet.Mood = MoodKey.VeryHigh;
 			var faces = new Faces();
 			Scene.Puppet.AddObserver(faces);
-			Then("drag Bomb 1020 350 0.2\nwait 2.5");
+			Play.Then("drag Bomb 1020 350 0.2\nwait 2.5");
 			Assert.False(bomb);
 			Assert.DoesNotContain(bomb, Scene.ToyContainer.Toys);
 			Assert.Equal("OnToyThrownOffScreen", faces.Names.Last(n => n != "Idle"));
@@ -126,9 +121,9 @@ namespace Tests {
 		public void APokeShowsAtMostOnceIn0_8Seconds() {
 			Run("wait 1\ntap Torso");
 			Assert.Equal("OnPoke", Face);
-			Then("wait 0.5\ntap Torso");
+			Play.Then("wait 0.5\ntap Torso");
 			Assert.Equal("Idle", Face);
-			Then("wait 0.3\ntap Torso");
+			Play.Then("wait 0.3\ntap Torso");
 			Assert.Equal("OnPoke", Face);
 		}
 
@@ -137,9 +132,9 @@ namespace Tests {
 			Run(Wait + "down Ball\n" + OntoLeftHand);
 			Toy ball = Play.Get<Toy>("Ball");
 			Scene.Puppet.Mood = MoodKey.Low;
-			Then("wait 7");
+			Play.Then("wait 7");
 			Assert.Same(ball, Baby.LeftHand.Toy);
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			Assert.Equal("OnBored", Face);
 			Assert.Equal(MoodKey.VeryHigh, Scene.Puppet.Mood);
 			Assert.Null(Baby.LeftHand.Toy);
@@ -165,7 +160,7 @@ namespace Tests {
 			CannonToy cannon = Play.Get<CannonToy>("Cannon");
 			// Where the left ball comes out, on the next physics step.
 			Vector3 exit = cannon.Camera.WorldToScreenPoint(cannon.transform.TransformPoint(0.2f * Vector3.left));
-			Then(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", exit.x, exit.y));
+			Play.Then(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", exit.x, exit.y));
 			Assert.Same(cannon.LeftBall, cannon.CurrentBall);
 			Assert.False(cannon.LeftBall.gameObject.activeSelf);
 			Assert.Equal(LayerMask.NameToLayer("IgnoreCannon"), cannon.LeftBall.gameObject.layer);
@@ -179,7 +174,7 @@ namespace Tests {
 			Assert.Equal(BombState.On, bomb.State);
 			Assert.InRange(events.At("sound Bomb"), 6.8f, 6.9f); // let go at 4.23 s: four lights and three blinks, 2.6 s
 			Assert.True(Vector2.Distance(bomb.Top.transform.position, bomb.transform.position) > 0.45f);
-			Then("down Bomb\nwait 1");
+			Play.Then("down Bomb\nwait 1");
 			Assert.Equal(BombState.Off, bomb.State);
 			Assert.Equal(0f, bomb.Top.SpringJoint.distance);
 			Assert.Equal(0, bomb.Bottom.Animator.CurrentIndex);

@@ -15,11 +15,6 @@ namespace Tests {
 		static Puppet Harvey { get { return Play.Get<Puppet>("Harvey"); } }
 
 		// Plays more of the script in the scene that runs.
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
 		class Pokes : IPuppetObserver {
 			public int Count;
 			public void OnPokePuppet(Puppet puppet) { Count++; }
@@ -46,7 +41,7 @@ namespace Tests {
 		public void TheTargetFollowsTheFingerAndTheBabyLooksAndReachesAtIt() {
 			Play.Run("PuppetSetup", "wait 0.5");
 			Vector3 eye = Play.Get<Transform>("EyeLeft").position;
-			Then("drag 812 684 912 584 0.5\nwait 0.5");
+			Play.Then("drag 812 684 912 584 0.5\nwait 0.5");
 			Vector3 target = Play.Get<Transform>("Target").position;
 			Assert.Equal(4f, target.x, 3);
 			Assert.Equal(2f, target.y, 3);
@@ -56,7 +51,7 @@ namespace Tests {
 			Torso torso = Harvey.Torso;
 			Assert.Equal(0f, torso.LocalRestingRotation);
 			Harvey.SetBodyBehaviour<ReachBodyBehaviour>();
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.True(torso.LocalRestingRotation < -5f);
 			Assert.True(torso.LocalRotation < -5f);
 			Assert.True(Harvey.BodyPartsByKey[BodyPartKey.ArmRight].LocalRestingRotation > 10f);
@@ -72,11 +67,11 @@ namespace Tests {
 			Assert.Equal("HarveyHigh Idle", Harvey.FaceExpression.name);
 			Assert.All(parts, p => Assert.Equal(FacePartAnimatorState.PlayingIn, p.State));
 			Assert.All(parts, p => Assert.EndsWith(p.Key + " In", p.MeshAnimation.name));
-			Then("wait 0.25");
+			Play.Then("wait 0.25");
 			Assert.All(parts, p => Assert.Equal(FacePartAnimatorState.Looping, p.State));
 			Assert.All(parts, p => Assert.EndsWith(p.Key + " Loop", p.MeshAnimation.name));
 			Harvey.Mood = MoodKey.VeryHigh;
-			Then("wait 0.5\ntap " + Away);
+			Play.Then("wait 0.5\ntap " + Away);
 			Assert.Equal(MoodKey.VeryLow, Harvey.Mood);
 		}
 
@@ -86,12 +81,12 @@ namespace Tests {
 			BodyPart arm = Harvey.BodyPartsByKey[BodyPartKey.ArmRight];
 			BodyPartHandle handle = arm.GetComponent<BodyPartHandle>();
 			Vector2 grabbed = handle.GrabPoint;
-			Then("move 612 400\nwait 0.5"); // up and right, more than a unit away
+			Play.Then("move 612 400\nwait 0.5"); // up and right, more than a unit away
 			Assert.True(arm.IsGrabbed);
 			Assert.True(arm.LocalRotation > 10f);
 			Assert.True(Harvey.Torso.LocalRotation < -1f);
 			Assert.InRange(Vector2.Distance(grabbed, handle.GrabPoint), 0.05f, Harvey.PullController.DistanceLimit);
-			Then("up\nwait 1.5");
+			Play.Then("up\nwait 1.5");
 			Assert.False(arm.IsGrabbed);
 			Assert.Equal(0f, arm.LocalRotation, 1);
 			Assert.Equal(0f, Harvey.Torso.LocalRotation, 1);
@@ -103,7 +98,7 @@ namespace Tests {
 			Play.Run("PuppetSetup", "wait 0.2");
 			var pokes = new Pokes();
 			Harvey.AddObserver(pokes);
-			Then("tap Torso\ntap Head\ntap ArmLeft\ndrag Torso 600 300 0.5\ntap " + Away);
+			Play.Then("tap Torso\ntap Head\ntap ArmLeft\ndrag Torso 600 300 0.5\ntap " + Away);
 			Assert.Equal(3, pokes.Count);
 			Assert.Equal(MoodKey.High, Harvey.Mood); // only the tap away reached the scene
 		}
@@ -113,9 +108,9 @@ namespace Tests {
 			Play.Run("PuppetSetup", "wait 0.5");
 			BodyPart[] limbs = Harvey.BodyParts.Where(p => p is Arm || p is Leg).ToArray();
 			Assert.All(limbs, p => Assert.Equal(0f, p.LocalRotation));
-			Then("shake 1 0 0\nwait 0.1");
+			Play.Then("shake 1 0 0\nwait 0.1");
 			Assert.All(limbs, p => Assert.True(Mathf.Abs(p.LocalRotation) > 0.1f));
-			Then("wait 2");
+			Play.Then("wait 2");
 			Assert.All(limbs, p => Assert.Equal(0f, p.LocalRotation, 1));
 		}
 

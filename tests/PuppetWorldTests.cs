@@ -16,23 +16,18 @@ namespace Tests {
 		static BabySocket Socket { get { return Play.Get<BabySocket>("Socket 0"); } }
 		static string Face(string baby) { return Play.Get<Puppet>(baby).FaceBehaviour.name; }
 
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
 		[Fact]
 		public void DraggingTheBackgroundScrollsTheStripWhichGlidesOnAndWrapsItsTiles() {
 			Play.Run("PuppetWorld", "wait 0.1");
 			Assert.Equal(new[] { true, false, false, true }, Enumerable.Range(0, 4).Select(i => Tile(i).gameObject.activeSelf));
 			float start = Tile(3).Center.x;
-			Then("drag 100 300 900 300 0.3"); // 6.67 units right
+			Play.Then("drag 100 300 900 300 0.3"); // 6.67 units right
 			float released = Tile(3).Center.x;
 			Assert.InRange(released - start, 6f, 6.67f);
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			float glided = Tile(3).Center.x;
 			Assert.True(glided > released + 1f);
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.Equal(glided, Tile(3).Center.x, 2);
 			// Tile 0 went out on the right; tile 2, the strip's far end, came round on the left.
 			Assert.Equal(new[] { false, false, true, true }, Enumerable.Range(0, 4).Select(i => Tile(i).gameObject.activeSelf));
@@ -45,20 +40,20 @@ namespace Tests {
 			Baby harvey = Get("Harvey");
 			harvey.AttachToSocket(Socket);
 			float tile = Tile(0).Center.x;
-			Then("down " + AtSocket + "\nmove 900 460");
+			Play.Then("down " + AtSocket + "\nmove 900 460");
 			Assert.True(harvey.IsGrabbed);
 			Assert.False(harvey.IsAttached);
 			Assert.Null(Socket.Baby);
 			Assert.Equal("Grab", Face("Harvey"));
 			// Pulled right, the body trails: the torso leans back (counterclockwise).
-			Then("move 1000 460");
+			Play.Then("move 1000 460");
 			Puppet puppet = Play.Get<Puppet>("Harvey");
 			Assert.True(puppet.Torso.LocalRotation > 5f);
 			Assert.Equal(tile, Tile(0).Center.x, 1); // the touch was the baby's alone (no more than a start of autoscroll)
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.True(Tile(0).Center.x < tile - 0.2f); // the strip brings in what lies right
 			// Held below the floor, the baby stays on it.
-			Then("move 512 0\nwait 0.5");
+			Play.Then("move 512 0\nwait 0.5");
 			Assert.Equal(-2.5f, harvey.Position.y, 3);
 		}
 
@@ -68,16 +63,16 @@ namespace Tests {
 			Baby robin = Get("Robin");
 			Torso torso = Play.Get<Puppet>("Robin").Torso;
 			float Drop(float height) {
-				Then("down " + Robin + "\nmove 272 " + (100 + 120 * height) + "\nwait 0.3\nup");
+				Play.Then("down " + Robin + "\nmove 272 " + (100 + 120 * height) + "\nwait 0.3\nup");
 				Assert.False(robin.IsGrabbed);
 				Assert.True(robin.Position.y > -2.5f + height / 2f);
 				while (robin.Position.y > -2.5f) {
 					Assert.Equal("Grab", Face("Robin"));
-					Then("wait 0.0167");
+					Play.Then("wait 0.0167");
 				}
 				Assert.Equal("Land", Face("Robin"));
 				float spin = torso.RadialVelocity;
-				Then("wait 0.3");
+				Play.Then("wait 0.3");
 				return spin;
 			}
 			float high = Drop(3f), low = Drop(0.1f);
@@ -90,20 +85,20 @@ namespace Tests {
 			Play.Run("PuppetWorld", "wait 0.1\ndown " + Robin + "\nwait 0.2");
 			Transform hint = Play.Get<Transform>("Hint 0");
 			Assert.Equal(0f, hint.localScale.x); // 5.3 units away
-			Then("move 850 430\nwait 0.5"); // under half a unit off
+			Play.Then("move 850 430\nwait 0.5"); // under half a unit off
 			Assert.True(hint.localScale.x > 0.5f);
-			Then("up");
+			Play.Then("up");
 			Baby robin = Get("Robin");
 			Assert.True(robin.IsAttached);
 			Assert.Same(robin, Socket.Baby);
 			Assert.Equal(new Vector3(2.5f, 0.5f, 0f), robin.Transform.position);
 			Assert.Equal("Attach", Face("Robin"));
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.True(hint.localScale.x < 0.01f);
 			// Shown for a held baby near, hidden again when it goes.
-			Then("down " + Harvey + "\nmove 700 300\nwait 0.5");
+			Play.Then("down " + Harvey + "\nmove 700 300\nwait 0.5");
 			Assert.True(hint.localScale.x > 0.5f);
-			Then("move 100 100\nwait 0.5");
+			Play.Then("move 100 100\nwait 0.5");
 			Assert.True(hint.localScale.x < 0.01f);
 		}
 
@@ -125,7 +120,7 @@ namespace Tests {
 			Assert.False(socket.CanAttachBaby(harvey));
 			var world = Play.Get<PuppetWorld>("PuppetWorld");
 			Assert.Contains(socket, world.EnabledSockets);
-			Then("drag 100 300 900 300 0.3\nwait 2");
+			Play.Then("drag 100 300 900 300 0.3\nwait 2");
 			Assert.False(Tile(0).gameObject.activeSelf);
 			Assert.DoesNotContain(socket, world.EnabledSockets);
 		}

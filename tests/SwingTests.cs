@@ -16,11 +16,6 @@ namespace Tests {
 		static Puppet Harvey { get { return Play.Get<Puppet>("Harvey"); } }
 		static string Face { get { return Harvey.FaceBehaviour.name; } }
 
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
 		// The screen point of a world point through the camera as it is now.
 		static string At(Vector3 world) {
 			Vector3 p = Camera.main.WorldToScreenPoint(world);
@@ -40,7 +35,7 @@ namespace Tests {
 
 		// Holds the finger over a world point for seconds of frames, as the camera pans.
 		static void Hold(Vector3 world, float seconds) {
-			for (int i = Mathf.RoundToInt(seconds / Player.FrameStep); i > 0; i--) Then("move " + At(world));
+			for (int i = Mathf.RoundToInt(seconds / Player.FrameStep); i > 0; i--) Play.Then("move " + At(world));
 		}
 
 		// Runs frames until the condition holds, at most seconds of them.
@@ -58,20 +53,20 @@ namespace Tests {
 			float panic = Harvey.PanicLevel;
 			Assert.Equal(MoodKey.VeryHigh, Harvey.Mood);
 			Vector3 screen = Camera.main.WorldToScreenPoint(new Vector3(-3f, 6f, 0f));
-			Then("move " + At(new Vector3(-3f, 6f, 0f)) + "\nwait 0.5");
+			Play.Then("move " + At(new Vector3(-3f, 6f, 0f)) + "\nwait 0.5");
 			Vector3 finger = Camera.main.ScreenToWorldPoint(screen);
 			Assert.True(Vector2.Distance(finger, Swing.transform.position) < 1f); // it trails the finger while the camera pans after it
 			Assert.True(Harvey.PanicLevel > panic + 0.2f);
 			Assert.True(Harvey.Mood < MoodKey.VeryHigh);
 			Play.Run("Swing", "wait 0.5\ndown Seat");
-			Then("move " + At(new Vector3(2f, 2f, 0f)) + "\nwait 0.5");
+			Play.Then("move " + At(new Vector3(2f, 2f, 0f)) + "\nwait 0.5");
 			Assert.DoesNotContain("sound Swish", Player.Output.ToString());
-			Then("up");
+			Play.Then("up");
 			Assert.Contains("sound Swish", Player.Output.ToString());
 			Assert.Equal("OnSwingDragEnded", Face);
 			Assert.True(Swing.WasDragged);
 			// Let go off to the side, it swings back through the middle, and the ropes stay on it.
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.True(Swing.transform.position.x < 1f);
 			Transform rope = Script.Find("Left Rope").transform;
 			Assert.True(Vector3.Distance(Script.Find("Left End").transform.position, rope.GetComponentsInChildren<SagoPointMass>().Last().transform.position) < 0.01f);
@@ -118,10 +113,10 @@ namespace Tests {
 			Assert.Equal(SwingTriggerState.Animating, birdhouse.State);
 			Assert.Same(birdhouse.transform, Harvey.Target);
 			Assert.Equal("OnTriggerTouchBegan", Face);
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.Equal("Idle", Face);
 			// Within a second of it, passing the flower does nothing.
-			Then("down Seat");
+			Play.Then("down Seat");
 			flower = Play.Get<SwingTrigger>("Flower");
 			Hold(flower.transform.position, 0.3f);
 			Assert.True(flower.IsColliding);
@@ -136,7 +131,7 @@ namespace Tests {
 			Assert.Equal(SwingSeedState.Hit, seed.State);
 			Assert.False(seed.Rigidbody.isKinematic);
 			Assert.True(seed.Rigidbody.velocity.magnitude > 1f);
-			Then("move 30 400\nwait 2.5");
+			Play.Then("move 30 400\nwait 2.5");
 			Assert.Equal(SwingSeedState.Idle, seed.State);
 			Assert.Equal(seed.RespawnPosition, seed.transform.position);
 			Assert.True(seed.Rigidbody.isKinematic);
@@ -146,7 +141,7 @@ namespace Tests {
 			Assert.Equal(SwingSquirrelState.Hit, squirrel.State);
 			Assert.Same(squirrel.HitAnimator, squirrel.Mux.Animator);
 			Assert.True(squirrel.Rigidbody.velocity.y > 1f);
-			Then("move 30 400\nwait 2.5");
+			Play.Then("move 30 400\nwait 2.5");
 			Assert.Equal(SwingSquirrelState.Idle, squirrel.State);
 			Assert.Same(squirrel.IdleAnimator, squirrel.Mux.Animator);
 			// Beside its start, on the other side each time.
@@ -161,16 +156,16 @@ namespace Tests {
 			var balloon = Play.Get<SwingBalloon>("Balloon");
 			Until(() => balloon.State == SwingBalloonState.Idle, 6f);
 			Assert.Same(balloon.Colors[1].Idle, balloon.IdleAnimator.GetComponent<MeshAnimationSource>().Animation);
-			Then("tap Balloon");
+			Play.Then("tap Balloon");
 			Assert.Equal(SwingBalloonState.Hit, balloon.State);
 			Assert.Same(balloon.HitAnimator, balloon.Mux.Animator);
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.Equal(SwingBalloonState.Respawn, balloon.State);
 			Assert.Equal(2, balloon.Color);
 			Assert.Same(balloon.Colors[2].Hit, balloon.HitAnimator.GetComponent<MeshAnimationSource>().Animation);
 			// Back and risen over the fence, the swing knocks it.
 			Until(() => balloon.State == SwingBalloonState.Idle && balloon.transform.position.y > 1f, 8f);
-			Then("down Seat");
+			Play.Then("down Seat");
 			Hold(balloon.transform.position + Vector3.up, 0.3f);
 			Assert.Equal(SwingBalloonState.Hit, balloon.State);
 		}
@@ -226,7 +221,7 @@ namespace Tests {
 			Assert.Equal(new Vector3(0f, 6f, 0f), masses[2].transform.position);
 			// Its target brought closer, the rope hangs slack between its ends.
 			target.position = new Vector3(1f, 6f, 0f);
-			Then("wait 1");
+			Play.Then("wait 1");
 			Assert.True(Vector3.Distance(start.position, masses[0].transform.position) < 0.01f);
 			Assert.True(Vector3.Distance(target.position, masses[4].transform.position) < 0.01f);
 			Assert.True(masses[2].transform.position.y < 5.5f);

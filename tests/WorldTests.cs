@@ -16,14 +16,9 @@ namespace Tests {
 		static WorldBaby Baby(BabyName name) { return WorldBaby.All.First(b => b.BabyName == name); }
 		static Camera Camera { get { return Camera.main; } }
 
-		static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
-
 		// Plays waits of a quarter second until the condition holds, for at most the given seconds.
 		static void Until(System.Func<bool> done, float seconds) {
-			for (float t = 0f; t < seconds && !done(); t += 0.25f) Then("wait 0.25");
+			for (float t = 0f; t < seconds && !done(); t += 0.25f) Play.Then("wait 0.25");
 			Assert.True(done());
 		}
 
@@ -41,7 +36,7 @@ namespace Tests {
 		static void CrawlTo(float x) {
 			for (int i = 0; i < 6 && Mathf.Abs(WorldBaby.Hero.Position.x - x) > 0.3f; i++) {
 				float cameraX = Camera.transform.position.x;
-				Then("drag " + Ground(WorldBaby.Hero.Position.x) + " " + Ground(Mathf.Clamp(x, cameraX - 4f, cameraX + 4f)) + " 0.2");
+				Play.Then("drag " + Ground(WorldBaby.Hero.Position.x) + " " + Ground(Mathf.Clamp(x, cameraX - 4f, cameraX + 4f)) + " 0.2");
 				Until(() => WorldBaby.Hero.State == State.Sitting, 5f);
 			}
 		}
@@ -49,7 +44,7 @@ namespace Tests {
 		// The baby that starts on the left (5.5 m) made the hero with a tap.
 		static WorldBaby LeftHero() {
 			WorldBaby left = WorldBaby.All.OrderBy(b => b.Position.x).First();
-			Then("tap " + On(left));
+			Play.Then("tap " + On(left));
 			return left;
 		}
 
@@ -63,7 +58,7 @@ namespace Tests {
 			Assert.InRange(Volume("Main"), 0.9f, 1f);
 			Assert.Equal(0f, Volume("Outdoor"));
 			// Toward the garden: the home theme fades out and the outdoor one in.
-			Then("down 1000 30");
+			Play.Then("down 1000 30");
 			Until(() => Camera.transform.position.x > 14.5f, 6f);
 			Assert.InRange(Volume("Main"), 0f, 0.3f);
 			Assert.InRange(Volume("Outdoor"), 0.3f, 1f);
@@ -74,18 +69,18 @@ namespace Tests {
 			Play.Run("World", "wait 0.2");
 			WorldBaby hero = WorldBaby.Hero;
 			float x = hero.Position.x, cameraX = Camera.transform.position.x;
-			Then("drag " + Ground(x) + " " + Ground(x + 3f) + " 0.2");
+			Play.Then("drag " + Ground(x) + " " + Ground(x + 3f) + " 0.2");
 			Assert.Equal(State.CrawlingFast, hero.State);
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			Assert.Equal(State.Sitting, hero.State);
 			Assert.InRange(hero.Position.x, x + 2.9f, x + 3.1f);
 			Assert.True(Camera.transform.position.x > cameraX);
 
 			var hardWraps = new List<int>();
 			Play.Get<WrapController>("Wrap Controller").OnHardWrap += (dx, dy) => hardWraps.Add(dx);
-			Then("down 5 30");
+			Play.Then("down 5 30");
 			Until(() => hardWraps.Count > 0, 6f);
-			Then("up\nwait 0.5");
+			Play.Then("up\nwait 0.5");
 			Assert.Equal(new[] { 1 }, hardWraps);
 			cameraX = Camera.transform.position.x;
 			Assert.InRange(cameraX, Game.WidthInMeters - 8f, Game.WidthInMeters);
@@ -102,11 +97,11 @@ namespace Tests {
 			ActivityBabyChooser.ActiveBaby = BabyName.Robin;
 			Play.Run("World", "wait 0.3");
 			WorldBaby harvey = Baby(BabyName.Harvey);
-			Then("tap " + On(harvey));
+			Play.Then("tap " + On(harvey));
 			Assert.Same(harvey, WorldBaby.Hero);
 			Assert.Equal(State.Happy, harvey.State);
 			Assert.Equal("Happy", harvey.Mux.Animator.name);
-			Then("wait 0.6");
+			Play.Then("wait 0.6");
 			Assert.Equal(State.Sitting, harvey.State);
 		}
 
@@ -115,12 +110,12 @@ namespace Tests {
 			Play.Run("World", "wait 0.3");
 			WorldBaby hero = WorldBaby.Hero;
 			Vector3 start = hero.Position;
-			Then("down " + On(hero) + "\nmove " + At(start + new Vector3(0f, 1f, 0f)) + "\nmove " + At(start + new Vector3(0.2f, 2.5f, 0f)) + "\nwait 0.5");
+			Play.Then("down " + On(hero) + "\nmove " + At(start + new Vector3(0f, 1f, 0f)) + "\nmove " + At(start + new Vector3(0.2f, 2.5f, 0f)) + "\nwait 0.5");
 			Assert.Equal(State.Carrying, hero.State);
 			Assert.True(hero.Position.y > start.y + 1f);
 			Assert.True(hero.CarryDiaper.gameObject.activeSelf);
 			Assert.True(hero.CarryDiaper.localScale.y > 0.1f);
-			Then("up");
+			Play.Then("up");
 			Assert.Equal(State.Dropped, hero.State);
 			Until(() => hero.State == State.ShakeItOff, 1.5f);
 			Assert.Equal(start.y, hero.Position.y, 3);
@@ -135,7 +130,7 @@ namespace Tests {
 			Assert.True(Play.Get<ActivityHint>("Bath Hint").IsShowing);
 			Assert.Contains(events, e => e.Text == "sound Bath Hint");
 			// A trigger whose hint is hidden (the hero is far away) does nothing.
-			Then("tap \"Diaper Trigger\"\nwait 0.2");
+			Play.Then("tap \"Diaper Trigger\"\nwait 0.2");
 			Assert.False(ActivityTrigger.IsAnyNavigating);
 
 			// An activity scene with a Continue button stands in for the Bath.
@@ -143,17 +138,17 @@ namespace Tests {
 			bath.ActivityScene.LevelName = "PuppetSetup";
 			GameObject world = Play.Get<WorldSceneController>("World").gameObject;
 			WorldBaby robin = Baby(BabyName.Robin);
-			Then("tap " + On(robin) + "\nwait 0.6");
+			Play.Then("tap " + On(robin) + "\nwait 0.6");
 			var positions = WorldBaby.All.ToDictionary(b => b.BabyName, b => b.Position);
-			Then("tap \"Bath Trigger\"");
+			Play.Then("tap \"Bath Trigger\"");
 			Assert.Equal(BabyName.Robin, ActivityBabyChooser.ActiveBaby);
-			Then("wait 1");
+			Play.Then("wait 1");
 			Assert.False(world.activeSelf);
 			Assert.Empty(WorldBaby.All);
 			// The Dress scene takes a photo of the baby.
 			var photo = new Texture { name = "Robin's photo" };
 			BabyPhoto.SetPhoto(BabyName.Robin, photo);
-			Then("wait 1\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
+			Play.Then("wait 1\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
 			Assert.True(world.activeSelf);
 			Assert.Equal(WorldSceneController.SceneControllerState.Normal, WorldSceneController.Current.State);
 			Assert.Equal(ActivityTrigger.ActivityTriggerState.Waiting, bath.State);
@@ -163,10 +158,10 @@ namespace Tests {
 
 			// Robin carried over the trigger and let go there: off to the activity again, and back.
 			Vector3 at = robin.Position;
-			Then("down " + On(robin) + "\nmove " + At(at + new Vector3(0f, 1f, 0f)) + "\nmove " + At(at + new Vector3(0.2f, 2.5f, 0f)));
-			Then("move " + At(new Vector3(7.5f, 0f, 0f)) + "\nwait 1\nup");
+			Play.Then("down " + On(robin) + "\nmove " + At(at + new Vector3(0f, 1f, 0f)) + "\nmove " + At(at + new Vector3(0.2f, 2.5f, 0f)));
+			Play.Then("move " + At(new Vector3(7.5f, 0f, 0f)) + "\nwait 1\nup");
 			Assert.True(bath.IsNavigating);
-			Then("wait 2\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
+			Play.Then("wait 2\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
 			Assert.True(world.activeSelf);
 			// Reading the photo leaves it for the next visit.
 			Assert.True(Play.Get<Transform>("Robin Photo").gameObject.activeSelf);
@@ -181,14 +176,14 @@ namespace Tests {
 			CrawlTo(15.5f);
 			// The other, sitting alone for 4 s, crawls off; a tap stops it.
 			Until(() => other.State == State.Crawling, 3f);
-			Then("wait 0.5\ntap " + On(other));
+			Play.Then("wait 0.5\ntap " + On(other));
 			Assert.Equal(State.Sitting, other.State);
 			Assert.True(Mathf.Abs(other.Position.x - otherX) > 0.3f);
 			// From 5 s on, a baby sitting in the sleeping area crawls to a free bed and goes to sleep.
 			Until(() => hero.State == State.Sleeping, 4f);
 			Assert.Contains("Sleep", hero.Mux.Animator.name);
 			Assert.True(Play.Get<SleepingArea>("Sleeping Area").SleepingSpots.Any(s => s.IsOccupied));
-			Then("tap " + On(hero));
+			Play.Then("tap " + On(hero));
 			Assert.Equal(State.Sitting, hero.State);
 			Assert.False(Play.Get<SleepingArea>("Sleeping Area").SleepingSpots.Any(s => s.IsOccupied));
 		}
@@ -199,14 +194,14 @@ namespace Tests {
 			var flower = Play.Get<Flower>("Flower");
 			Assert.Equal(Flower.FlowerState.Inactive, flower.State);
 			Assert.False(flower.Visuals.gameObject.activeSelf);
-			Then("tap \"Watering Can\"\nwait 1.5");
+			Play.Then("tap \"Watering Can\"\nwait 1.5");
 			Assert.Equal(Flower.FlowerState.Active, flower.State);
 			Assert.True(flower.Visuals.gameObject.activeSelf);
 			Assert.InRange(flower.Visuals.localScale.x, 0.9f, 1.1f);
-			Then("tap \"Watering Can\"\nwait 0.3");
+			Play.Then("tap \"Watering Can\"\nwait 0.3");
 			Assert.Equal(Flower.FlowerState.Inactive, flower.State);
 			Assert.False(flower.Visuals.gameObject.activeSelf);
-			Then("tap \"Watering Can\"");
+			Play.Then("tap \"Watering Can\"");
 			Assert.Equal(Flower.FlowerState.Activating, flower.State);
 		}
 
@@ -217,19 +212,19 @@ namespace Tests {
 			var flower = Play.Get<Flower>("Gate Flower");
 			var ladle = Play.Get<Transform>("Ladle");
 			// Through the gate (at 3.5) to the ladle (at 2): the gate's flower blooms, the ladle is knocked.
-			Then("wait 2\ndrag " + Ground(hero.Position.x) + " " + Ground(2f) + " 0.2");
-			while (hero.Position.x > 2.05f) Then("wait 0.05");
+			Play.Then("wait 2\ndrag " + Ground(hero.Position.x) + " " + Ground(2f) + " 0.2");
+			while (hero.Position.x > 2.05f) Play.Then("wait 0.05");
 			Assert.NotEqual(Flower.FlowerState.Inactive, flower.State);
 			float fired = Play.Get<SimpleSensor>("Gate").LastInvokeTime;
 			// Straight back into the gate: no second event so soon; one after two seconds.
-			Then("drag " + Ground(hero.Position.x) + " " + Ground(5.5f) + " 0.2");
-			while (hero.Position.x < 2.5f) Then("wait 0.05");
+			Play.Then("drag " + Ground(hero.Position.x) + " " + Ground(5.5f) + " 0.2");
+			while (hero.Position.x < 2.5f) Play.Then("wait 0.05");
 			Assert.True(Time.time < fired + 2f);
 			Until(() => hero.State == State.Sitting, 2f);
 			Assert.NotEqual(Flower.FlowerState.Inactive, flower.State);
 			Assert.NotEqual(0f, ladle.eulerAngles.z);
 			Assert.Contains("sound Ladle Clank", Player.Output.ToString());
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			CrawlTo(2f);
 			Assert.Equal(Flower.FlowerState.Inactive, flower.State);
 		}
@@ -238,7 +233,7 @@ namespace Tests {
 		public void ADraggedLadleSwingsAfterTheFingerAndSounds() {
 			Play.Run("World", "wait 0.2");
 			LeftHero();
-			Then("wait 0.5\ndown \"Ladle Art\"\nmove " + At(new Vector3(3f, -0.9f, 0f)) + "\nwait 0.3");
+			Play.Then("wait 0.5\ndown \"Ladle Art\"\nmove " + At(new Vector3(3f, -0.9f, 0f)) + "\nwait 0.3");
 			Assert.Contains("sound Ladle Clank", Player.Output.ToString());
 			Assert.InRange(Play.Get<Transform>("Ladle").eulerAngles.z, 5f, 90f);
 		}
@@ -251,14 +246,14 @@ namespace Tests {
 			Assert.Equal(20, shinies.Length);
 			float turn = ball.localEulerAngles.y;
 			Vector3 spot = shinies[0].Visuals.position;
-			Then("wait 0.1");
+			Play.Then("wait 0.1");
 			Assert.Equal(turn + 9f, ball.localEulerAngles.y, 1);
 			Assert.NotEqual(spot, shinies[0].Visuals.position);
 			Assert.Contains(shinies, s => s.MeshRenderer.enabled);
 
 			Assert.True(Scenes.Start("World"));
 			AndroidJavaObject.Answer("android.opengl.GLES10", "glGetString", "PowerVR SGX 540");
-			Then("wait 0.1");
+			Play.Then("wait 0.1");
 			Assert.Equal(10, Play.Get<Transform>("Mirrorball").GetComponentsInChildren<MirrorballProjection>().Length);
 		}
 
@@ -282,10 +277,10 @@ namespace Tests {
 			Play.Run("World", "wait 0.5");
 			var hint = Play.Get<MovementHintController>("Finger Hint");
 			Assert.Equal(MovementHintController.MovementHintControllerState.Hidden, hint.State);
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			Assert.Equal(MovementHintController.MovementHintControllerState.Showing, hint.State);
 			Assert.True(Play.Get<Renderer>("Finger").sharedMaterial.color.a > 0.5f);
-			Then("tap 512 30\nwait 0.5");
+			Play.Then("tap 512 30\nwait 0.5");
 			Assert.Equal(MovementHintController.MovementHintControllerState.Hidden, hint.State);
 			Assert.Equal(0f, Play.Get<Renderer>("Finger").sharedMaterial.color.a);
 		}
@@ -294,7 +289,7 @@ namespace Tests {
 		public void HomeClearsTheSavedStateAndGoesToTheTitle() {
 			Play.Run("World", "wait 0.5");
 			BabyPhoto.SetPhoto(BabyName.Robin, new Texture());
-			Then("tap \"Home Button\"\nwait 1.5");
+			Play.Then("tap \"Home Button\"\nwait 1.5");
 			string output = Player.Output.ToString();
 			Assert.Contains("navigate Title", output);
 			Assert.Contains("scene Title", output);
