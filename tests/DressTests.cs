@@ -24,15 +24,6 @@ namespace Tests {
 		static string At(Vector2 p) { return p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture); }
 		static string AtSocket(DressItemSocket s) { return At((Vector2)Camera.main.WorldToScreenPoint(s.Position)); }
 
-		static List<(float Time, string Text)> Then(string script) {
-			var output = new System.IO.StringWriter();
-			Player.Output = output;
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-			return output.ToString().Split('\n').Where(l => l.Trim().Length > 0).Select(l => l.Trim())
-				.Select(l => (float.Parse(l.Substring(0, l.IndexOf(' ')), CultureInfo.InvariantCulture), l.Substring(l.IndexOf(' ') + 1))).ToList();
-		}
-
 		// The scene come in, its items liked well enough that the baby neither reaches for nor shies from them.
 		static void Start() {
 			Play.Run("Dress", "wait 1.5");
@@ -41,7 +32,7 @@ namespace Tests {
 
 		// Picks the item up, brings it to the socket and holds it still there, then lets go.
 		static List<(float Time, string Text)> PutOn(DressItem item, DressItemSocket socket) {
-			return Then("down " + At(item) + "\nmove " + AtSocket(socket) + "\nwait 0.6\nmove " + AtSocket(socket) + "\nwait 0.6\nup");
+			return Play.Then("down " + At(item) + "\nmove " + AtSocket(socket) + "\nwait 0.6\nmove " + AtSocket(socket) + "\nwait 0.6\nup");
 		}
 
 		[Fact]
@@ -51,11 +42,11 @@ namespace Tests {
 			Assert.NotNull(hat);
 			Assert.True(hat.gameObject.activeInHierarchy);
 			Assert.Same(hat.Transform, Robin.Target);
-			events.AddRange(Then("wait 0.4"));
+			events.AddRange(Play.Then("wait 0.4"));
 			Assert.True(Suit.gameObject.activeInHierarchy);
 			Assert.True(Suit.IsHanging);
 			Assert.Same(Suit.Transform, Robin.Target);
-			events.AddRange(Then("wait 0.6"));
+			events.AddRange(Play.Then("wait 0.6"));
 			Assert.Equal(new[] { 0.033f, 0.433f }, events.Where(e => e.Text == "sound Item Reveal").Select(e => e.Time));
 			// Grown to their place in the stash, the baby cheers once and looks away.
 			Assert.Equal(0.8f, hat.Scale, 2);
@@ -68,7 +59,7 @@ namespace Tests {
 		public void AGrabbedItemGrowsFollowsTheFingerAndTheBabyReactsByItsAppeal() {
 			Play.Run("Dress", "wait 1.5");
 			DressItem hat = Hats.LatestItem;
-			var events = Then("down " + At(hat) + "\nwait 0.5\nmove 512 300\nwait 1");
+			var events = Play.Then("down " + At(hat) + "\nwait 0.5\nmove 512 300\nwait 1");
 			Assert.Contains(events, e => e.Text == "sound Grab Item");
 			Assert.True(hat.IsGrabbed);
 			Assert.Equal(1f, hat.Scale, 2);
@@ -96,7 +87,7 @@ namespace Tests {
 			DressItem second = Hats.LatestItem;
 			Assert.NotSame(first, second);
 			Assert.True(second.gameObject.activeInHierarchy);
-			Then("wait 0.5");
+			Play.Then("wait 0.5");
 			Assert.Equal(1f, Play.Get<Transform>("Photo Button").localScale.x, 1);
 			// A second hat takes the first one's place; the first goes back to its stash.
 			second.Appeal = MoodKey.Neutral;
@@ -119,7 +110,7 @@ namespace Tests {
 			Start();
 			DressItem hat = Hats.LatestItem;
 			PutOn(hat, HatSocket);
-			Then("wait 0.5\ndown " + At(hat) + "\nwait 0.1");
+			Play.Then("wait 0.5\ndown " + At(hat) + "\nwait 0.1");
 			Assert.Equal("OnRemoveItem", Face);
 			Assert.Same(hat.Transform, Robin.Target);
 			Assert.False(hat.IsAttached);
@@ -131,11 +122,11 @@ namespace Tests {
 		public void AThrownItemFallsAndOutOfViewGoesBackToItsStash() {
 			Start();
 			DressItem hat = Hats.LatestItem;
-			var events = Then("down " + At(hat) + "\nwait 0.6\nmove 200 500\nup");
+			var events = Play.Then("down " + At(hat) + "\nwait 0.6\nmove 200 500\nup");
 			Assert.Contains(events, e => e.Text == "sound Discard Item");
 			Assert.Equal("Dropped Items", hat.DepthGroup.name);
 			Assert.True(hat.Velocity.y < 0f);
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			Assert.Same(Hats.transform, hat.transform.parent);
 			Assert.Null(Robin.Target);
 			Assert.Equal("OnDiscardItem", Face);
@@ -149,7 +140,7 @@ namespace Tests {
 		public void APhotoIsPreviewedAndSavedForTheWorldsPhotoFrame() {
 			Start();
 			PutOn(Suit, TopSocket);
-			var events = Then("wait 0.6\ntap \"Photo Button\"");
+			var events = Play.Then("wait 0.6\ntap \"Photo Button\"");
 			Assert.Contains(events, e => e.Text == "sound Take Photo");
 			Assert.True(Play.Get<PhotoFlash>("Photo Flash").gameObject.activeSelf);
 			Transform preview = Play.Get<Transform>("Photo Preview");
@@ -161,20 +152,20 @@ namespace Tests {
 			Assert.Equal(308, saved.height);
 			Assert.True(Robin.FaceAnimator.AudioAnimator.IsMuted);
 			// A tap sends the preview back; a second photo replaces the first, which goes.
-			Then("wait 0.6");
+			Play.Then("wait 0.6");
 			float tapped = Time.time + Player.FrameStep;
-			events = Then("tap \"Photo Preview\"\nwait 0.6");
+			events = Play.Then("tap \"Photo Preview\"\nwait 0.6");
 			Assert.Equal(tapped + 0.25f, events.At("sound Photo Out"), 2);
 			Assert.False(preview.gameObject.activeSelf);
 			Assert.Equal(new Vector2(7f, 6f), (Vector2)preview.position);
 			Assert.False(Robin.FaceAnimator.AudioAnimator.IsMuted);
 			Assert.False(Play.Get<PhotoFlash>("Photo Flash").gameObject.activeSelf);
-			Then("tap \"Photo Button\"\nwait 0.1");
+			Play.Then("tap \"Photo Button\"\nwait 0.1");
 			Assert.True(saved == null);
 			saved = BabyPhoto.GetPhoto(BabyName.Robin);
 			Assert.True(saved != null);
 			// Back in the World, the frame shows the baby's photo.
-			events = Then("tap \"Photo Preview\"\nwait 0.6\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
+			events = Play.Then("tap \"Photo Preview\"\nwait 0.6\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
 			Assert.Contains(events, e => e.Text == "scene World");
 			Assert.True(Play.Get<Transform>("Robin Photo").gameObject.activeSelf);
 			Assert.Same(saved, Play.Get<Renderer>("Robin Photo").material.mainTexture);
@@ -185,7 +176,7 @@ namespace Tests {
 			Play.Run("Dress", "wait 1.5\ntap ArmLeft");
 			Assert.Equal("OnPoke", Face);
 			// With nothing in view it picks a loose item to look at.
-			Then("wait 3.6");
+			Play.Then("wait 3.6");
 			Assert.Equal("OnBored", Face);
 			Assert.NotNull(Robin.Target);
 		}
@@ -198,10 +189,10 @@ namespace Tests {
 			Assert.Contains(events, e => e.Text == "sound Discard Item");
 			Assert.Null(TopSocket.Item);
 			// Flung past the head, it is not caught.
-			Then("wait 2");
+			Play.Then("wait 2");
 			hat = Hats.LatestItem;
 			hat.Appeal = MoodKey.Neutral;
-			events = Then("down " + At(hat) + "\nmove " + AtSocket(HatSocket) + "\nup");
+			events = Play.Then("down " + At(hat) + "\nmove " + AtSocket(HatSocket) + "\nup");
 			Assert.Contains(events, e => e.Text == "sound Discard Item");
 			Assert.Null(HatSocket.Item);
 		}

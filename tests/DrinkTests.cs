@@ -22,19 +22,10 @@ namespace Tests {
 			return p.x.ToString(CultureInfo.InvariantCulture) + " " + p.y.ToString(CultureInfo.InvariantCulture);
 		}
 
-		static List<(float Time, string Text)> Then(string script) {
-			var output = new System.IO.StringWriter();
-			Player.Output = output;
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-			return output.ToString().Split('\n').Where(l => l.Trim().Length > 0).Select(l => l.Trim())
-				.Select(l => (float.Parse(l.Substring(0, l.IndexOf(' ')), CultureInfo.InvariantCulture), l.Substring(l.IndexOf(' ') + 1))).ToList();
-		}
-
 		// Takes the arm's bottle and holds it still by the mouth until it is let go: the baby drinks.
 		static Bottle Give(string arm) {
 			Bottle bottle = Arm(arm).Bottle;
-			Then("down " + At(bottle) + "\nmove 512 350\nwait 1\nup\nwait 0.6");
+			Play.Then("down " + At(bottle) + "\nmove 512 350\nwait 1\nup\nwait 0.6");
 			return bottle;
 		}
 
@@ -80,7 +71,7 @@ namespace Tests {
 			Tentacle arm = Arm("UpperLeft");
 			Bottle bottle = arm.Bottle;
 			Vector3 rest = arm.StartPoint;
-			var events = Then("down " + At(bottle) + "\nmove 232 464\nwait 0.3");
+			var events = Play.Then("down " + At(bottle) + "\nmove 232 464\nwait 0.3");
 			Assert.Contains(events, e => e.Text == "sound Grab Bottle");
 			Assert.Equal(Bottle.BottleState.Dragging, bottle.State);
 			Assert.True(arm.IsFollowingBottle);
@@ -89,19 +80,19 @@ namespace Tests {
 			Assert.Equal(bottle.Appeal, Robin.Mood);
 			Assert.Equal(Body(bottle.Appeal), Robin.BodyBehaviour.name);
 			// Past 0.875 the arm lets go and springs back to where it was.
-			Then("move 700 300\nwait 0.5");
+			Play.Then("move 700 300\nwait 0.5");
 			Assert.False(arm.IsFollowingBottle);
 			Assert.InRange(Vector2.Distance(bottle.transform.position, new Vector2(1.88f, -0.84f)), 0f, 0.1f);
-			Then("up\nwait 1.6");
+			Play.Then("up\nwait 1.6");
 			Assert.Equal(0f, Vector2.Distance(arm.StartPoint, rest), 2);
 			// Each of the other arms' bottles, taken and put back, by its own appeal.
 			foreach (string other in Arms.Skip(1)) {
 				Bottle b = Arm(other).Bottle;
-				Then("down " + At(b) + "\nwait 0.2");
+				Play.Then("down " + At(b) + "\nwait 0.2");
 				Assert.Same(b.transform, Robin.Target);
 				Assert.Equal(b.Appeal, Robin.Mood);
 				Assert.Equal(Body(b.Appeal), Robin.BodyBehaviour.name);
-				Then("up\nwait 0.6");
+				Play.Then("up\nwait 0.6");
 			}
 		}
 
@@ -119,7 +110,7 @@ namespace Tests {
 			Assert.Equal(0f, Robin.FaceBehaviourController.GetBehaviour("OnDrinkEndByEmpty").TimeEnabled);
 			Assert.True(bottle.FillPercent < 1f);
 			PuppetMaster.DrinkAppealData drink = Master.DrinkAmounts[bottle.Appeal];
-			Then("wait " + drink.Time.ToString(CultureInfo.InvariantCulture));
+			Play.Then("wait " + drink.Time.ToString(CultureInfo.InvariantCulture));
 			Assert.Equal(Bottle.BottleState.Dynamic, bottle.State);
 			Assert.False(Master.IsDrinking);
 			float left = Mathf.Max(0f, 1f - drink.Amount);
@@ -131,7 +122,7 @@ namespace Tests {
 		public void PullingTheBottleAwayEndsTheDrink() {
 			Play.Run("Drink", "wait 1");
 			Bottle bottle = Give("UpperLeft");
-			Then("down " + At(bottle) + "\nmove 300 300\nwait 0.2");
+			Play.Then("down " + At(bottle) + "\nmove 300 300\nwait 0.2");
 			Assert.Equal(Bottle.BottleState.Dragging, bottle.State);
 			Assert.False(Master.IsDrinking);
 			Assert.Equal("OnDrinkEndByPlayer", Robin.FaceBehaviour.name);
@@ -145,19 +136,19 @@ namespace Tests {
 		public void ADroppedBottleFallsAndIsFetchedAThrownOneOutOfViewIsReplaced() {
 			Play.Run("Drink", "wait 1");
 			Bottle dropped = Arm("LowerRight").Bottle, thrown = Arm("UpperLeft").Bottle;
-			var events = Then("down " + At(dropped) + "\nmove 800 300\nwait 0.5\nup\nwait 1");
+			var events = Play.Then("down " + At(dropped) + "\nmove 800 300\nwait 0.5\nup\nwait 1");
 			Assert.Equal(Bottle.BottleState.Dynamic, dropped.State);
 			Assert.Contains(events, e => e.Text == "sound Hit Floor");
 			Assert.DoesNotContain(events, e => e.Text == "sound Throw Away");
-			events = Then("down " + At(thrown) + "\nmove 300 400\nwait 0.5\nmove 0 450\nmove 0 450\nup\nwait 2");
+			events = Play.Then("down " + At(thrown) + "\nmove 300 400\nwait 0.5\nmove 0 450\nmove 0 450\nup\nwait 2");
 			Assert.Contains(events, e => e.Text == "sound Throw Away");
 			Assert.Contains(events, e => e.Text == "sound Dennis Pickup");
 			Assert.True(Arm("LowerRight").IsHoldingBottle);
 			Assert.Same(dropped, Arm("LowerRight").Bottle);
-			events = Then("wait 1.5");
+			events = Play.Then("wait 1.5");
 			Assert.True(thrown == null);
 			Assert.Contains(events, e => e.Text == "UpperLeft animator trigger NewBottle");
-			Then("wait 0.6");
+			Play.Then("wait 0.6");
 			Assert.True(Arm("UpperLeft").IsHoldingBottle);
 		}
 
@@ -165,14 +156,14 @@ namespace Tests {
 		public void ABottleReleasedByAFreeArmHangsOnIt() {
 			Play.Run("Drink", "wait 1");
 			Bottle first = Arm("UpperLeft").Bottle, second = Arm("UpperRight").Bottle;
-			Then("down " + At(first) + "\nmove 250 259\nwait 0.8\nup\nwait 0.2");
+			Play.Then("down " + At(first) + "\nmove 250 259\nwait 0.8\nup\nwait 0.2");
 			Assert.False(Arm("UpperLeft").IsHoldingBottle);
-			Then("down " + At(second) + "\nmove 192 494\nwait 1.2\nup\nwait 0.2");
+			Play.Then("down " + At(second) + "\nmove 192 494\nwait 1.2\nup\nwait 0.2");
 			Assert.True(Arm("UpperLeft").IsHoldingBottle);
 			Assert.Same(second, Arm("UpperLeft").Bottle);
 			// The arm that gave up its bottle goes for the one on the floor.
 			Assert.Same(first, Arm("UpperRight").Bottle);
-			Then("wait 1.5");
+			Play.Then("wait 1.5");
 			Assert.True(Arm("UpperRight").IsHoldingBottle);
 		}
 
@@ -180,11 +171,11 @@ namespace Tests {
 		public void APokedBabyReactsAndLeftAloneLooksAtABottleThenGivesUp() {
 			Play.Run("Drink", "wait 1\ntap 512 244");
 			Assert.Equal("OnPoke", Robin.FaceBehaviour.name);
-			Then("wait 3.5");
+			Play.Then("wait 3.5");
 			Assert.Equal("OnBored", Robin.FaceBehaviour.name);
 			var bottle = Robin.Target.GetComponent<Bottle>();
 			Assert.Equal(bottle.Appeal, Robin.Mood);
-			Then("wait 3.5");
+			Play.Then("wait 3.5");
 			Assert.Equal("OnBored", Robin.FaceBehaviour.name);
 			Assert.Null(Robin.Target);
 			Assert.Equal(MoodKey.Neutral, Robin.Mood);
@@ -196,11 +187,11 @@ namespace Tests {
 			// A bottle the baby dislikes changes its mood, so a new expression comes in (after the old one's out).
 			Bottle bottle = Arm("UpperRight").Bottle;
 			Assert.NotEqual(MoodKey.Neutral, bottle.Appeal);
-			Then("down " + At(bottle) + "\nwait 0.4");
+			Play.Then("down " + At(bottle) + "\nwait 0.4");
 			Assert.InRange(Robin.FaceExpression.TimeSinceEnabled, 0f, 0.2f);
 			Master.OnPoke();
 			Assert.Equal("Idle", Robin.FaceBehaviour.name);
-			Then("wait " + Master.MinExpressionDuration.ToString(CultureInfo.InvariantCulture));
+			Play.Then("wait " + Master.MinExpressionDuration.ToString(CultureInfo.InvariantCulture));
 			Master.OnPoke();
 			Assert.Equal("OnPoke", Robin.FaceBehaviour.name);
 		}

@@ -13,12 +13,19 @@ namespace Tests {
 	public static class Play {
 		/// <summary>Starts the scene, plays the script and returns the printed events as (time, text).</summary>
 		public static List<(float Time, string Text)> Run(string scene, string script) {
-			var output = new StringWriter();
-			Player.Output = output;
+			Player.Output = new StringWriter();
 			Assert.True(Scenes.Start(scene));
+			return Then(script, 0);
+		}
+
+		/// <summary>Plays more of the script in the running scene and returns the events it printed; the game must log
+		/// no error.</summary>
+		public static List<(float Time, string Text)> Then(string script) { return Then(script, Player.Output.ToString().Length); }
+
+		static List<(float Time, string Text)> Then(string script, int from) {
 			Script.Run(script);
 			Assert.Empty(Player.Errors);
-			return output.ToString().Split('\n').Where(l => l.Trim().Length > 0)
+			return Player.Output.ToString().Substring(from).Split('\n').Where(l => l.Trim().Length > 0)
 				.Select(l => l.Trim()).Select(l => (float.Parse(l.Substring(0, l.IndexOf(' ')), CultureInfo.InvariantCulture), l.Substring(l.IndexOf(' ') + 1)))
 				.ToList();
 		}
@@ -29,12 +36,6 @@ namespace Tests {
 		}
 
 		public static T Get<T>(string objectName) where T : Component { return Script.Find(objectName).GetComponent<T>(); }
-
-		/// <summary>Plays more of the script in the running scene; the game must log no error.</summary>
-		public static void Then(string script) {
-			Script.Run(script);
-			Assert.Empty(Player.Errors);
-		}
 
 		/// <summary>The components of a type on the active objects.</summary>
 		public static T[] Active<T>() where T : Component {

@@ -43,16 +43,6 @@ namespace SagoEasing {
 			return a * Math.Pow(2.0, -10.0 * t) * Math.Sin((t - s) * (2.0 * Math.PI) / period) + 1.0;
 		}
 
-		public static double ElasticInOut(double t, double amplitude, double period) {
-			double s = Shift(amplitude, period);
-			double a = Math.Max(1.0, amplitude);
-			t = t * 2.0 - 1.0;
-			if (t < 0.0) {
-				return -0.5 * (a * Math.Pow(2.0, 10.0 * t) * Math.Sin((t - s) * (2.0 * Math.PI) / period));
-			}
-			return a * Math.Pow(2.0, -10.0 * t) * Math.Sin((t - s) * (2.0 * Math.PI) / period) * 0.5 + 1.0;
-		}
-
 		static double Shift(double amplitude, double period) {
 			if (amplitude <= 1.0) {
 				return period / 4.0;
@@ -64,7 +54,6 @@ namespace SagoEasing {
 	public static class Back {
 		const float DefaultOvershoot = 1.70158f;
 
-		static Func<double, double> In(double s) { return t => t * t * ((s + 1.0) * t - s); }
 		static Func<double, double> Out(double s) { return t => { t -= 1.0; return t * t * ((s + 1.0) * t + s) + 1.0; }; }
 
 		static Func<double, double> InOut(double s) {
@@ -79,20 +68,11 @@ namespace SagoEasing {
 			};
 		}
 
-		public static float EaseIn(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In(DefaultOvershoot)); }
-		public static float EaseIn(float startValue, float endValue, float percentage, float overshoot) { return Ease.Apply(startValue, endValue, percentage, In(overshoot)); }
-		public static Vector3 EaseIn(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In(DefaultOvershoot)); }
-		public static Vector3 EaseIn(Vector3 startValue, Vector3 endValue, float percentage, float overshoot) { return Ease.Apply(startValue, endValue, percentage, In(overshoot)); }
-
 		public static float EaseOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out(DefaultOvershoot)); }
 		public static float EaseOut(float startValue, float endValue, float percentage, float overshoot) { return Ease.Apply(startValue, endValue, percentage, Out(overshoot)); }
-		public static Vector3 EaseOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out(DefaultOvershoot)); }
-		public static Vector3 EaseOut(Vector3 startValue, Vector3 endValue, float percentage, float overshoot) { return Ease.Apply(startValue, endValue, percentage, Out(overshoot)); }
 
-		public static float EaseInOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut(DefaultOvershoot)); }
 		public static float EaseInOut(float startValue, float endValue, float percentage, float overshoot) { return Ease.Apply(startValue, endValue, percentage, InOut(overshoot)); }
 		public static Vector3 EaseInOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut(DefaultOvershoot)); }
-		public static Vector3 EaseInOut(Vector3 startValue, Vector3 endValue, float percentage, float overshoot) { return Ease.Apply(startValue, endValue, percentage, InOut(overshoot)); }
 	}
 
 	public static class Cubic {
@@ -112,73 +92,32 @@ namespace SagoEasing {
 		public static float EaseOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out); }
 		public static Vector3 EaseOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out); }
 		public static float EaseInOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut); }
-		public static Vector3 EaseInOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut); }
 	}
 
 	public static class Elastic {
-		// Penner's defaults: amplitude 1 (no extra overshoot), period 0.3 (0.45 for in-out).
+		// Penner's defaults: amplitude 1 (no extra overshoot), period 0.3.
 		const float DefaultAmplitude = 1f;
 		const float DefaultPeriod = 0.3f;
-		const float DefaultInOutPeriod = 0.45f;
 
 		static Func<double, double> In(double a, double p) { return t => Ease.ElasticIn(t, a, p); }
 		static Func<double, double> Out(double a, double p) { return t => Ease.ElasticOut(t, a, p); }
-		static Func<double, double> InOut(double a, double p) { return t => Ease.ElasticInOut(t, a, p); }
 
-		public static float EaseIn(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In(DefaultAmplitude, DefaultPeriod)); }
-		public static float EaseIn(float startValue, float endValue, float percentage, float amplitude, float period) { return Ease.Apply(startValue, endValue, percentage, In(amplitude, period)); }
-		public static Vector3 EaseIn(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In(DefaultAmplitude, DefaultPeriod)); }
 		public static Vector3 EaseIn(Vector3 startValue, Vector3 endValue, float percentage, float amplitude, float period) { return Ease.Apply(startValue, endValue, percentage, In(amplitude, period)); }
 
-		public static float EaseOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out(DefaultAmplitude, DefaultPeriod)); }
-		public static float EaseOut(float startValue, float endValue, float percentage, float amplitude, float period) { return Ease.Apply(startValue, endValue, percentage, Out(amplitude, period)); }
 		public static Vector3 EaseOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out(DefaultAmplitude, DefaultPeriod)); }
 		public static Vector3 EaseOut(Vector3 startValue, Vector3 endValue, float percentage, float amplitude, float period) { return Ease.Apply(startValue, endValue, percentage, Out(amplitude, period)); }
-
-		public static float EaseInOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut(DefaultAmplitude, DefaultInOutPeriod)); }
-		public static float EaseInOut(float startValue, float endValue, float percentage, float amplitude, float period) { return Ease.Apply(startValue, endValue, percentage, InOut(amplitude, period)); }
-		public static Vector3 EaseInOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut(DefaultAmplitude, DefaultInOutPeriod)); }
-		public static Vector3 EaseInOut(Vector3 startValue, Vector3 endValue, float percentage, float amplitude, float period) { return Ease.Apply(startValue, endValue, percentage, InOut(amplitude, period)); }
 	}
 
 	public static class Quadratic {
-		static readonly Func<double, double> In = t => t * t;
 		static readonly Func<double, double> Out = t => -t * (t - 2.0);
-		static readonly Func<double, double> InOut = t => {
-			t *= 2.0;
-			if (t < 1.0) {
-				return 0.5 * t * t;
-			}
-			t -= 1.0;
-			return -0.5 * (t * (t - 2.0) - 1.0);
-		};
 
-		public static float EaseIn(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In); }
-		public static Vector3 EaseIn(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In); }
 		public static float EaseOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out); }
-		public static Vector3 EaseOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out); }
-		public static float EaseInOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut); }
-		public static Vector3 EaseInOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut); }
 	}
 
 	public static class Quartic {
-		static readonly Func<double, double> In = t => t * t * t * t;
 		static readonly Func<double, double> Out = t => { t -= 1.0; return 1.0 - t * t * t * t; };
-		static readonly Func<double, double> InOut = t => {
-			t *= 2.0;
-			if (t < 1.0) {
-				return 0.5 * t * t * t * t;
-			}
-			t -= 2.0;
-			return -0.5 * (t * t * t * t - 2.0);
-		};
 
-		public static float EaseIn(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In); }
-		public static Vector3 EaseIn(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In); }
 		public static float EaseOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out); }
-		public static Vector3 EaseOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out); }
-		public static float EaseInOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut); }
-		public static Vector3 EaseInOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut); }
 	}
 
 	public static class Sine {
@@ -187,7 +126,6 @@ namespace SagoEasing {
 		static readonly Func<double, double> InOut = t => -0.5 * (Math.Cos(Math.PI * t) - 1.0);
 
 		public static float EaseIn(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In); }
-		public static Vector3 EaseIn(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, In); }
 		public static float EaseOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out); }
 		public static Vector3 EaseOut(Vector3 startValue, Vector3 endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, Out); }
 		public static float EaseInOut(float startValue, float endValue, float percentage) { return Ease.Apply(startValue, endValue, percentage, InOut); }
