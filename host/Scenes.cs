@@ -29,7 +29,6 @@ namespace Host {
 			Player.RegisterResource("PointMass", RopePointMass);
 			Player.RegisterResource("Link", RopeLink);
 			Player.RegisterScene("World", World);
-			Player.RegisterResource("Activity/Continue Button", ContinueButton);
 			Player.RegisterResource("World/Music", Music);
 			Player.RegisterResource("World/Shiny", Shiny);
 			Player.RegisterResource("World/Painting", Painting);

@@ -80,17 +80,19 @@ namespace Host {
 			return cam.WorldToScreenPoint(b.center);
 		}
 
-		/// <summary>A field or property of a component on the named object (static members need no object).</summary>
+		/// <summary>A field or property of a component on the named object, the component found by its class name (or
+		/// full name), or of the object itself (GameObject).</summary>
 		public static object Value(string objectName, string member) {
 			int dot = member.LastIndexOf('.');
 			string typeName = member.Substring(0, dot), memberName = member.Substring(dot + 1);
-			Type type = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes())
-				.First(t => t.Name == typeName || t.FullName == typeName);
+			GameObject go = Find(objectName);
+			object target = typeName == "GameObject" ? go : (object)go.GetComponents<Component>()
+				.FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
+			if (target == null) throw new ArgumentException("no component " + typeName + " on " + objectName);
+			Type type = target.GetType();
 			const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
 			PropertyInfo p = type.GetProperty(memberName, flags);
 			FieldInfo f = p == null ? type.GetField(memberName, flags) : null;
-			bool isStatic = p != null ? p.GetGetMethod(true).IsStatic : f.IsStatic;
-			object target = isStatic ? null : type == typeof(GameObject) ? Find(objectName) : (object)Find(objectName).GetComponent(type);
 			return p != null ? p.GetValue(target) : f.GetValue(target);
 		}
 

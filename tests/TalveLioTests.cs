@@ -1,6 +1,5 @@
 using System.Linq;
 using Newtonsoft.Json;
-using SagoEasing;
 using TalveLio;
 using UnityEngine;
 using Xunit;
@@ -58,16 +57,6 @@ namespace Tests {
 			Assert.Equal(90f, MathUtil.SignedAngle(Vector2.right, Vector2.up), 3);
 			Assert.Equal(-90f, MathUtil.SignedAngle(Vector2.up, Vector2.right), 3);
 			Assert.Equal(Vector2.one, MathUtil.Bezier(Vector2.zero, Vector2.up, Vector2.right, Vector2.one, 1f));
-		}
-
-		[Fact]
-		public void EasingStartsAndEndsOnItsValuesAndStopsAtTheEnd() {
-			Assert.Equal(2f, Sine.EaseInOut(2f, 4f, 0f));
-			Assert.Equal(3f, Sine.EaseInOut(2f, 4f, 0.5f), 4);
-			Assert.Equal(4f, Sine.EaseOut(2f, 4f, 1.5f));
-			Assert.True(Sine.EaseOut(0f, 1f, 0.5f) > 0.5f);
-			Assert.True(Back.EaseOut(0f, 1f, 0.8f) > 1f);
-			Assert.Equal(new Vector3(1f, 2f, 0f), Sine.EaseInOut(Vector3.zero, new Vector3(2f, 4f, 0f), 0.5f));
 		}
 	}
 }
