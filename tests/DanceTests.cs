@@ -51,6 +51,10 @@ namespace Tests {
 			Assert.Equal(1, Drums.CurrentItem.TriggerCount);
 			Play.Then("wait 2");
 			Assert.Empty(Play.Active<DanceBubble>());
+			// The next bubbles stack from the group's own z again: the popped ones left no slots behind.
+			Play.Then("tap Drums\nwait 0.05");
+			DanceBubble[] bubbles = Play.Active<DanceBubble>();
+			Assert.All(bubbles, b => Assert.True(b.transform.position.z > b.DepthGroup.transform.position.z - 0.01f * bubbles.Length));
 		}
 
 		[Fact]

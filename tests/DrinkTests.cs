@@ -171,10 +171,13 @@ namespace Tests {
 		public void APokedBabyReactsAndLeftAloneLooksAtABottleThenGivesUp() {
 			Play.Run("Drink", "wait 1\ntap 512 244");
 			Assert.Equal("OnPoke", Robin.FaceBehaviour.name);
-			Play.Then("wait 3.5");
+			Play.Then("wait 4");
 			Assert.Equal("OnBored", Robin.FaceBehaviour.name);
 			var bottle = Robin.Target.GetComponent<Bottle>();
 			Assert.Equal(bottle.Appeal, Robin.Mood);
+			// A poke while it looks at the bottle is a single take: the face goes back to Idle and boredom goes on.
+			Play.Then("wait 0.5\ntap 512 244\nwait 1");
+			Assert.Equal("Idle", Robin.FaceBehaviour.name);
 			Play.Then("wait 3.5");
 			Assert.Equal("OnBored", Robin.FaceBehaviour.name);
 			Assert.Null(Robin.Target);

@@ -30,6 +30,9 @@ namespace Host {
 				("OnGiveBottle", typeof(DrinkFaceBehaviour)), ("OnDrink", typeof(DrinkFaceBehaviour)), ("OnDrinkEndByEmpty", typeof(DrinkFaceBehaviour)),
 				("OnDrinkEndByBaby", typeof(DrinkFaceBehaviour)), ("OnDrinkEndByPlayer", typeof(DrinkFaceBehaviour)), ("OnDropBottle", typeof(DrinkFaceBehaviour)),
 				("OnPoke", typeof(DrinkFaceBehaviour)), ("OnBored", typeof(DrinkFaceBehaviour)));
+			foreach (FaceBehaviour b in master.GetComponentsInChildren<FaceBehaviour>(true))
+				if (b.name == "OnPoke") // a single take: a wince that plays once, then back to Idle
+					foreach (FaceExpression e in b.Expressions) { e.IsLoop = false; e.name += " Wince"; }
 
 			// Dennis's arms: each from its base off screen to the tip that holds a bottle.
 			DrinkArm(root.transform, Tentacle.TentacleId.UpperLeft, new Vector2(-3.2f, 1.9f), new Vector2(-6f, 4.5f), false);

@@ -5,7 +5,7 @@ namespace TalveLio
 {
 	// Stacks its elements in world z: the first at the group's own z, each later one Spacing nearer
 	// the camera (lower z), so the element added last is in front. Removing an element leaves its
-	// slot empty until CompactElements closes the gaps.
+	// slot empty until CompactElements closes the gaps, as each added element does.
 	public class DepthGroup : MonoBehaviour
 	{
 		[SerializeField]
@@ -13,8 +13,6 @@ namespace TalveLio
 
 		[System.NonSerialized]
 		protected List<IDepthGroupElement> m_Elements = new List<IDepthGroupElement>();
-		[System.NonSerialized]
-		protected int m_NextSlot;
 
 		public float Spacing { get { return m_Spacing; } set { m_Spacing = value; } }
 
@@ -30,7 +28,7 @@ namespace TalveLio
 			m_Elements.Remove(element);
 			m_Elements.Add(element);
 			element.DepthGroup = this;
-			ApplyDepth(element, m_NextSlot++);
+			CompactElements();
 		}
 
 		public void RemoveElement(IDepthGroupElement element)
@@ -49,7 +47,6 @@ namespace TalveLio
 			{
 				ApplyDepth(m_Elements[i], i);
 			}
-			m_NextSlot = m_Elements.Count;
 		}
 
 		protected void ApplyDepth(IDepthGroupElement element, int slot)
