@@ -206,5 +206,16 @@ namespace Tests {
 			Assert.Equal(ready, hand.position);
 			Assert.Equal(end, diaper.position);
 		}
+
+		[Fact]
+		public void WhicheverBabyPlaysItsOwnWornDiaperFollowsItsTorso() {
+			Babies.Activity.ActivityBabyChooser.ActiveBaby = BabyName.Harvey;
+			Play.Run("World", "wait 0.1");
+			SagoNavigation.SceneNavigator.Instance.NavigateToScene("Diaper");
+			Play.Then("wait 1");
+			BodyPart torso = Controller.DiaperOverlay.BodyPart;
+			Assert.Equal(BabyName.Harvey, torso.GetComponentInParent<Babies.Activity.ActivityBabyChooser>().Name);
+			Assert.True(torso.gameObject.activeInHierarchy);
+		}
 	}
 }

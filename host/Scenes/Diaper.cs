@@ -36,23 +36,26 @@ namespace Host {
 					}
 				}
 
-			// The worn diaper over the testing baby's hips.
-			GameObject overlay = Build.Object("Diaper Overlay", root.transform, DiaperBaby + new Vector3(0f, 0f, -0.1f));
-			MeshAnimator worn = Build.Animator(overlay.transform, "Worn Diaper", 1.2f, 0.6f, 12, 12, false, false);
-			worn.transform.localPosition = new Vector3(0f, 0.1f, 0f);
-			GameObject stretch = Build.Quad(Build.Object("Diaper Stretch", overlay.transform, new Vector3(0f, 0.45f, 0f)), 1.1f, 0.15f);
-			MeshAnimator particles = Build.Animator(overlay.transform, "Diaper Particles", 0.8f, 0.4f, 12, 12, false, false);
-			particles.transform.localPosition = new Vector3(0f, -0.3f, -0.01f);
-			Transform center = Build.Object("Diaper Center", overlay.transform, new Vector3(0f, 0.1f, 0f)).transform;
-			Build.Add<TouchArea>(overlay, t => t.Priority = 20); // above the puppet's handles
-			Build.Add<DiaperOverlay>(overlay, o => {
-				o.SceneController = controller;
-				o.BodyPart = master.transform.Find("Robin Chooser/Robin/Body/Torso").GetComponent<BodyPart>();
-				o.DiaperCenter = center;
-				o.DiaperStretchMesh = stretch.transform;
-				o.DiaperAnimator = worn;
-				o.ParticleAnimator = particles;
-			});
+			// Each baby's worn diaper over its hips, under its chooser: the scene controller finds the picked baby's.
+			foreach (BabyName baby in System.Enum.GetValues(typeof(BabyName))) {
+				Transform chooser = master.transform.Find(baby + " Chooser");
+				GameObject overlay = Build.Object("Diaper Overlay", chooser, new Vector3(0f, 0f, -0.1f));
+				MeshAnimator worn = Build.Animator(overlay.transform, "Worn Diaper", 1.2f, 0.6f, 12, 12, false, false);
+				worn.transform.localPosition = new Vector3(0f, 0.1f, 0f);
+				GameObject stretch = Build.Quad(Build.Object("Diaper Stretch", overlay.transform, new Vector3(0f, 0.45f, 0f)), 1.1f, 0.15f);
+				MeshAnimator particles = Build.Animator(overlay.transform, "Diaper Particles", 0.8f, 0.4f, 12, 12, false, false);
+				particles.transform.localPosition = new Vector3(0f, -0.3f, -0.01f);
+				Transform center = Build.Object("Diaper Center", overlay.transform, new Vector3(0f, 0.1f, 0f)).transform;
+				Build.Add<TouchArea>(overlay, t => t.Priority = 20); // above the puppet's handles
+				Build.Add<DiaperOverlay>(overlay, o => {
+					o.SceneController = controller;
+					o.BodyPart = chooser.Find(baby + "/Body/Torso").GetComponent<BodyPart>();
+					o.DiaperCenter = center;
+					o.DiaperStretchMesh = stretch.transform;
+					o.DiaperAnimator = worn;
+					o.ParticleAnimator = particles;
+				});
+			}
 
 			// The loose diaper the pull makes: a hidden template.
 			GameObject dirty = Build.Object("Dirty Diaper", root.transform);
