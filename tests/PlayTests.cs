@@ -194,5 +194,11 @@ namespace Tests {
 			Camera camera = Scene.CameraController.Camera;
 			Assert.Equal(-2.4f, camera.ViewportToWorldPoint(Vector3.zero).y, 3); // the bottom edge stays
 		}
+
+		[Fact]
+		public void AToyFlickedFarOffLandsOnTheFloorAndGoes() {
+			Run(Wait + "down Block\nmove 100 80\nwait 0.1\nmove 1020 400\nup\nwait 16");
+			Assert.False(Scene.ToyContainer.AnyToyIsMoving);
+		}
 	}
 }

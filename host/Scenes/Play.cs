@@ -41,10 +41,11 @@ namespace Host {
 			Rope(root.transform, "Left Rope", -2.4f);
 			Rope(root.transform, "Right Rope", 2.4f);
 
-			// The floor's top is 0.3 above the bottom of the view; it runs on far past both sides.
+			// The floor's top is 0.3 above the bottom of the view; it runs on 50,000 units past both sides and 100 down, so
+			// even a flick across the screen in one physics step lands on it (within 33,000) and does not fall through.
 			GameObject floor = Build.Object("Floor", root.transform, new Vector3(0f, -2.6f, 0f));
 			floor.tag = "Floor";
-			Build.Add<BoxCollider2D>(floor, b => b.size = new Vector2(40f, 1f));
+			Build.Add<BoxCollider2D>(floor, b => { b.size = new Vector2(100000f, 100f); b.offset = new Vector2(0f, -49.5f); });
 
 			GameObject sound = Build.Object("Sound", root.transform);
 			Build.Add<PlaySoundController>(sound);
