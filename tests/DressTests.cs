@@ -164,8 +164,13 @@ namespace Tests {
 			Assert.True(saved == null);
 			saved = BabyPhoto.GetPhoto(BabyName.Robin);
 			Assert.True(saved != null);
+			// A photo taken while the last preview is swept away stays in view until it is tapped in its turn.
+			Play.Then("tap \"Photo Preview\"\nwait 0.1\ntap \"Photo Button\"\nwait 0.6");
+			Assert.Equal(Vector2.zero, (Vector2)preview.position);
+			saved = BabyPhoto.GetPhoto(BabyName.Robin);
 			// Back in the World, the frame shows the baby's photo.
 			events = Play.Then("tap \"Photo Preview\"\nwait 0.6\ntap Continue\nwait 0.3\ntap Confirm\nwait 1.5");
+			Assert.Contains(events, e => e.Text == "sound Photo Out");
 			Assert.Contains(events, e => e.Text == "scene World");
 			Assert.True(Play.Get<Transform>("Robin Photo").gameObject.activeSelf);
 			Assert.Same(saved, Play.Get<Renderer>("Robin Photo").material.mainTexture);

@@ -80,6 +80,7 @@ namespace Babies.Dress
 
         public void Reveal(Texture texture)
         {
+            IsWipeEnabled = false;
             Position = RevealPosition;
 
             gameObject.SetActive(true);
