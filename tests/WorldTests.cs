@@ -5,6 +5,7 @@ using Babies.Activity;
 using Babies.World;
 using BabyPuppet;
 using Host;
+using MelvoRo;
 using UnityEngine;
 using Xunit;
 using State = Babies.World.WorldBaby.WorldBabyState;
@@ -297,6 +298,57 @@ namespace Tests {
 			// What the World saved while it went is dropped too.
 			Assert.True(WorldState.Current.IsSavingSuspended);
 			Assert.Null(WorldState.Current.Restore(WorldBaby.MakeWorldStateKey(BabyName.Robin), false));
+		}
+
+		[Fact]
+		public void ATriggerIdlesThroughItsSequencesAndTheOneThatExitsOnTheHintLeavesWhenTheHintShows() {
+			Play.Run("World", "wait 0.3");
+			var mux = Play.Get<MeshAnimatorMultiplexer>("Bath Animations");
+			var hint = Play.Get<ActivityHint>("Bath Hint");
+			Assert.Equal("Bath Idle", mux.Animator.name);
+			Until(() => mux.Animator.name == "Bath Turn", 4.5f);
+			Until(() => mux.Animator.name == "Bath Waiting", 1f);
+			// The hint showed before this idle began: it waits for the hint to hide (the hero goes away) and show again.
+			Play.Then("down 1000 30");
+			Until(() => !hint.IsShowing, 5f);
+			Play.Then("up\nwait 0.5");
+			Assert.Equal("Bath Waiting", mux.Animator.name);
+			Play.Then("drag 512 30 \"Bath Trigger\" 0.2");
+			Until(() => hint.IsShowing, 4f);
+			Until(() => mux.Animator.name == "Bath Turn", 1f);
+			Until(() => mux.Animator.name == "Bath Idle", 1f);
+		}
+
+		[Fact]
+		public void ATriggerTappedWithItsHintShowingPlaysItsSelectedLoopFromTheIdlesExitFrameBeforeTheActivityComes() {
+			Play.Run("World", "wait 0.5");
+			Assert.DoesNotContain(Play.Then("tap \"Diaper Trigger\""), e => e.Text.StartsWith("navigate"));
+			var mux = Play.Get<MeshAnimatorMultiplexer>("Bath Animations");
+			Assert.Contains(Play.Then("tap \"Bath Trigger\""), e => e.Text == "navigate Bath");
+			Assert.Equal("Bath Idle", mux.Animator.name);
+			Assert.DoesNotContain(Play.Then("wait 0.5"), e => e.Text == "scene Bath");
+			Assert.Equal("Bath Selected", mux.Animator.name);
+			Assert.Equal(4, Play.Get<MeshAnimator>("Bath Idle").CurrentIndex);
+			Assert.Contains(Play.Then("wait 0.5"), e => e.Text == "scene Bath");
+		}
+
+		[Fact]
+		public void ABabysSittingVoiceIsTheNextEachTimeAndOffScreenFadesWithTheDistance() {
+			ActivityBabyChooser.ActiveBaby = BabyName.Robin;
+			var events = Play.Run("World", "wait 0.3");
+			WorldBaby robin = Baby(BabyName.Robin), harvey = Baby(BabyName.Harvey);
+			events.AddRange(Play.Then("tap " + On(robin) + "\nwait 0.5"));
+			Assert.Equal(new[] { "sound Robin Coo", "sound Robin Babble" }, events.Select(e => e.Text).Where(t => t.StartsWith("sound Robin")).Distinct());
+			// Robin crawls on away from Harvey, whose voice fades as it goes off screen and is silent when it sits far off.
+			var volumes = new Dictionary<SagoAudio.AudioPlayer, float>();
+			Play.Then("down " + (harvey.Position.x < robin.Position.x ? "1000" : "24") + " 30");
+			Until(() => {
+				foreach (var p in Play.Active<SagoAudio.AudioPlayer>()) if (p.name.StartsWith("Audio Player Harvey")) volumes.TryAdd(p, p.Volume);
+				return volumes.ContainsValue(0f);
+			}, 12f);
+			Assert.Equal(1f, volumes.Values.First());
+			Assert.Contains(volumes.Values, v => v > 0f && v < 1f);
+			Assert.Equal(volumes.Values.OrderByDescending(v => v), volumes.Values);
 		}
 	}
 }

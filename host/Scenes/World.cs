@@ -70,6 +70,8 @@ namespace Host {
 					Build.Add<BoxCollider2D>(animator.gameObject, c => c.size = new Vector2(1.2f, 1.2f));
 				}
 			Build.Add<MeshAnimatorMultiplexer>(mux);
+			// The sitting loop's voice, the next one each time it starts; off screen it fades with the distance.
+			Build.Add<WorldBabyAudio>(mux.transform.Find("Sitting").gameObject, a => a.Audio = new List<AudioAnimation> { Score(baby + " Coo", new[] { baby + " Coo" }), Score(baby + " Babble", new[] { baby + " Babble" }) });
 			GameObject diaper = Build.Object("Carry Diaper", go.transform, new Vector3(0f, 0.9f, 0f));
 			Build.Quad(Build.Object("Strap", diaper.transform, new Vector3(0f, 0.5f, 0f)), 0.2f, 1f);
 			GameObject offset = Build.Object("Carry Offset", go.transform, new Vector3(0f, 1.4f, 0f));
@@ -93,10 +95,25 @@ namespace Host {
 				Build.Set(t, ("m_ActivityScene", reference), ("m_DropCollider", drop));
 				// The activity keeps some music going while the World is away.
 				Build.Set(t, ("m_MusicSettings", new List<WorldMusic.MusicTrackSetting> { new WorldMusic.MusicTrackSetting(scene == "Dance" ? Track.Dance : Track.Main, 0.6f) }));
+				if (scene == "Bath" || scene == "Diaper") Build.Set(t, ("m_AnimationSequences", Sequences(trigger.transform, scene)));
 			});
 			GameObject hint = Build.Quad(Build.Object(scene + " Hint", group.transform, new Vector3(0f, 0.6f, 0f)), 0.8f, 0.8f);
 			Build.Add<AudioSet>(hint, s => Build.Sound(s, "Hint", scene + " Hint"));
 			Build.Add<ActivityHint>(hint);
+		}
+
+		// A trigger's animations: an idle that, after its time, turns (the next-sequence clip) to a second idle that
+		// waits for the hint, then turns back; a tap plays the selected loop from frame 4 of the first idle (or 0 of
+		// the second).
+		static ActivityTrigger.AnimationSequence[] Sequences(Transform trigger, string scene) {
+			Transform mux = Build.Object(scene + " Animations", trigger).transform;
+			MeshAnimator idle = Build.Animator(mux, scene + " Idle", 1.6f, 1.6f, 8, 12, true, false), waiting = Build.Animator(mux, scene + " Waiting", 1.6f, 1.6f, 8, 12, true, false);
+			MeshAnimator turn = Build.Animator(mux, scene + " Turn", 1.6f, 1.6f, 6, 12, false, false), selected = Build.Animator(mux, scene + " Selected", 1.6f, 1.6f, 8, 12, true, false);
+			Build.Add<MeshAnimatorMultiplexer>(mux.gameObject);
+			return new[] {
+				new ActivityTrigger.AnimationSequence { IdleAnimator = idle, IdleExitFrames = new List<int> { 4 }, NextSequenceAnimator = turn, SelectedAnimator = selected },
+				new ActivityTrigger.AnimationSequence { IdleAnimator = waiting, IdleExitMode = ActivityTrigger.AnimationSequenceMode.Hint, NextSequenceAnimator = turn, SelectedAnimator = selected }
+			};
 		}
 
 		static void Props(Transform world) {
