@@ -81,18 +81,19 @@ namespace Host {
 		}
 
 		/// <summary>A field or property of a component on the named object, the component found by its class name (or
-		/// full name), or of the object itself (GameObject).</summary>
+		/// full name), or of the object itself (GameObject); static members need no object.</summary>
 		public static object Value(string objectName, string member) {
 			int dot = member.LastIndexOf('.');
 			string typeName = member.Substring(0, dot), memberName = member.Substring(dot + 1);
-			GameObject go = Find(objectName);
-			object target = typeName == "GameObject" ? go : (object)go.GetComponents<Component>()
-				.FirstOrDefault(c => c.GetType().Name == typeName || c.GetType().FullName == typeName);
-			if (target == null) throw new ArgumentException("no component " + typeName + " on " + objectName);
-			Type type = target.GetType();
+			Func<Type, bool> named = t => t.Name == typeName || t.FullName == typeName;
+			GameObject go = Player.LiveObjects().Any(g => g.name == objectName) ? Find(objectName) : null;
+			object target = typeName == "GameObject" ? go : go?.GetComponents<Component>().FirstOrDefault(c => named(c.GetType()));
+			Type type = target?.GetType() ?? AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(named);
 			const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
 			PropertyInfo p = type.GetProperty(memberName, flags);
 			FieldInfo f = p == null ? type.GetField(memberName, flags) : null;
+			bool isStatic = p != null ? p.GetGetMethod(true).IsStatic : f.IsStatic;
+			if (!isStatic && target == null) throw new ArgumentException(go == null ? "no object named " + objectName : "no component " + typeName + " on " + objectName);
 			return p != null ? p.GetValue(target) : f.GetValue(target);
 		}
 
