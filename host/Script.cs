@@ -80,21 +80,28 @@ namespace Host {
 			return cam.WorldToScreenPoint(b.center);
 		}
 
-		/// <summary>A field or property of a component on the named object, the component found by its class name (or
-		/// full name), or of the object itself (GameObject); static members need no object.</summary>
+		/// <summary>A field or property of a component on the named object, the component found as GetComponent finds it,
+		/// by the name (or full name) of its class or of a class or interface it derives from, or of the object itself
+		/// (GameObject); static members need no object.</summary>
 		public static object Value(string objectName, string member) {
 			int dot = member.LastIndexOf('.');
 			string typeName = member.Substring(0, dot), memberName = member.Substring(dot + 1);
 			Func<Type, bool> named = t => t.Name == typeName || t.FullName == typeName;
 			GameObject go = Player.LiveObjects().Any(g => g.name == objectName) ? Find(objectName) : null;
-			object target = typeName == "GameObject" ? go : go?.GetComponents<Component>().FirstOrDefault(c => named(c.GetType()));
-			Type type = target?.GetType() ?? AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(named);
+			object target = typeName == "GameObject" ? go : go?.GetComponents<Component>().FirstOrDefault(c => Ancestry(c.GetType()).Any(named));
+			Type type = target != null ? Ancestry(target.GetType()).First(named) : AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(named);
 			const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
 			PropertyInfo p = type.GetProperty(memberName, flags);
 			FieldInfo f = p == null ? type.GetField(memberName, flags) : null;
+			if (p == null && f == null) throw new ArgumentException("no member " + memberName + " on " + typeName);
 			bool isStatic = p != null ? p.GetGetMethod(true).IsStatic : f.IsStatic;
 			if (!isStatic && target == null) throw new ArgumentException(go == null ? "no object named " + objectName : "no component " + typeName + " on " + objectName);
 			return p != null ? p.GetValue(target) : f.GetValue(target);
+		}
+
+		static IEnumerable<Type> Ancestry(Type type) {
+			for (Type t = type; t != null; t = t.BaseType) yield return t;
+			foreach (Type i in type.GetInterfaces()) yield return i;
 		}
 
 		static string Format(object v) {
