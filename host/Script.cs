@@ -89,13 +89,15 @@ namespace Host {
 			Func<Type, bool> named = t => t.Name == typeName || t.FullName == typeName;
 			GameObject go = Player.LiveObjects().Any(g => g.name == objectName) ? Find(objectName) : null;
 			object target = typeName == "GameObject" ? go : go?.GetComponents<Component>().FirstOrDefault(c => Ancestry(c.GetType()).Any(named));
-			Type type = target != null ? Ancestry(target.GetType()).First(named) : AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(named);
+			string absent = go == null ? "no object named " + objectName : "no component " + typeName + " on " + objectName;
+			Type type = target != null ? Ancestry(target.GetType()).First(named)
+				: AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(named) ?? throw new ArgumentException(absent);
 			const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
 			PropertyInfo p = type.GetProperty(memberName, flags);
 			FieldInfo f = p == null ? type.GetField(memberName, flags) : null;
 			if (p == null && f == null) throw new ArgumentException("no member " + memberName + " on " + typeName);
 			bool isStatic = p != null ? p.GetGetMethod(true).IsStatic : f.IsStatic;
-			if (!isStatic && target == null) throw new ArgumentException(go == null ? "no object named " + objectName : "no component " + typeName + " on " + objectName);
+			if (!isStatic && target == null) throw new ArgumentException(absent);
 			return p != null ? p.GetValue(target) : f.GetValue(target);
 		}
 
