@@ -114,6 +114,14 @@ namespace Tests {
 			Assert.All(limbs, p => Assert.Equal(0f, p.LocalRotation, 1));
 		}
 
+		[Fact]
+		public void AFixedPartTakesNoSwivel() {
+			var go = new GameObject("Fixed");
+			BodyPart part = go.AddComponent<BodyPart>(); // AngularRange 0
+			go.AddComponent<BodyPartAnimator>().ApplySwivel(0.5f, false);
+			Assert.Equal(Quaternion.identity, part.transform.localRotation);
+		}
+
 		static Puppet Bare() { return new GameObject("Bare").AddComponent<Puppet>(); }
 
 		static MoodKey After(Puppet puppet, MoodKey from, MoodChange change) {

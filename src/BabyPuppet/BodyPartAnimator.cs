@@ -63,8 +63,8 @@ namespace BabyPuppet
 
 		public float SwivelFromLocalRotation(float localRotation)
 		{
-			// Divides by AngularRange, so a fixed part yields an infinite or NaN swivel.
-			return localRotation / BodyPart.AngularRange;
+			// A fixed part (zero AngularRange) has no swivel, so it yields 0.
+			return BodyPart.IsFixed ? 0.0f : localRotation / BodyPart.AngularRange;
 	}
 
 		protected virtual void Awake()
