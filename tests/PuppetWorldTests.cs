@@ -2,6 +2,7 @@ using System.Linq;
 using Babies.PuppetWorld;
 using BabyPuppet;
 using Host;
+using SagoAudio;
 using UnityEngine;
 using Xunit;
 
@@ -123,6 +124,21 @@ namespace Tests {
 			Play.Then("drag 100 300 900 300 0.3\nwait 2");
 			Assert.False(Tile(0).gameObject.activeSelf);
 			Assert.DoesNotContain(socket, world.EnabledSockets);
+		}
+
+		[Fact]
+		public void WithNoTargetFrameRateTheFaceAndItsVoiceKeepTheirOwnFrameRates() {
+			Application.targetFrameRate = -1; // the engine's default, which PuppetWorld leaves as it is
+			Play.Run("PuppetWorld", "wait 0.1");
+			Puppet robin = Play.Get<Puppet>("Robin");
+			var land = (FaceBehaviour)robin.FaceBehaviourController.GetBehaviour("Land");
+			land.GetExpression(MoodKey.High).AudioAnimations[0].Frames.Add(new AudioAnimation.Frame { Elements = new[] { new AudioAnimationElement { AudioClip = Build.Clip("Robin Coo") } } });
+			robin.Mood = MoodKey.High;
+			var events = Play.Then("wait 0.6");
+			// The old face plays out, 3 frames at 12 fps, before the voice; its second frame follows about 1/12 s later.
+			float voice = events.At("sound Robin High Voice");
+			Assert.True(voice > 0.3f);
+			Assert.InRange(events.At("sound Robin Coo") - voice, 0.05f, 0.1f);
 		}
 	}
 }

@@ -33,8 +33,9 @@ namespace BabyPuppet
 				if (value)
 				{
 					// For example, a target of 60 fps and a clip of 15 fps step every 4 frames.
-					// With 8 clip frames, FramesTotalInverse is 1/32.
-					FramesBetweenJump = Mathf.RoundToInt(Application.targetFrameRate / (1.0f * value.FramesPerSecond));
+					// With 8 clip frames, FramesTotalInverse is 1/32. No target (-1) assumes 60, and
+					// a clip faster than the target steps every frame.
+					FramesBetweenJump = Mathf.Max(1, Mathf.RoundToInt((Application.targetFrameRate < 0 ? 60 : Application.targetFrameRate) / (1.0f * value.FramesPerSecond)));
 					FramesUntilJump = FramesBetweenJump;
 
 					FramesTotalInverse = 1.0f / (1.0f * value.FrameCount * FramesBetweenJump);

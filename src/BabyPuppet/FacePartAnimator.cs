@@ -46,8 +46,9 @@ namespace BabyPuppet
                 MeshAnimationSource.Animation = value;
 
                 // Game frames per mesh frame. At a target of 60 fps and a 12 fps animation this is
-                // 5. A 10 frame animation then spans 50 updates, and FramesTotalInverse is 0.02.
-                FramesBetweenJump = Mathf.RoundToInt(Application.targetFrameRate / (1F * value.FramesPerSecond));
+                // 5. A 10 frame animation then spans 50 updates, and FramesTotalInverse is 0.02. No
+                // target (-1) assumes 60, and an animation faster than the target steps every frame.
+                FramesBetweenJump = Mathf.Max(1, Mathf.RoundToInt((Application.targetFrameRate < 0 ? 60 : Application.targetFrameRate) / (1F * value.FramesPerSecond)));
                 FramesUntilJump = FramesBetweenJump;
                 FramesTotalInverse = 1F / (1F * value.Frames.Length * FramesBetweenJump);
 
