@@ -49,6 +49,22 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void APooledObjectTakenOutEarlyAndEnabledAgainCountsItsDurationAfresh() {
+			Host.Scenes.Start("Title");
+			var go = new GameObject("Puff");
+			go.SetActive(false);
+			Host.Build.Add<SimplePooledObject>(go, p => p.GameObjectPool = new GameObjectPool());
+			go.SetActive(true);
+			Player.Run(0.5f);
+			go.SetActive(false);
+			go.SetActive(true);
+			Player.Run(0.9f);
+			Assert.True(go.activeSelf);
+			Player.Run(0.2f);
+			Assert.False(go.activeSelf);
+		}
+
+		[Fact]
 		public void MathUtilWrapsAnglesAndPeriods() {
 			Assert.Equal(-170f, MathUtil.WrappedAngle(190f), 3);
 			Assert.Equal(-180f, MathUtil.WrappedAngle(180f), 3);

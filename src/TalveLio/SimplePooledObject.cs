@@ -34,5 +34,14 @@ namespace TalveLio
 			if(Application.isPlaying)
 				base.Invoke("Destroy", MaxDuration);
 		}
+
+		/// <summary>
+		/// A disable (such as an early return to the pool) drops the pending return, so a later
+		/// enable counts MaxDuration afresh.
+		/// </summary>
+		protected virtual void OnDisable()
+		{
+			base.CancelInvoke();
+		}
 	}
 }

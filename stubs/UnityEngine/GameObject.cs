@@ -188,6 +188,7 @@ namespace UnityEngine {
 		public void Invoke(string methodName, float time) {
 			Player.Schedule(time, this, () => Player.SendMessage(this, methodName));
 		}
+		public void CancelInvoke() { Player.CancelScheduled(this); }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
