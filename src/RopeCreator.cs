@@ -20,9 +20,9 @@ public class RopeCreator : MonoBehaviour
         SagoPointMass prev = null;
         for (int i = 0; i < RopeSegments; i++)
         {
-            // Divides by RopeSegments - 1, so one segment divides by zero; masses are spread
-            // evenly from start to target before slack or gravity act.
-            Vector3 lerpPoint = Vector3.Lerp(a.position, b.position, (float)i / (float)(RopeSegments - 1));
+            // Masses are spread evenly from start to target before slack or gravity act; a single
+            // mass sits at the start.
+            Vector3 lerpPoint = Vector3.Lerp(a.position, b.position, (float)i / (float)Mathf.Max(1, RopeSegments - 1));
 
             SagoPointMass cur = PhysicsController.CreatePointMass();
             PhysicsController.PointMasses.Add(cur);

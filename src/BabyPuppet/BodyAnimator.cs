@@ -99,8 +99,8 @@ namespace BabyPuppet
 			get
 			{
 				// Step is per update, not per elapsed time, so the playback speed follows the
-				// actual frame rate.
-				return 1.0f / (Animation.Duration * AppFramerate);
+				// actual frame rate. A zero duration steps a whole period at once.
+				return Animation.Duration > 0.0f ? 1.0f / (Animation.Duration * AppFramerate) : 1.0f;
 			}
 		}
 

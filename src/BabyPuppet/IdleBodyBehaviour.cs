@@ -58,7 +58,7 @@ namespace BabyPuppet
         private void UpdateBob(Vector2 origin)
         {
             // Calculate the displacement
-            float angle = (1f + this.BobPhase) * this.BobFrequency * this.TimeSinceEnabled * (2f * Mathf.PI);
+            float angle = (this.BobPhase + this.BobFrequency * this.TimeSinceEnabled) * (2f * Mathf.PI);
             float magnitude = this.BobAmplitude * Mathf.Sin(angle);
             Vector2 displacement = origin + (magnitude * Vector2.up);
 

@@ -195,7 +195,7 @@ namespace BabyPuppet
         {
             Vector2 endPoint = this.Torso.EndPoint;
             Vector2 restingPoint = this.Torso.Position;
-            float length = (endPoint - restingPoint).magnitude;
+            float length = (targetPoint - restingPoint).magnitude;
 
             // ROTATION
 
