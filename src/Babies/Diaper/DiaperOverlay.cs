@@ -139,6 +139,7 @@ namespace Babies.Diaper
 			float timer = Mathf.Epsilon;
             DiaperAnimator.gameObject.transform.localScale = Vector3.zero;
 			DiaperAnimator.gameObject.SetActive(true);
+			DiaperStretchMesh.gameObject.SetActive(true);
 
 			while (timer <= scaleTime) {
 				timer += Time.deltaTime;

@@ -128,8 +128,8 @@ namespace Babies.Diaper
 					// The swing range grows with the visible length: at length 1 it is about ±15
 					// degrees, at length 2 about ±35.
 					targetRotation = Mathf.Clamp(targetRotation, 5 - maxLength, -5 + maxLength);
-					float delta = Mathf.Abs(Mathf.Abs(targetRotation) - Mathf.Abs(Rotation));
-					// Step size is 40% of the gap between the target and current magnitudes, so
+					float delta = Mathf.Abs(targetRotation - Rotation);
+					// Step size is 40% of the gap between the target and current rotation, so
 					// rotation eases in and slows near the target.
 					Rotation = Mathf.MoveTowards(Rotation, targetRotation, delta * .4f);
 					//-------------------------------------------------------
