@@ -603,6 +603,11 @@ namespace Babies.Drink
                 Tentacle.ClearBottle(this);
             }
 
+            if (m_DrinkTarget != null)
+            {
+                Destroy(m_DrinkTarget.gameObject);
+            }
+
             SetDepthGroup(null);
         }
 

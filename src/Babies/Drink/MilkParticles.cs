@@ -16,9 +16,9 @@ namespace Babies.Drink {
 
         #region Methods
         public void Play() {
-            // Wall-clock time, so the throttle keeps running while the game's timescale is paused
-            // or scaled.
-            long vMilli = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            // Real time since the start, which is never set back, so the throttle keeps running
+            // while the game's timescale is paused or scaled.
+            long vMilli = GetCurrentTimeInMilliseconds();
             float vSpamWaitMillis = 250;
             long? vDiff = vMilli - Timestamp;
 
@@ -53,9 +53,9 @@ namespace Babies.Drink {
 
         protected long? Timestamp {
             get {
-                // The first read sets the timestamp to now, so the very first Play is suppressed
-                // and only a call more than 250 ms later starts the particles.
-                m_Timestamp = m_Timestamp ?? GetCurrentTimeInMilliseconds();
+                // The first read sets the timestamp to the start, so the first Play, more than 250 ms
+                // after it, starts the particles.
+                m_Timestamp = m_Timestamp ?? 0;
                 return m_Timestamp;
             }
             set {
@@ -64,7 +64,7 @@ namespace Babies.Drink {
         }
 
         protected long GetCurrentTimeInMilliseconds() {
-            return DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
+            return (long)(Time.realtimeSinceStartup * 1000f);
         }
         #endregion
     }
