@@ -135,6 +135,10 @@ namespace Tests {
 			Assert.Equal(SwingSeedState.Idle, seed.State);
 			Assert.Equal(seed.RespawnPosition, seed.transform.position);
 			Assert.True(seed.Rigidbody.isKinematic);
+			// And it stays there, upright, without the flight's speed or spin.
+			Play.Then("wait 1");
+			Assert.Equal(seed.RespawnPosition, seed.transform.position);
+			Assert.Equal(0f, seed.transform.eulerAngles.z);
 
 			Play.Run("Swing", "wait 0.5\ndown Seat\nmove Squirrel\nwait 0.3");
 			var squirrel = Play.Get<SwingSquirrel>("Squirrel");
@@ -148,6 +152,9 @@ namespace Tests {
 			Assert.Equal(-1, squirrel.Direction);
 			float x = squirrel.transform.position.x - squirrel.RespawnPosition.x;
 			Assert.InRange(x, -0.9f, -0.3f);
+			Play.Then("wait 1");
+			Assert.Equal(x, squirrel.transform.position.x - squirrel.RespawnPosition.x);
+			Assert.Equal(0f, squirrel.transform.eulerAngles.z);
 		}
 
 		[Fact]

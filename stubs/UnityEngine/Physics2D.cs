@@ -26,11 +26,8 @@ namespace UnityEngine {
 		public float drag { get { return m_LinearDrag; } set { m_LinearDrag = value; } }
 		public float angularDrag { get { return m_AngularDrag; } set { m_AngularDrag = value; } }
 		public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
-		// A body taken out of physics control stops where it is.
-		public bool isKinematic {
-			get { return m_IsKinematic; }
-			set { if (value && !m_IsKinematic) { m_Velocity = Vector2.zero; m_AngularVelocity = 0f; } m_IsKinematic = value; }
-		}
+		// A body taken out of physics control keeps its velocity and spin, and moves by them.
+		public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
 		public RigidbodyConstraints2D constraints { get { return m_Constraints; } set { m_Constraints = value; } }
 		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 		// Degrees per second.

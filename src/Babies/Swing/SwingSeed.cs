@@ -110,6 +110,8 @@ namespace Babies.Swing {
         
         private void Respawn() {
             Rigidbody.isKinematic = true;
+            Rigidbody.velocity = Vector2.zero;
+            Rigidbody.angularVelocity = 0.0f;
             State = SwingSeedState.Idle;
             Transform.localRotation = Quaternion.identity;
             Transform.position = RespawnPosition;

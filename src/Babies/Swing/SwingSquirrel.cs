@@ -158,6 +158,8 @@ namespace Babies.Swing {
         private void Respawn() {
             Mux.Play(IdleAnimator);
             Rigidbody.isKinematic = true;
+            Rigidbody.velocity = Vector2.zero;
+            Rigidbody.angularVelocity = 0.0f;
             State = SwingSquirrelState.Idle;
             // Flipped on every respawn; the first call changes 0 to 1, then it alternates -1, 1,
             // and so on.
