@@ -159,7 +159,7 @@ namespace Babies.Play {
                     t = Mathf.Clamp(elapsed / duration, 0f, 1f);
                     // Eases the spring from 0.3 back to 0 so the top sinks back.
                     Top.SpringJoint.distance = SagoEasing.Cubic.EaseIn(DistanceOn, DistanceOff, t);
-                    yield return null;
+                    yield return new WaitForFixedUpdate();
                 }
             }
             Bottom.Animator.Jump(0);

@@ -80,7 +80,7 @@ namespace Babies.Play
 			if (!prefab.AllowMultipleInstances && 
 				ToyExists(prefab))
 			{
-				if (AnyToyAllowsMultipleInstances)
+				if (AnyToyAllowsMultipleInstances || AllToys.Exists(toy => !ToyExists(toy)))
 				{
 					// If this toy doesn't allow multiple instances, look for another
 					return CreateToy();
