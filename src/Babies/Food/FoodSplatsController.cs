@@ -183,8 +183,8 @@ namespace Babies.Food {
 			float timer = Mathf.Epsilon;
 			while (timer <= scaleTime) {
 				// Shrinks by one unit of scale over 0.4 s from 1.75 times the start, so a large
-				// spray is still visible when destroyed.
-				transform.localScale = Vector3.one * (startScale - timer / scaleTime);
+				// spray is still visible when destroyed; a small one stops at zero.
+				transform.localScale = Vector3.one * Mathf.Max(0.0f, startScale - timer / scaleTime);
 				timer += Time.deltaTime;
 				yield return null;
 			}
