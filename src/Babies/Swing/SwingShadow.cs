@@ -37,7 +37,8 @@ namespace Babies.Swing {
         
     #region Monobehaviours
         private void Start() {
-            Material = GetComponentInChildren<Renderer>().material;
+            // In edit mode the shared one, as a copy made there would be left in the scene.
+            Material = Application.isPlaying ? GetComponentInChildren<Renderer>().material : GetComponentInChildren<Renderer>().sharedMaterial;
         }
         private void LateUpdate() {
             var swing = this.Swing;
