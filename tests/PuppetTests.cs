@@ -108,7 +108,12 @@ namespace Tests {
 			Play.Run("PuppetSetup", "wait 0.5");
 			BodyPart[] limbs = Harvey.BodyParts.Where(p => p is Arm || p is Leg).ToArray();
 			Assert.All(limbs, p => Assert.Equal(0f, p.LocalRotation));
-			Play.Then("shake 1 0 0\nwait 0.1");
+			// Held hard for a quarter second, each end point stays within two thirds of the pull's limit of its rest.
+			for (int i = 0; i < 15; i++) {
+				Play.Then("shake 1 0 0");
+				Assert.All(Harvey.BodyParts, p => Assert.True((p.EndPoint - p.RestingEndPoint).magnitude <= 0.66f * Harvey.PullController.DistanceLimit));
+			}
+			Play.Then("wait 0.1");
 			Assert.All(limbs, p => Assert.True(Mathf.Abs(p.LocalRotation) > 0.1f));
 			Play.Then("wait 2");
 			Assert.All(limbs, p => Assert.Equal(0f, p.LocalRotation, 1));

@@ -46,11 +46,11 @@ namespace Babies.Activity
 
 				// Clamp the endpoint to a circle so that it doesn't get too far away from resting position.
 				Vector2 restingEndPointOffset = pointCylinder - bodyPart.RestingEndPoint;
-				// With DistanceLimit 3, forceLimit is 1.98. An offset of 2.5 adds 0.52 more along
-				// the acceleration direction.
+				// With DistanceLimit 3, forceLimit is 1.98. An offset of 2.5 is pulled 0.52 back
+				// toward the resting point.
 				if(restingEndPointOffset.magnitude > forceLimit)
 				{
-					pointCylinder += magnifiedVelocity.normalized * (restingEndPointOffset.magnitude - forceLimit);
+					pointCylinder -= restingEndPointOffset.normalized * (restingEndPointOffset.magnitude - forceLimit);
 				}
 
 				// Legs get half the factor; the torso and every other part get the full factor.
