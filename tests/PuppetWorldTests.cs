@@ -35,6 +35,15 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void AViewOverEverySlotShowsEveryTileAroundTheCameraAndTheirSockets() {
+			Play.Run("PuppetWorld", "");
+			Camera.main.orthographicSize = 12.4f; // 33 units wide: from slot -2 to slot 1 of the four tiles
+			Play.Then("wait 0.1");
+			Assert.Equal(new[] { 6f, 17f, -17f, -6f }, Enumerable.Range(0, 4).Select(i => Mathf.Round(Tile(i).Center.x)));
+			Assert.Equal(2, Play.Get<PuppetWorld>("PuppetWorld").EnabledSockets.Count);
+		}
+
+		[Fact]
 		public void AGrabbedBabyLeavesItsSocketTrailsItsLimbsAndScrollsTheStripNearTheEdge() {
 			Play.Run("PuppetWorld", "wait 0.1");
 			Baby harvey = Get("Harvey");

@@ -152,16 +152,16 @@ public class PuppetWorld : BaseScroll
       min=LeftIndex,
       max=TileIndex(RightIndex+1); // Include one tile passed the right edge all the way reverse around to the left edge.
 
-    // Enable
-    for (int
+    // Enable; the left tile always shows, so a view over every slot (max equal to min) enables them all.
+    int
       i=min;
-      i!=max;
-      i=TileIndex(++i)
-    )
+    do
     {
       EnableTile(Tiles[i]);
       WrapTile(Tiles[i]);
+      i=TileIndex(++i);
     }
+    while (i!=max);
   }
 
   private void
@@ -195,11 +195,10 @@ public class PuppetWorld : BaseScroll
       min=LeftIndex,
       max=TileIndex(RightIndex+1); // Include one tile passed the right edge all the way reverse around to the left edge.
 
-    for (int
+    // As in EnableOnScreenTiles, max equal to min means every tile.
+    int
       i=min;
-      i!=max;
-      i=TileIndex(++i)
-    )
+    do
     {
       var
         tile=Tiles[i];
@@ -207,7 +206,9 @@ public class PuppetWorld : BaseScroll
       {
         output.Add(tile.Socket);
       }
+      i=TileIndex(++i);
     }
+    while (i!=max);
 
     return output;
   }
