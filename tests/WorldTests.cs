@@ -259,6 +259,15 @@ namespace Tests {
 		}
 
 		[Fact]
+		public void AColliderIsSeenFromAPointUnlessAnotherStandsBetween() {
+			Play.Run("World", "");
+			Collider target = new GameObject("Target").AddComponent<Collider>(), wall = new GameObject("Wall").AddComponent<Collider>();
+			wall.transform.position = new Vector3(0f, 5f, 0f);
+			Assert.True(Game.HitTest(target, new Vector3(3f, 0f, 0f)));
+			Assert.False(Game.HitTest(target, new Vector3(0f, 8f, 0f)));
+		}
+
+		[Fact]
 		public void ThePaintingLoadsWhenSeenAndUnloadsWhenNot() {
 			Play.Run("World", "wait 0.2");
 			GameObject placeholder = Play.Get<Transform>("Gallery Placeholder").gameObject;

@@ -1,5 +1,5 @@
 // Stand-in for the game engine's 2D physics (rigid bodies, collider shapes, joints, queries) and the 3D
-// collider base, written for this project so the game's scripts run under plain .NET. Each fixed step moves the dynamic bodies under
+// collider base and the scene's 3D ray query, written for this project so the game's scripts run under plain .NET. Each fixed step moves the dynamic bodies under
 // gravity, drag and forces, pulls jointed bodies toward their anchors, pushes overlapping solid shapes
 // apart, and sends the trigger and collision messages of the pairs that touch. Bodies are points with a
 // rotation: contacts change velocities, not spins.
@@ -220,6 +220,18 @@ namespace UnityEngine {
 		public Vector3 point { get; internal set; }
 		public float distance { get; internal set; }
 		public Collider collider { get; internal set; }
+	}
+
+	// The scene's 3D ray query: the nearest collider on an active object that the ray enters within maxDistance.
+	public static class Physics {
+		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
+			hitInfo = new RaycastHit();
+			foreach (GameObject go in Player.LiveObjects())
+				if (go.activeInHierarchy)
+					foreach (Collider c in go.GetComponents<Collider>())
+						if (c.Raycast(ray, out RaycastHit hit, maxDistance) && (!hitInfo.collider || hit.distance < hitInfo.distance)) hitInfo = hit;
+			return hitInfo.collider;
+		}
 	}
 
 	public class Collision2D {

@@ -123,9 +123,9 @@ namespace Babies.World {
 			var ray = new Ray(position, direction);
 			var hit = new RaycastHit();
 			
-			// Collider.Raycast tests only this collider, not the rest of the scene, and only up to
-			// the center distance.
-			return !collider.Raycast(ray, out hit, distance);
+			// Physics.Raycast tests every collider in the scene up to the center distance; the
+			// target is visible when nothing is hit or the first collider hit is the target itself.
+			return !Physics.Raycast(ray, out hit, distance) || hit.collider == collider;
 		}
 		
 		// Returns true if a ray cast from the camera through the given screen position
