@@ -175,7 +175,7 @@ namespace Babies.World
             // override then fade to silence.
             if (cameraTransform == null || OverrideSettings.Count > 0)
             {
-                trackSettings = OverrideSettings;
+                trackSettings = new Dictionary<MusicTrackId, MusicTrackSetting>(OverrideSettings);
             }
             else
             {
@@ -273,8 +273,8 @@ namespace Babies.World
                 }
             }
 
-            // Ensures every enum track gets a target, so tracks left unmentioned fade out. This
-            // also fills missing tracks into the override dictionary itself.
+            // Ensures every enum track gets a target, so tracks left unmentioned fade out. The
+            // overrides were copied above, so these zero targets never become overrides.
             foreach (MusicTrackId trackId in System.Enum.GetValues(typeof(MusicTrackId)))
             {
                 if (!trackSettings.ContainsKey(trackId))
