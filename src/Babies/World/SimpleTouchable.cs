@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using SagoTouch;
+using Touch = SagoTouch.Touch;
 
 namespace Babies.World {
 	public class SimpleTouchable : MonoBehaviour, ISingleTouchObserver {
