@@ -322,7 +322,7 @@ namespace Babies.World
 			else
 			{
 				// sinWave to breath
-				Scale = (1f + 0.1f * Mathf.Sin((StateTime - 1.1f) * Mathf.PI * 2f * 1f)) * Vector3.one;
+				Scale = (1f + 0.1f * Mathf.Sin((StateTime - 1.1f) * Mathf.PI * 2f * 1f)) * DefaultScale;
 			}
 		}
 	}

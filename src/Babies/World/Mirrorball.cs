@@ -85,7 +85,7 @@ namespace Babies.World {
 		/// Spawns the shinies as the first frame activates.
 		/// </summary>
 		protected virtual void Start () {
-			this.LightDirection.Normalize();
+			this.m_LightDirection.Normalize();
 			
 			if (Game.IsSlowDevice) {
 				// Slow devices get half the shinies, rounded down: 20 becomes 10.

@@ -129,8 +129,9 @@ public class Utensil : MonoBehaviour, ISingleTouchObserver, TalveLio.IDepthGroup
           // sideways instead of flipping the angle.
           touchPoint.y = Mathf.Min(touchPoint.y,Transform.position.y);
           var localPoint = Transform.InverseTransformPoint(touchPoint);
+          // Measured from the local down axis, as in OnTouchMoved, since the point is below the pivot.
           var touchAngle = Mathf.Rad2Deg
-            *Mathf.Atan2(localPoint.x,localPoint.y);
+            *Mathf.Atan2(localPoint.x,-localPoint.y);
           // eulerAngles.z lies in [0,360), so the raw difference can be hundreds of degrees. The
           // clamp caps each push at 45 degrees per second either way.
           var delta = Mathf.Clamp(Transform.eulerAngles.z-touchAngle,-45,45);

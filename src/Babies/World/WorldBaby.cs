@@ -1487,9 +1487,8 @@ namespace Babies.World
             Vector3 tp = camera.WorldToScreenPoint(new Vector3(aabb.center.x, aabb.max.y, aabb.center.z));
             Rect r = new Rect(tp.x - 125, Screen.height - tp.y - 105, 250, 105);
 
-            // The panel is skipped only when it lies off screen on an axis in both directions at
-            // once.
-            if (r.max.x < 0 && r.min.x > Screen.width || r.max.y < 0 && r.min.y > Screen.height)
+            // The panel is skipped when it lies wholly off any edge of the screen.
+            if (r.max.x < 0 || r.min.x > Screen.width || r.max.y < 0 || r.min.y > Screen.height)
             {
                 return;
             }
