@@ -36,20 +36,7 @@ namespace Tests {
 		}
 
 		[Fact]
-		public void APooledObjectGoesBackToItsPoolAfterItsDuration() {
-			Host.Scenes.Start("Title");
-			var go = new GameObject("Puff");
-			go.SetActive(false);
-			Host.Build.Add<SimplePooledObject>(go, p => p.GameObjectPool = new GameObjectPool());
-			go.SetActive(true);
-			Player.Run(0.9f);
-			Assert.True(go.activeSelf);
-			Player.Run(0.2f);
-			Assert.False(go.activeSelf);
-		}
-
-		[Fact]
-		public void APooledObjectTakenOutEarlyAndEnabledAgainCountsItsDurationAfresh() {
+		public void APooledObjectGoesBackToItsPoolAfterItsDurationCountedFromItsLastEnable() {
 			Host.Scenes.Start("Title");
 			var go = new GameObject("Puff");
 			go.SetActive(false);

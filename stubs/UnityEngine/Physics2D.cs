@@ -223,10 +223,8 @@ namespace UnityEngine {
 	public static class Physics {
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) {
 			hitInfo = new RaycastHit();
-			foreach (GameObject go in Player.LiveObjects())
-				if (go.activeInHierarchy)
-					foreach (Collider c in go.GetComponents<Collider>())
-						if (c.Raycast(ray, out RaycastHit hit, maxDistance) && (!hitInfo.collider || hit.distance < hitInfo.distance)) hitInfo = hit;
+			foreach (Collider c in Physics2D.Live<Collider>())
+				if (c.Raycast(ray, out RaycastHit hit, maxDistance) && (!hitInfo.collider || hit.distance < hitInfo.distance)) hitInfo = hit;
 			return hitInfo.collider;
 		}
 	}
@@ -357,7 +355,7 @@ namespace UnityEngine {
 
 		internal static void Reset() { s_Contacts.Clear(); s_IgnoredLayers.Clear(); gravity = new Vector2(0f, -9.81f); }
 
-		static IEnumerable<T> Live<T>() where T : Component {
+		internal static IEnumerable<T> Live<T>() where T : Component {
 			foreach (GameObject go in Player.LiveObjects())
 				if (go.activeInHierarchy)
 					foreach (T c in go.GetComponents<T>())
