@@ -144,30 +144,30 @@ namespace Babies.World
         /// The offset from the floor position of the baby.
         /// </summary>
         [SerializeField]
-        protected float m_FloorOffset = (float)(0.0f);
+        protected float m_FloorOffset = 0.0f;
 
         /// <summary>
         /// The associated baby character.
         /// </summary>
         [NonSerialized]
-        protected WorldBaby m_Baby = default(WorldBaby);
+        protected WorldBaby m_Baby;
 
         /// <summary>
         /// The mesh renderer component.
         /// </summary>
         [NonSerialized]
-        protected MeshRenderer m_Renderer = default(MeshRenderer);
+        protected MeshRenderer m_Renderer;
 
         /// <summary>
         /// The transform component.
         /// </summary>
         [NonSerialized]
-        protected Transform m_Transform = default(Transform);
+        protected Transform m_Transform;
 
         /// <summary>
         /// The scaling factor for the shadow along the x or width axis.
         /// </summary>
         [SerializeField]
-        protected float m_WidthScale = (float)(1.0f);
+        protected float m_WidthScale = 1.0f;
     }
 }

@@ -236,6 +236,6 @@ namespace Babies.World
         /// The transform component.
         /// </summary>
         [NonSerialized]
-        protected Transform m_Transform = default(Transform);
+        protected Transform m_Transform;
     }
 }
