@@ -92,11 +92,11 @@ namespace Babies.World
                 // while no baby is registered.
                 if (!s_Hero && All != null && All.Count > 0)
                 {
-                    WorldBaby tmp = All.FirstOrDefault(b => b.BabyName == Activity.ActivityBabyChooser.ActiveBaby);
+                    WorldBaby activeBaby = All.FirstOrDefault(b => b.BabyName == Activity.ActivityBabyChooser.ActiveBaby);
 
-                    if (tmp)
+                    if (activeBaby)
                     {
-                        Hero = tmp;
+                        Hero = activeBaby;
                     }
                     else
                     {
@@ -326,8 +326,7 @@ namespace Babies.World
                 if (!m_TargetMovementWrap)
                 {
                     GameObject go = new GameObject(string.Format("MoveTarget{0}", name));
-                    Transform t = go.transform;
-                    t.parent = Transform.parent;
+                    go.transform.parent = Transform.parent;
                     m_TargetMovementWrap = go.AddComponent<Wrap>();
                 }
                 return m_TargetMovementWrap;
@@ -407,8 +406,7 @@ namespace Babies.World
 
         public Vector3 WorldTouchPosition(Vector2 touchScreenPosition)
         {
-            Camera cam = Camera.main;
-            return CameraUtils.ScreenToWorldPoint(touchScreenPosition, Transform, cam);
+            return CameraUtils.ScreenToWorldPoint(touchScreenPosition, Transform, Camera.main);
         }
         #endregion
 
@@ -1043,16 +1041,16 @@ namespace Babies.World
         {
             IsCurrentAnimDirectional = true;
             CurrentAnimBaseName = animBaseName;
-            MeshAnimator perchanceToDream = GetAnimator(CurrentAnimBaseName);
+            MeshAnimator animator = GetAnimator(CurrentAnimBaseName);
             if (reverseAnimation)
             {
-                perchanceToDream.Reverse();
+                animator.Reverse();
             }
             else
             {
-                perchanceToDream.Forward();
+                animator.Forward();
             }
-            Mux.Play(perchanceToDream, frame);
+            Mux.Play(animator, frame);
         }
 
         /// <summary>
@@ -1414,8 +1412,8 @@ namespace Babies.World
                         // An out-of-range baby crawls to a random point within the spot's width.
                         // SleepCenterOffset is subtracted because range is measured at Position.x
                         // + offset.
-                        float t = SleepingSpot.WorldCenter + Random.Range(-0.5f * SleepingSpot.Width, 0.5f * SleepingSpot.Width);
-                        MovementTouchUpdate(t - SleepCenterOffset, false);
+                        float targetX = SleepingSpot.WorldCenter + Random.Range(-0.5f * SleepingSpot.Width, 0.5f * SleepingSpot.Width);
+                        MovementTouchUpdate(targetX - SleepCenterOffset, false);
                     }
                 }
             }
@@ -1452,10 +1450,10 @@ namespace Babies.World
             {
                 // Only a stored Vector3 is applied. Any other value, or none, leaves the scene
                 // position as it is.
-                object obj = WorldState.Current.Restore(MakeWorldStateKey(BabyName), false);
-                if (obj is Vector3)
+                object saved = WorldState.Current.Restore(MakeWorldStateKey(BabyName), false);
+                if (saved is Vector3)
                 {
-                    Position = (Vector3)obj;
+                    Position = (Vector3)saved;
                 }
             }
         }
