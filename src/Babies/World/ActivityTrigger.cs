@@ -194,18 +194,18 @@ namespace Babies.World
 			{ return false; }
 
 			Vector2 pos = baby.Transform.position;
-			foreach (var at in All)
+			foreach (var trigger in All)
 			{
-				if (!at.DropCollider)
+				if (!trigger.DropCollider)
 				{ continue; }
-				Vector2 tPos = at.WorldTouchPosition(touch);
+				Vector2 touchPos = trigger.WorldTouchPosition(touch);
 				// Either the finger or the baby's position inside the drop area counts; the first
 				// trigger found in All wins.
-				if (at.DropCollider.OverlapPoint(tPos) || at.DropCollider.OverlapPoint(pos))
+				if (trigger.DropCollider.OverlapPoint(touchPos) || trigger.DropCollider.OverlapPoint(pos))
 				{
 					// Navigate can still refuse, such as when the hint is hidden, yet this check
 					// returns true anyway.
-					at.Navigate();
+					trigger.Navigate();
 					return true;
 				}
 			}

@@ -123,8 +123,8 @@ namespace Babies.World
             var width = bounds.size.x * this.WidthScale;
             // Example: t 0.5 gives a factor of 0.63, while t 0 shrinks the shadow to 0.01 of its
             // full size.
-            var x = Mathf.Lerp(0.01f, 1.25f, t);
-            this.Transform.localScale = x * new Vector3(width, this.InitialScale.y, this.InitialScale.z);
+            var factor = Mathf.Lerp(0.01f, 1.25f, t);
+            this.Transform.localScale = factor * new Vector3(width, this.InitialScale.y, this.InitialScale.z);
 
             // Fades as the baby rises: t 0 gives alpha 0.25, t 0.5 gives 0.15 and t 1 gives 0.05.
             var opacity = Mathf.Lerp(0.05f, 0.25f, 1.0f - t);

@@ -168,10 +168,10 @@ namespace Babies.World
         /// </summary>
         public virtual void SnapToHero()
         {
-            var o = this.Transform.position;
+            var position = this.Transform.position;
             // Only x follows the hero; y and z keep their current values.
-            o.x = WorldBaby.Hero.Transform.position.x;
-            this.Transform.position = o;
+            position.x = WorldBaby.Hero.Transform.position.x;
+            this.Transform.position = position;
         }
 
 
@@ -354,18 +354,18 @@ namespace Babies.World
         /// </returns>
         protected virtual Vector3 CalculateWrappedPosition(Vector3 position)
         {
-            var o = position - this.Transform.position;
+            var offset = position - this.Transform.position;
             // Only a single wrap is applied: an offset over half the world width moves the point
             // one world width toward the camera. Example: camera at x 5 and point at x 110 gives
             // an offset of 105, over 56.8, so the point becomes -3.6.
-            if (Mathf.Abs(o.x) > Game.WidthInMeters * 0.5f)
+            if (Mathf.Abs(offset.x) > Game.WidthInMeters * 0.5f)
             {
-                position.x -= Mathf.Abs(Game.WidthInMeters) * (o.x < 0 ? -1 : 1);
+                position.x -= Mathf.Abs(Game.WidthInMeters) * (offset.x < 0 ? -1 : 1);
             }
 
-            if (Mathf.Abs(o.y) > Game.HeightInMeters * 0.5f)
+            if (Mathf.Abs(offset.y) > Game.HeightInMeters * 0.5f)
             {
-                position.y -= Mathf.Abs(Game.HeightInMeters) * (o.y < 0 ? -1 : 1);
+                position.y -= Mathf.Abs(Game.HeightInMeters) * (offset.y < 0 ? -1 : 1);
             }
 
             return position;

@@ -101,10 +101,10 @@ namespace Babies.World {
 				// center; parenting makes the ball's spin carry it.
 				transform.localPosition = UnityEngine.Random.onUnitSphere * this.Radius;
 				
-				var component = item.GetComponentInChildren<MirrorballProjection>();
+				var projection = item.GetComponentInChildren<MirrorballProjection>();
 				// Each projection is given this ball before the ball starts updating it.
-				component.Initialize(this);
-				this.Shinies.Add(component);
+				projection.Initialize(this);
+				this.Shinies.Add(projection);
 			}
 		}
 
@@ -145,10 +145,10 @@ namespace Babies.World {
             {
                 if (WorldSceneController.Current && WorldSceneController.Current.CameraController)
                 {
-                    var xDistance = WorldSceneController.Current.CameraController.Transform.position.x;
+                    var cameraX = WorldSceneController.Current.CameraController.Transform.position.x;
                     // Visible here means within 10 m of the camera along x; y and the renderer
                     // state are not considered.
-                    return Mathf.Abs(this.Transform.position.x - xDistance) < 10.0f;
+                    return Mathf.Abs(this.Transform.position.x - cameraX) < 10.0f;
                 }
 
                 // Without a current scene or camera controller the ball counts as not visible and

@@ -183,9 +183,9 @@ namespace Babies.World {
 			// Duplicate the shared material in all children renderers and record any using the shared material
 			Material sharedMaterial = Material;
 			Material = new Material(Material);
-			foreach (MeshRenderer m in GetComponentsInChildren<MeshRenderer>()) {
-				if (m.sharedMaterial == sharedMaterial) {
-					m.sharedMaterial = Material;
+			foreach (MeshRenderer meshRenderer in GetComponentsInChildren<MeshRenderer>()) {
+				if (meshRenderer.sharedMaterial == sharedMaterial) {
+					meshRenderer.sharedMaterial = Material;
 				}
 			}
 

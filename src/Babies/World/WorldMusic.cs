@@ -192,14 +192,14 @@ namespace Babies.World
 
                     // When the padded left edge lies past the right edge, the region spans the
                     // wrap seam, so it matches camera x outside the gap instead of inside it.
-                    var isFixedRotation = xMin > xMax;
-                    if ((!isFixedRotation && cameraX > xMin && cameraX < xMax)
-                        || (isFixedRotation && (cameraX < xMax || cameraX > xMin)))
+                    var spansSeam = xMin > xMax;
+                    if ((!spansSeam && cameraX > xMin && cameraX < xMax)
+                        || (spansSeam && (cameraX < xMax || cameraX > xMin)))
                     {
                         foreach (var musicSetting in musicRegion.MusicSettings)
                         {
                             var fadeMultiplier = 0f;
-                            if (isFixedRotation)
+                            if (spansSeam)
                             {
                                 // For seam regions, the larger of the two edge ramps is used;
                                 // between them both ramps read as 1 or 0, so the maximum is 1.
@@ -227,18 +227,18 @@ namespace Babies.World
 
                             if (musicSetting.Operation == MusicSettingOperation.Play)
                             {
-                                var setting = musicSetting.Volume * fadeMultiplier;
+                                var volume = musicSetting.Volume * fadeMultiplier;
                                 if (trackSettings.ContainsKey(musicSetting.TrackId))
                                 {
 									var oldVolume = trackSettings[musicSetting.TrackId].Volume;
 									// Overlapping Play regions take the loudest contribution; they
 									// do not add together.
-									trackSettings[musicSetting.TrackId].Volume = Mathf.Max(setting, oldVolume);
+									trackSettings[musicSetting.TrackId].Volume = Mathf.Max(volume, oldVolume);
                                 }
                                 else
                                 {
                                     trackSettings.Add(musicSetting.TrackId,
-                                                      new MusicTrackSetting(musicSetting.TrackId, setting));
+                                                      new MusicTrackSetting(musicSetting.TrackId, volume));
                                 }
                             }
                             else if (musicSetting.Operation == MusicSettingOperation.Attenuate)
@@ -246,16 +246,16 @@ namespace Babies.World
                                 // Attenuate lowers toward Volume as the fade grows: Volume 0.4 at
                                 // full fade gives 0.4, at half fade 0.7. Overlaps keep the
                                 // quietest.
-                                var setting = 1f - fadeMultiplier * (1f - musicSetting.Volume);
+                                var volume = 1f - fadeMultiplier * (1f - musicSetting.Volume);
                                 if (attenuationSettings.ContainsKey(musicSetting.TrackId))
                                 {
 									var oldVolume = attenuationSettings[musicSetting.TrackId].Volume;
-									attenuationSettings[musicSetting.TrackId].Volume = Mathf.Min(setting, oldVolume);
+									attenuationSettings[musicSetting.TrackId].Volume = Mathf.Min(volume, oldVolume);
                                 }
                                 else
                                 {
                                     attenuationSettings.Add(musicSetting.TrackId,
-                                                      new MusicTrackSetting(musicSetting.TrackId, setting));
+                                                      new MusicTrackSetting(musicSetting.TrackId, volume));
                                 }
                             }
                         }
