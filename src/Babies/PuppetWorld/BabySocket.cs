@@ -92,29 +92,29 @@ public class BabySocket : MonoBehaviour
   }
 
   /// <summary>
-  /// The nearest grabbed baby decides; with no grabbed babies the range stays infinite and the hint
-  /// hides.
+  /// The nearest grabbed baby decides; with no grabbed babies the distance stays infinite and the
+  /// hint hides.
   /// </summary>
   public void
     UpdateHint(HashSet<Baby> grabbedBabies, Rect cameraRect)
   {
     var
-      range=float.PositiveInfinity;
+      distance=float.PositiveInfinity;
     foreach (Baby baby in grabbedBabies)
     {
       var
         offset=(Vector2)(baby.Transform.position-this.Transform.position);
-      range=Mathf.Min(range, offset.magnitude);
+      distance=Mathf.Min(distance, offset.magnitude);
     }
 
-    if (   (range<Hint.ShowDistance)
+    if (   (distance<Hint.ShowDistance)
         && cameraRect.Contains(this.Transform.position)
        )
     {
       Hint.Show();
     }
     else
-    if (   (range>Hint.HideDistance)
+    if (   (distance>Hint.HideDistance)
         || !cameraRect.Contains(this.Transform.position)
        )
     {

@@ -124,13 +124,13 @@ public class BabySocketHint : MonoBehaviour
     UpdatePulse()
   {
     var
-      response=0.2f;
+      amplitude=0.2f;
 
     var
       frequency=1.5f;
 
     // Scale swings by plus or minus 20 percent, 1.5 times per second, counted from the last Show.
-    Pulse=response*Mathf.Sin(2.0f*frequency*Mathf.PI*(Time.time-Timestamp));
+    Pulse=amplitude*Mathf.Sin(2.0f*frequency*Mathf.PI*(Time.time-Timestamp));
   }
 
   private void

@@ -207,7 +207,7 @@ public class PuppetWorldController : MonoBehaviour, ISingleTouchObserver
   private void
     Grab(Touch touch)
   {
-    GrabPoint=GrabPoint=(Vector2)Camera.ScreenToWorldPoint(touch.Position);
+    GrabPoint=Camera.ScreenToWorldPoint(touch.Position);
     ScrollSpeed=0;
     Touch=touch;
   }
@@ -286,13 +286,13 @@ public class PuppetWorldController : MonoBehaviour, ISingleTouchObserver
 
       // Scrolls toward the side the baby is on relative to the center.
       var
-        slope=Mathf.Sign(World.CameraRect.center.x-baby.Transform.position.x);
+        direction=Mathf.Sign(World.CameraRect.center.x-baby.Transform.position.x);
 
       var
         speed=0.01f;
 
       // Full 0.01 per frame at the edge, easing to zero at 2 units inside.
-      output=slope*speed*Cubic.EaseInOut(1.0f, 0.0f, relative);
+      output=direction*speed*Cubic.EaseInOut(1.0f, 0.0f, relative);
     }
 
     return output;
