@@ -364,13 +364,13 @@ namespace Babies.Activity {
             get {
                 if (!m_DismissArea) {
 
-                    var len = TouchArea.Priority - 1;
+                    var priority = TouchArea.Priority - 1;
                     var cam = Artboard.Camera;
 
                     m_DismissArea = cam.gameObject.AddComponent<TouchArea>();
                     m_DismissArea.TouchAnywhere = true;
                     m_DismissArea.PassTouchesThrough = true;
-                    m_DismissArea.Priority = len;
+                    m_DismissArea.Priority = priority;
 
                     var observer = cam.gameObject.AddComponent<TouchAreaObserver>();
                     observer.TouchDownDelegate = OnTouchDismissArea;
