@@ -8,7 +8,7 @@ namespace Babies.Birthday {
 		public List<Giftbox> Boxes {
 			get {
 				// Includes inactive children so boxes hidden by Start are still listed.
-				m_Boxes = m_Boxes ?? new List<Giftbox>((IEnumerable<Giftbox>) GetComponentsInChildren<Giftbox>(true));
+				m_Boxes = m_Boxes ?? new List<Giftbox>(GetComponentsInChildren<Giftbox>(true));
 				return m_Boxes;
 			}
 		}

@@ -68,7 +68,7 @@ namespace Babies.Birthday {
 			get {
 				// Searches inactive children too, then activates the found object so Play is
 				// heard.
-				m_AudioSet = m_AudioSet ?? ((AudioSet)GetComponentInChildren<AudioSet>(true));
+				m_AudioSet = m_AudioSet ?? GetComponentInChildren<AudioSet>(true);
 				if (m_AudioSet != null) {
 					m_AudioSet.gameObject.SetActive(true);
 				}
@@ -130,7 +130,7 @@ namespace Babies.Birthday {
 		
 		protected ParticleSystem ParticleSystem {
 			get {
-				m_ParticleSystem = m_ParticleSystem ?? ((ParticleSystem)GetComponentInChildren(typeof(ParticleSystem)));
+				m_ParticleSystem = m_ParticleSystem ?? GetComponentInChildren<ParticleSystem>();
 				return m_ParticleSystem;
 			}
 		}
@@ -153,7 +153,7 @@ namespace Babies.Birthday {
 					return Giftbox.Renderer;
 				}
 				
-				m_Renderer = m_Renderer ?? ((MeshRenderer)GetComponentInChildren(typeof(MeshRenderer), true));
+				m_Renderer = m_Renderer ?? GetComponentInChildren<MeshRenderer>(true);
 				return m_Renderer;
 			}
 		}

@@ -8,7 +8,7 @@ namespace Babies.Birthday {
 		public List<Gift> Gifts {
 			get {
 				// Includes inactive children so gifts hidden by Start are still listed.
-				m_Gifts = m_Gifts ?? new List<Gift>((IEnumerable<Gift>) GetComponentsInChildren<Gift>(true));
+				m_Gifts = m_Gifts ?? new List<Gift>(GetComponentsInChildren<Gift>(true));
 				return m_Gifts;
 			}
 		}

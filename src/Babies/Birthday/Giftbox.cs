@@ -25,7 +25,7 @@ namespace Babies.Birthday {
 		public MeshRenderer Renderer {
 			get {
 				// Searches active children only, unlike Particles.
-				m_GiftboxRenderer = m_GiftboxRenderer ?? ((MeshRenderer) GetComponentInChildren(typeof(MeshRenderer)));
+				m_GiftboxRenderer = m_GiftboxRenderer ?? GetComponentInChildren<MeshRenderer>();
 				return m_GiftboxRenderer;
 			}
 		}
@@ -33,7 +33,7 @@ namespace Babies.Birthday {
 		private GameObject Particles {
 			get {
 				// Particles start inactive, so the search includes inactive children.
-				m_Particles = m_Particles ?? ((MeshAnimator) GetComponentInChildren(typeof(MeshAnimator), true)).gameObject;
+				m_Particles = m_Particles ?? GetComponentInChildren<MeshAnimator>(true).gameObject;
 				return m_Particles;
 			}
 		}

@@ -6,7 +6,7 @@ namespace Babies.Birthday {
 		private void Start() {
 			// The hats start hidden, so inactive children are included; this object's own Transform
 			// is not a hat.
-			List<Transform> childHats = new List<Transform>((IEnumerable<Transform>) GetComponentsInChildren<Transform>(true));
+			List<Transform> childHats = new List<Transform>(GetComponentsInChildren<Transform>(true));
 			childHats.Remove(transform);
 			
 			int randomChild = UnityEngine.Random.Range(0, childHats.Count);

@@ -28,7 +28,7 @@ namespace Babies.Birthday {
 		
 		public Pose CurrentPose {
 			get {
-				return (bool) CurrentMove ? CurrentMove.CurrentPose : null;
+				return CurrentMove ? CurrentMove.CurrentPose : null;
 			}
 		}
 		
@@ -51,7 +51,7 @@ namespace Babies.Birthday {
 		
 		private List<DanceMove> Moves {
 			get {
-				m_Moves = m_Moves ?? new List<DanceMove>((IEnumerable<DanceMove>) GetComponentsInChildren<DanceMove>());
+				m_Moves = m_Moves ?? new List<DanceMove>(GetComponentsInChildren<DanceMove>());
 				return m_Moves;
 			}
 		}

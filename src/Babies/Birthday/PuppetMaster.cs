@@ -13,7 +13,7 @@ namespace Babies.Birthday {
 		
 		public Puppet Puppet {
 			get {
-				m_Puppet = m_Puppet ?? ((Puppet) GetComponentInChildren(typeof(Puppet)));
+				m_Puppet = m_Puppet ?? GetComponentInChildren<Puppet>();
 				return m_Puppet;
 			}
 		}
@@ -28,9 +28,8 @@ namespace Babies.Birthday {
 		}
 		
 		private void Start() {
-			GameObject gameObject = new GameObject();
 			// A spare transform used to point the puppet's gaze at fixed world spots.
-			LookTarget = gameObject.GetComponent(typeof(Transform)) as Transform;
+			LookTarget = new GameObject().GetComponent<Transform>();
 			LookTarget.parent = GetComponent<Transform>();
 			LookTarget.localPosition = Vector3.zero;
 			Puppet.Target = null;
