@@ -210,9 +210,9 @@ namespace Babies.Birthday {
 				// Volume is roughly kept: x scale is the inverse of y, so squish 0.2 gives y 0.8
 				// and x 1.25.
 				float squish = Mathf.Max(minSquish, 1.0f - value);
-				float sad = 1.0f / squish;
+				float stretch = 1.0f / squish;
 				
-				RendererTransform.localScale = new Vector3(sad, squish, 1.0f);
+				RendererTransform.localScale = new Vector3(stretch, squish, 1.0f);
 			}
 		}
 		
@@ -369,10 +369,10 @@ namespace Babies.Birthday {
 				// Stores the grab offset in local space so the gift hangs from the spot touched.
 				LocalGrabPoint = Transform.InverseTransformPoint(WorldPointForTouch(touch));
 				
-				const float localGrabPoint = 0.08f;
+				const float grabOffset = 0.08f;
 				
 				// Shifts the grab point slightly below the finger.
-				LocalGrabPoint -= (Vector2.up) * localGrabPoint;
+				LocalGrabPoint -= (Vector2.up) * grabOffset;
 				
 				Touch = touch;
 				WasGrabbed = true;
@@ -545,8 +545,8 @@ namespace Babies.Birthday {
 			float displacement = peakHeight - target.y;
 			// Fall time from apex is sqrt(2 d / g); rise time v / g is added, both in frames since
 			// Gravity is per frame.
-			float timeToApex = 2.0f * displacement / Mathf.Abs(Gravity);
-			timeToTarget += Mathf.Sqrt(timeToApex);
+			float fallTimeSquared = 2.0f * displacement / Mathf.Abs(Gravity);
+			timeToTarget += Mathf.Sqrt(fallTimeSquared);
 			
 			float dx = target.x - Position.x;
 			velocity.x = dx / timeToTarget;

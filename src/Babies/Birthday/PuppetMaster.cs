@@ -45,11 +45,11 @@ namespace Babies.Birthday {
 		public void Idle() {
 			Puppet.Target = null;
 			Puppet.SetBodyBehaviour<IdleBodyBehaviour>();
-			string gender = Puppet.FaceExpression.BabyName.ToString();
+			string babyName = Puppet.FaceExpression.BabyName.ToString();
 			string expression = Puppet.FaceExpression.ToString();
 			// Expression names start with the baby's name, so the next three letters give the
 			// mood.
-			string lastThreeletters = expression.Substring(gender.Length, 3);
+			string lastThreeletters = expression.Substring(babyName.Length, 3);
 			// A crying or sad face is left as it is.
 			if (lastThreeletters == "Cry" || lastThreeletters == "Sad") {
 				return;
@@ -63,9 +63,9 @@ namespace Babies.Birthday {
 		}
 		
 		public void OnNewGift(Transform gift) {
-			string gender = Puppet.FaceExpression.BabyName.ToString();
+			string babyName = Puppet.FaceExpression.BabyName.ToString();
 			string expression = Puppet.FaceExpression.ToString();
-			string lastThreeletters = expression.Substring(gender.Length, 3);
+			string lastThreeletters = expression.Substring(babyName.Length, 3);
 			if (lastThreeletters == "Cry" || lastThreeletters == "Sad") {
 				Puppet.Target = null;
 				Puppet.SetBodyBehaviour<IdleBodyBehaviour>();
