@@ -115,8 +115,8 @@ public class DanceItem : MonoBehaviour, ITouchAreaObserver, IDepthGroupElement
             // A zero size means the rect is not computed yet; it is computed once and never
             // refreshed, so a camera that moves or resizes later is not followed.
             if(m_CameraRect.size == Vector2.zero) {
-                m_CameraRect.min = Camera.ViewportToWorldPoint((Vector2)Vector2.zero);
-                m_CameraRect.max = Camera.ViewportToWorldPoint((Vector2)Vector2.one);
+                m_CameraRect.min = Camera.ViewportToWorldPoint(Vector2.zero);
+                m_CameraRect.max = Camera.ViewportToWorldPoint(Vector2.one);
             }
             return m_CameraRect;
         }
@@ -173,7 +173,7 @@ public class DanceItem : MonoBehaviour, ITouchAreaObserver, IDepthGroupElement
     protected float Floor { get; set; }
     
     protected Vector2 GrabPoint { 
-        get { return (Vector2)Transform.TransformPoint((Vector2)LocalGrabPoint); }
+        get { return (Vector2)Transform.TransformPoint(LocalGrabPoint); }
     }
     
     protected Vector2 LocalGrabPoint { get; set; }
@@ -238,7 +238,7 @@ public class DanceItem : MonoBehaviour, ITouchAreaObserver, IDepthGroupElement
         if(!IsGrabbed) {
             // The grab point is stored in local space so the same spot on the toy keeps following
             // the finger as the toy moves.
-            LocalGrabPoint = (Vector2)Transform.InverseTransformPoint((Vector2)WorldPointForTouch(touch));
+            LocalGrabPoint = (Vector2)Transform.InverseTransformPoint(WorldPointForTouch(touch));
             Touch = touch;
             SquishOnGrab();
             Trigger();

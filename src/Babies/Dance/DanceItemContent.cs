@@ -44,7 +44,7 @@ public class DanceItemContent : MonoBehaviour
     }
     
     private Vector2 LocalBottom {
-        get { return (Vector2)Parent.InverseTransformPoint((Vector2)Bottom); }
+        get { return (Vector2)Parent.InverseTransformPoint(Bottom); }
     }
     
     private Vector2 LocalBottomAnchor { get; set; }
