@@ -112,11 +112,11 @@ namespace Babies.Dance
 			// point onto the face.
 			float clampRot = Mathf.Clamp01(1f - ClampLook * Puppet.FaceExpression.ClampRotation);
 			float adjustedDistance = intensity * clampRot * target.Distance * Puppet.TargetDistanceLimit;
-			// Angle in -1..1 maps to -180..180; Quaternion.Euler takes degrees despite the name.
-			float angleInRadians = -180f * target.Angle;
+			// Angle in -1..1 maps to -180..180 degrees.
+			float angleInDegrees = -180f * target.Angle;
 			Vector3 upDir = Puppet.Face.Transform.TransformDirection(Vector3.up);
 			Vector2 offset = adjustedDistance * upDir;
-			offset = Quaternion.Euler(angleInRadians * Vector3.forward) * offset;
+			offset = Quaternion.Euler(angleInDegrees * Vector3.forward) * offset;
 			Vector3 lookPoint = Puppet.Face.Position + offset;
 			Puppet.LookController.LookAt(lookPoint);
 		}
