@@ -73,7 +73,7 @@ namespace Babies.Diaper
             {
                 // The worn diaper is hidden and a separate object carries on with the same touch,
                 // so the drag continues without a break.
-                this.DiaperAnimator.gameObject.transform.gameObject.SetActive(false);
+                this.DiaperAnimator.gameObject.SetActive(false);
                 this.DiaperStretchMesh.gameObject.SetActive(false);
                 this.DirtyDiaperOnPuppet = false;
                 // The overlay's Touch is kept here, so a later touch-up still reaches

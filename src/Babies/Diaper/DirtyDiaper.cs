@@ -55,7 +55,7 @@ namespace Babies.Diaper
             Trashcan = SceneController.Trashcan;
             Squash = 0f;
 
-            ((MeshRenderer)DiaperRenderer.GetComponent<MeshRenderer>()).material = RegularMaterial;
+            DiaperRenderer.GetComponent<MeshRenderer>().material = RegularMaterial;
         }
 
         protected override void Update()
@@ -104,7 +104,7 @@ namespace Babies.Diaper
                 if (Transform.position.y > Trashcan.ThrowHeight.position.y)
                 {
                     Transform.position = new Vector3(Transform.position.x, Transform.position.y, -0.05f);
-                    ((MeshRenderer)DiaperRenderer.GetComponent<MeshRenderer>()).material = MaskedMaterial;
+                    DiaperRenderer.GetComponent<MeshRenderer>().material = MaskedMaterial;
                     ChangedMaterial = true;
                 }
             }
