@@ -56,9 +56,9 @@ namespace Babies.Diaper
             }
         }
 
-        public Vector2 PathPoint(float ix)
+        public Vector2 PathPoint(float t)
         {
-            return ActivePath.PathPoint(ix);
+            return ActivePath.PathPoint(t);
         }
     }
 }

@@ -107,19 +107,19 @@ namespace Babies.Diaper
 			{
 
 				// Apex time is vy / |g|; fall time from the apex to the lid height is then added.
-				float max = vel.y / Mathf.Abs(Gravity);
-				float estHeight = Transform.position.y + VerticalDistanceAtTime(vel, max);
+				float flightTime = vel.y / Mathf.Abs(Gravity);
+				float estHeight = Transform.position.y + VerticalDistanceAtTime(vel, flightTime);
 
 				Debug.DrawRay(Transform.position, Vector3.up * estHeight - Transform.position, Color.blue);
 
 
 				float heightDiff = estHeight - Trashcan.LidHeight.position.y;
-				float fallDuration = 2 * heightDiff / Mathf.Abs(Gravity);
+				float fallTimeSquared = 2 * heightDiff / Mathf.Abs(Gravity);
 				// The square root of 2h/|g| is the fall time, and it is added to the apex time.
-				max += Mathf.Sqrt(fallDuration);
+				flightTime += Mathf.Sqrt(fallTimeSquared);
 
 
-				float estpos =  Transform.position.x + HorizontalDistanceAtTime(vel, max);
+				float estpos =  Transform.position.x + HorizontalDistanceAtTime(vel, flightTime);
 
 
 				if (estpos > Trashcan.LeftBound.position.x)
@@ -130,7 +130,7 @@ namespace Babies.Diaper
 						float dist = Trashcan.ThrowHeight.position.x - Transform.position.x;
 						// Horizontal velocity is recomputed so the item reaches the ThrowHeight
 						// x-position by the estimated time.
-						float newXvel = dist /  max;
+						float newXvel = dist /  flightTime;
 
 						Velocity = new Vector2(newXvel, Velocity.y);
 
@@ -167,8 +167,7 @@ namespace Babies.Diaper
 
 			float denom = 2 * Mathf.Abs(Gravity);
 
-			float result = num / denom;
-			return result;
+			return num / denom;
 		}
 
 		float HorizontalRange(Vector2 vel)
@@ -181,9 +180,7 @@ namespace Babies.Diaper
 
 			float denom = Mathf.Abs(Gravity);
 
-			float result = num / denom;
-
-			return result;
+			return num / denom;
 		}
 
 
