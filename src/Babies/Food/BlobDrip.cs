@@ -71,14 +71,13 @@ public class BlobDrip : MonoBehaviour
 			Velocity = FromBlob.Transform.position - PreviousPosition;
 			var pushPower = 0.11f;
 
-			float l = pushPower;
 			Vector2 p = SwingOffset;
 
 			// Sways opposite the blob's motion, limited to ±0.11. The Sin term lifts the offset
 			// toward its ends, so the drop traces an arc centred below the blob.
-			p.x = Mathf.MoveTowards(p.x, Mathf.Clamp(-Velocity.x * 2, -l, l), Time.deltaTime);
+			p.x = Mathf.MoveTowards(p.x, Mathf.Clamp(-Velocity.x * 2, -pushPower, pushPower), Time.deltaTime);
 
-			p.y = Mathf.MoveTowards(p.y, -Mathf.Sin(Mathf.InverseLerp(-l, l, p.x) * Mathf.PI) * l, Time.deltaTime);
+			p.y = Mathf.MoveTowards(p.y, -Mathf.Sin(Mathf.InverseLerp(-pushPower, pushPower, p.x) * Mathf.PI) * pushPower, Time.deltaTime);
 
 			SwingOffset = p;
 

@@ -55,8 +55,7 @@ namespace Babies.Food
 			pos.z = -Mathf.Abs(Mathf.Cos(distConst * Mathf.PI * 0.5f) * FaceRadius);
 			socketObj.transform.position = pos;
 			socketObj.transform.parent = Sockets;
-			FacePartSocket socket = socketObj.AddComponent<FacePartSocket>();
-			return socket;
+			return socketObj.AddComponent<FacePartSocket>();
 		}
 
 		void FoodOverFace()

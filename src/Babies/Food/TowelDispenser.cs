@@ -120,8 +120,7 @@ namespace Babies.Food {
 			Touch = null;
 			Stretch = 0.0f;
 			TargetStretch = StartStretch;
-			Vector3 targetPosition = new Vector3(TowelStretcher.position.x, TopTransform.position.y, TowelStretcher.position.z);
-			TowelStretcher.position = targetPosition;
+			TowelStretcher.position = new Vector3(TowelStretcher.position.x, TopTransform.position.y, TowelStretcher.position.z);
 			TowelStretcher.localScale = new Vector3(1.0f, 0.0f, 1.0f);
 			StretchVelocity = 0.0f;
 
