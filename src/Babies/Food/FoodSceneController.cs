@@ -375,9 +375,8 @@ namespace Babies.Food
 			PuppetMaster.FinishedFood();
 		}
 
-		private IEnumerator IdleAsync(float t)
+		private IEnumerator IdleAsync(float waitTime)
 		{
-			float waitTime = t;
 			float timer = 0.0f;
 			while(timer <= waitTime)
 			{
