@@ -386,20 +386,20 @@ namespace Babies.Food
 			PuppetMaster.Idle();
 		}
 
-		private IEnumerator ScaleOverTimeAsync(Transform transform)
+		private IEnumerator ScaleOverTimeAsync(Transform splatTransform)
 		{
-			float startScale = transform.localScale.x * 1.75f;
+			float startScale = splatTransform.localScale.x * 1.75f;
 			float scaleTime = 0.4f;
 			// Starts at Epsilon rather than 0. The scale falls 1 per 0.4 seconds from 1.75 times
 			// the start, then the object is destroyed.
 			float timer = Mathf.Epsilon;
 			while(timer <= scaleTime)
 			{
-				transform.localScale = Vector3.one * (startScale - (timer / scaleTime));
+				splatTransform.localScale = Vector3.one * (startScale - (timer / scaleTime));
 				timer += Time.deltaTime;
 				yield return null;
 			}
-			Destroy(transform.gameObject);
+			Destroy(splatTransform.gameObject);
 		}
 
 		/// <summary>

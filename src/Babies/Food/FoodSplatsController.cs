@@ -54,11 +54,11 @@ namespace Babies.Food {
 		/// a frame behind.
 		/// </summary>
 		private void LateUpdate() {
-			foreach(KeyValuePair<FoodSplat, BabyPuppet.FacePartSocket> FoodSplat in FoodSplats) {
-				BabyPuppet.FacePartSocket Socket = FoodSplat.Value;
+			foreach(KeyValuePair<FoodSplat, BabyPuppet.FacePartSocket> pair in FoodSplats) {
+				BabyPuppet.FacePartSocket Socket = pair.Value;
 				Vector3 SocketPos = Socket.Transform.position;
 
-				FoodSplat Splat = FoodSplat.Key;
+				FoodSplat Splat = pair.Key;
 				Vector3 SplatPos = SocketPos;
 				// A fixed depth keeps every splat in one plane in front of the face, whatever
 				// depth the socket has.
@@ -102,8 +102,8 @@ namespace Babies.Food {
 
 		public void CleanFoodSplats(Towel towel) {
 			float splatDistance = 0.5f;
-			foreach(KeyValuePair<FoodSplat, BabyPuppet.FacePartSocket> FoodSplat in FoodSplats) {
-				FoodSplat Splat = FoodSplat.Key;
+			foreach(KeyValuePair<FoodSplat, BabyPuppet.FacePartSocket> pair in FoodSplats) {
+				FoodSplat Splat = pair.Key;
 				Vector2 splatPos = (Vector2)Splat.Transform.position;
 				// Splats already shrinking are skipped so one splat never runs two cleanup
 				// coroutines at once.
@@ -121,11 +121,11 @@ namespace Babies.Food {
 		public void CreateFoodSpray(FoodSplat splat) {
 			GameObject sprayObj = new GameObject();
 
-			Transform transform = sprayObj.GetComponent<Transform>();
+			Transform sprayTransform = sprayObj.GetComponent<Transform>();
 			// Pulled 0.5 toward the camera so the spray draws in front of the splats.
-			transform.position = splat.Transform.position - Vector3.forward * 0.5f;
-			transform.parent = GetComponent<Transform>();
-			transform.localScale = splat.Transform.localScale;
+			sprayTransform.position = splat.Transform.position - Vector3.forward * 0.5f;
+			sprayTransform.parent = GetComponent<Transform>();
+			sprayTransform.localScale = splat.Transform.localScale;
 
 			// Always uses the first secondary mesh, so that list needs at least one entry.
 			sprayObj.AddComponent<MeshFilter>().sharedMesh = SecondarySplatMeshes[0];
@@ -176,19 +176,19 @@ namespace Babies.Food {
 				}
 			}
 		}
-		private IEnumerator ScaleOverTimeAsync(Transform transform) {
-			float startScale = transform.localScale.x * 1.75f;
+		private IEnumerator ScaleOverTimeAsync(Transform sprayTransform) {
+			float startScale = sprayTransform.localScale.x * 1.75f;
 			float scaleTime = 0.4f;
 
 			float timer = Mathf.Epsilon;
 			while (timer <= scaleTime) {
 				// Shrinks by one unit of scale over 0.4 s from 1.75 times the start, so a large
 				// spray is still visible when destroyed; a small one stops at zero.
-				transform.localScale = Vector3.one * Mathf.Max(0.0f, startScale - timer / scaleTime);
+				sprayTransform.localScale = Vector3.one * Mathf.Max(0.0f, startScale - timer / scaleTime);
 				timer += Time.deltaTime;
 				yield return null;
 			}
-			Destroy(transform.gameObject);
+			Destroy(sprayTransform.gameObject);
 		}
 	}
 }

@@ -91,8 +91,8 @@ namespace Babies.Food {
 		public void ReactToMovedFood(FoodBlob foodBlob) {
 			// Only a puppet with no current target reacts, so moved food does not steal focus from
 			// something it is already watching.
-			bool hadFoodOnHead = Puppet.Target == null;
-			if (!hadFoodOnHead)
+			bool hasNoTarget = Puppet.Target == null;
+			if (!hasNoTarget)
 				return;
 
 			Puppet.Target = foodBlob.Transform;
