@@ -62,8 +62,7 @@ namespace Babies.Bath {
             // frames after grabbing.
             var target = Nozzle.IsGrabbed ? 1 : 0;
             var error = target - TriggerValue;
-            var response = TriggerResponse;
-            TriggerValue += response * error;
+            TriggerValue += TriggerResponse * error;
         }
 
         private void Spray() {
