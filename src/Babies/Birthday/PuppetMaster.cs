@@ -13,7 +13,7 @@ namespace Babies.Birthday {
 		
 		public Puppet Puppet {
 			get {
-				m_Puppet = m_Puppet ?? ((Puppet) GetComponentInChildren(typeof(Puppet)));
+				m_Puppet = m_Puppet ?? GetComponentInChildren<Puppet>();
 				return m_Puppet;
 			}
 		}
@@ -28,9 +28,8 @@ namespace Babies.Birthday {
 		}
 		
 		private void Start() {
-			GameObject gameObject = new GameObject();
 			// A spare transform used to point the puppet's gaze at fixed world spots.
-			LookTarget = gameObject.GetComponent(typeof(Transform)) as Transform;
+			LookTarget = new GameObject().GetComponent<Transform>();
 			LookTarget.parent = GetComponent<Transform>();
 			LookTarget.localPosition = Vector3.zero;
 			Puppet.Target = null;
@@ -46,11 +45,11 @@ namespace Babies.Birthday {
 		public void Idle() {
 			Puppet.Target = null;
 			Puppet.SetBodyBehaviour<IdleBodyBehaviour>();
-			string gender = Puppet.FaceExpression.BabyName.ToString();
+			string babyName = Puppet.FaceExpression.BabyName.ToString();
 			string expression = Puppet.FaceExpression.ToString();
 			// Expression names start with the baby's name, so the next three letters give the
 			// mood.
-			string lastThreeletters = expression.Substring(gender.Length, 3);
+			string lastThreeletters = expression.Substring(babyName.Length, 3);
 			// A crying or sad face is left as it is.
 			if (lastThreeletters == "Cry" || lastThreeletters == "Sad") {
 				return;
@@ -64,9 +63,9 @@ namespace Babies.Birthday {
 		}
 		
 		public void OnNewGift(Transform gift) {
-			string gender = Puppet.FaceExpression.BabyName.ToString();
+			string babyName = Puppet.FaceExpression.BabyName.ToString();
 			string expression = Puppet.FaceExpression.ToString();
-			string lastThreeletters = expression.Substring(gender.Length, 3);
+			string lastThreeletters = expression.Substring(babyName.Length, 3);
 			if (lastThreeletters == "Cry" || lastThreeletters == "Sad") {
 				Puppet.Target = null;
 				Puppet.SetBodyBehaviour<IdleBodyBehaviour>();
