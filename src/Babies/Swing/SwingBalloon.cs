@@ -143,14 +143,14 @@ namespace Babies.Swing
 
     private void OnDisable()
     {
-      if ((UnityEngine.Object) TouchDispatcher.Instance != (UnityEngine.Object) null)
-        TouchDispatcher.Instance.Remove((ISingleTouchObserver) this);
+      if (TouchDispatcher.Instance != null)
+        TouchDispatcher.Instance.Remove(this);
     }
 
     private void OnEnable()
     {
-      if ((UnityEngine.Object) TouchDispatcher.Instance != (UnityEngine.Object) null)
-        TouchDispatcher.Instance.Add((ISingleTouchObserver) this, 0, true);
+      if (TouchDispatcher.Instance != null)
+        TouchDispatcher.Instance.Add(this, 0, true);
     }
 
     private void OnHitAnimatorStop(MeshAnimator animator)
@@ -177,10 +177,9 @@ namespace Babies.Swing
     private void Respawn(float delay)
     {
       // Playing null hides both animators until the delay in UpdateAsync ends.
-      this.Mux.Play((MeshAnimator) null);
+      this.Mux.Play(null);
       this.State = SwingBalloonState.Respawn;
-      Vector3 zero = Vector3.zero;
-      this.Shape.localPosition = zero;
+      this.Shape.localPosition = Vector3.zero;
       Vector3 position = this.Transform.position;
       // Picks a random x within the middle quarter-extent of the fence on each side; for extents.x
       // = 4 that is center.x ± 1.
@@ -202,7 +201,7 @@ namespace Babies.Swing
     private void Start()
     {
       // The observer is added once here; Respawn depends on it to recycle popped balloons.
-      this.HitAnimator.gameObject.AddComponent<MeshAnimatorObserver>().StopDelegate = new MeshAnimatorObserver.Delegate(this.OnHitAnimatorStop);
+      this.HitAnimator.gameObject.AddComponent<MeshAnimatorObserver>().StopDelegate = this.OnHitAnimatorStop;
       this.Respawn(UnityEngine.Random.Range(MinDelay, MaxDelay));
     }
 
@@ -210,7 +209,7 @@ namespace Babies.Swing
     {
       // State stays Respawn during the delay, so touches and bumps are ignored until the balloon
       // reappears.
-      yield return (object) new WaitForSeconds(delay);
+      yield return new WaitForSeconds(delay);
       this.Mux.Play(this.IdleAnimator);
       this.State = SwingBalloonState.Idle;
       Vector3 targetPosition1 = this.Transform.position;
@@ -234,7 +233,7 @@ namespace Babies.Swing
         this.Shape.localEulerAngles = Vector3.back * Mathf.Cos(elapsed * frequency) * 15f;
         this.Shape.localPosition = Vector3.right * Mathf.Sin(elapsed * frequency) * 0.5f;
         this.Transform.position = Vector3.Lerp(targetPosition1, targetPosition2, t);
-        yield return (object) null;
+        yield return null;
       }
       this.Respawn(UnityEngine.Random.Range(MinDelay, MaxDelay));
     }

@@ -146,7 +146,7 @@ namespace Babies.Swing
         nextPosition.x = Mathf.Clamp(nextPosition.x, targetBounds.min.x, targetBounds.max.x);
         nextPosition.y = Mathf.Clamp(nextPosition.y, targetBounds.min.y, targetBounds.max.y);
         this.Transform.position = nextPosition;
-        yield return (object) null;
+        yield return null;
       }
     }
 
@@ -185,7 +185,7 @@ namespace Babies.Swing
         }
         elapsed += Time.deltaTime;
         this.Camera.orthographicSize = SagoEasing.Cubic.EaseInOut(initialValue, targetValue, Mathf.Clamp(elapsed / duration, 0.0f, 1f));
-        yield return (object) null;
+        yield return null;
       }
     }
   }

@@ -140,7 +140,7 @@ namespace Babies.Swing
           elapsed += Time.deltaTime;
           t = Mathf.Clamp(elapsed / duration, 0.0f, 1f);
           this.Transform.localPosition = SagoEasing.Elastic.EaseOut(initialPosition, targetPosition, t, 1.5f, 0.7f);
-          yield return (object) null;
+          yield return null;
         }
       }
       this.State = SwingEyeState.Visible;
@@ -152,7 +152,7 @@ namespace Babies.Swing
       // OnTriggerStay2D and SwingEyes keep pushing Timestamp forward, so the eye hides 5 s after
       // the last update.
       while (Time.realtimeSinceStartup - this.Timestamp < 5.0f)
-        yield return (object) null;
+        yield return null;
       this.Disappear(true);
     }
 
@@ -176,7 +176,7 @@ namespace Babies.Swing
           elapsed += Time.deltaTime;
           t = Mathf.Clamp(elapsed / duration, 0.0f, 1f);
           this.Pupil.localPosition = SagoEasing.Cubic.EaseOut(initialPupilPosition, targetPupilPosition, t);
-          yield return (object) null;
+          yield return null;
         }
       }
       this.Pupil.localPosition = targetPupilPosition;
@@ -190,7 +190,7 @@ namespace Babies.Swing
           elapsed += Time.deltaTime;
           t = Mathf.Clamp(elapsed / duration, 0.0f, 1f);
           this.Transform.localPosition = SagoEasing.Elastic.EaseIn(initialPosition, targetPosition, t, 1.5f, 0.7f);
-          yield return (object) null;
+          yield return null;
         }
       }
       SwingSoundController.Instance.EyeDisappear();
@@ -213,7 +213,7 @@ namespace Babies.Swing
           elapsed += Time.deltaTime;
           t = Mathf.Clamp(elapsed / duration, 0.0f, 1f);
           eyeTransform.localScale = SagoEasing.Cubic.EaseOut(Vector3.one, new Vector3(1f, 0.0f, 1f), t);
-          yield return (object) null;
+          yield return null;
         }
         elapsed = 0.0f;
         t = 0.0f;
@@ -222,9 +222,9 @@ namespace Babies.Swing
           elapsed += Time.deltaTime;
           t = Mathf.Clamp(elapsed / duration, 0.0f, 1f);
           eyeTransform.localScale = SagoEasing.Cubic.EaseIn(new Vector3(1f, 0.0f, 1f), Vector3.one, t);
-          yield return (object) null;
+          yield return null;
         }
-        yield return (object) new WaitForSeconds(UnityEngine.Random.Range(0.5f, 2f));
+        yield return new WaitForSeconds(UnityEngine.Random.Range(0.5f, 2f));
       }
     }
 
@@ -245,7 +245,7 @@ namespace Babies.Swing
         localPosition.y = offset.y;
         localPosition.z = pupilTransform.localPosition.z;
         pupilTransform.localPosition = localPosition;
-        yield return (object) null;
+        yield return null;
       }
     }
   }

@@ -55,10 +55,10 @@ namespace Babies.Swing
       while (!this.IsStateOfAllEyes(SwingEyeState.Visible))
       {
         this.Timestamp = Time.realtimeSinceStartup;
-        yield return (object) null;
+        yield return null;
       }
       while (Time.realtimeSinceStartup - this.Timestamp < 5.0f)
-        yield return (object) null;
+        yield return null;
       foreach (SwingEye eye in this.Eyes)
         eye.Disappear(true);
     }
