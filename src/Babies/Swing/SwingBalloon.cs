@@ -212,12 +212,12 @@ namespace Babies.Swing
       yield return new WaitForSeconds(delay);
       this.Mux.Play(this.IdleAnimator);
       this.State = SwingBalloonState.Idle;
-      Vector3 targetPosition1 = this.Transform.position;
-      targetPosition1.y = this.FenceBounds.center.y;
-      Vector3 targetPosition2 = this.Transform.position;
-      // Target lies one balloon height above the world top, so the balloon is fully off screen
+      Vector3 startPosition = this.Transform.position;
+      startPosition.y = this.FenceBounds.center.y;
+      Vector3 endPosition = this.Transform.position;
+      // The end lies one balloon height above the world top, so the balloon is fully off screen
       // before respawning.
-      targetPosition2.y = this.WorldBounds.max.y + this.IdleAnimator.Bounds.size.y;
+      endPosition.y = this.WorldBounds.max.y + this.IdleAnimator.Bounds.size.y;
       float speed = UnityEngine.Random.value;
       // One random speed sets both values: speed 0 gives 20 s at frequency 1, speed 1 gives 10 s
       // at frequency 2.
@@ -232,7 +232,7 @@ namespace Babies.Swing
         // line.
         this.Shape.localEulerAngles = Vector3.back * Mathf.Cos(elapsed * frequency) * 15f;
         this.Shape.localPosition = Vector3.right * Mathf.Sin(elapsed * frequency) * 0.5f;
-        this.Transform.position = Vector3.Lerp(targetPosition1, targetPosition2, t);
+        this.Transform.position = Vector3.Lerp(startPosition, endPosition, t);
         yield return null;
       }
       this.Respawn(UnityEngine.Random.Range(MinDelay, MaxDelay));

@@ -64,8 +64,8 @@ namespace Babies.Swing
     {
       get
       {
-        // Maps orthographic size 3.2–4 to 0–1; 0.79999995 is Max minus Min.
-        return Mathf.Clamp((this.Camera.orthographicSize - MinOrthographicSize) / 0.79999995f, 0.0f, 1f);
+        // Maps orthographic size 3.2–4 to 0–1.
+        return Mathf.Clamp((this.Camera.orthographicSize - MinOrthographicSize) / (MaxOrthographicSize - MinOrthographicSize), 0.0f, 1f);
       }
     }
 

@@ -90,8 +90,7 @@ namespace Babies.Swing {
         private void Start() {
             Mux.Play(Mux.GetAnimator("Idle"));
             foreach (var animator in Pool.AllAnimators) {
-                var gao = animator.gameObject;
-                var observer = gao.AddComponent<MeshAnimatorObserver>();
+                var observer = animator.gameObject.AddComponent<MeshAnimatorObserver>();
                 // Each pooled animator reports its own stop back here, so the trigger knows when
                 // its animation ends.
                 observer.StopDelegate = OnMeshAnimatorStop;
