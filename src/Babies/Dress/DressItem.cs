@@ -165,7 +165,7 @@ namespace Babies.Dress
         protected IDressItemObserver Observer {
             get {
                 if (m_Observer == null) {
-                    m_Observer = GetComponentInParent(typeof(IDressItemObserver)) as IDressItemObserver;
+                    m_Observer = GetComponentInParent<IDressItemObserver>();
                 }
 
                 return m_Observer;

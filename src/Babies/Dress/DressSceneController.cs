@@ -156,7 +156,7 @@ namespace Babies.Dress {
 		}
 
         private DressItemSocket TestItemAgainstSockets(DressItem item, List<DressItemSocket> sockets) {
-            DressItemSocket sut = null;
+            DressItemSocket nearestSocket = null;
             float minDistance = float.PositiveInfinity;
             var itemSqrSpeed = item.Velocity.sqrMagnitude;
             foreach (var socket in sockets) {
@@ -176,9 +176,9 @@ namespace Babies.Dress {
                 if (sqrDistance > minDistance)
                     continue;
                 minDistance = sqrDistance;
-                sut = socket;
+                nearestSocket = socket;
             }
-            return sut;
+            return nearestSocket;
         }
 
         #endregion
