@@ -330,8 +330,8 @@ namespace Babies.Drink
             {
                 if (!PuppetMaster.IsDrinking && IsDrinkable)
                 {
-                    // Handing over needs a slow release, under 2 units/s (0.0004 is not 4 but
-                    // sqrMagnitude < 4), inside the give-bottle area.
+                    // Handing over needs a slow release, under 2 units/s (sqrMagnitude < 4), inside
+                    // the give-bottle area.
                     if (Velocity.sqrMagnitude < 4f &&
                         PuppetMaster.GiveBottleCollider.OverlapPoint(Transform.position))
                     {

@@ -163,7 +163,7 @@ namespace Babies.Drink {
             }
 
             // The caller owns the returned instance; this method keeps no reference to it.
-            return (GameObject)Instantiate(vPrefab);
+            return Instantiate(vPrefab);
         }
 
         public override void OnBodyBehaviourComplete(BodyBehaviour behaviour) {

@@ -507,9 +507,9 @@ namespace Babies.Drink
                     // values differ whenever Count > 1. With Count == 1 the swap is skipped and
                     // the single value repeats.
                     if (Current == valueOfCurrentIndex && Count > 1) {
-                        var swapIndex = Indices[0];
+                        var swapValue = Indices[0];
                         Indices[0] = Indices[Count - 1];
-                        Indices[Count - 1] = swapIndex;
+                        Indices[Count - 1] = swapValue;
                     }
                 }
                 return Indices[CurrentIndex];

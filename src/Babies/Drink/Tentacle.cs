@@ -206,7 +206,7 @@ public class Tentacle : MonoBehaviour
 	}
 
 	protected static void Deregister(Tentacle tentacle) {
-        var _ = All.Remove(tentacle);
+        All.Remove(tentacle);
     }
 	
 	protected void Initialize() {
@@ -221,7 +221,7 @@ public class Tentacle : MonoBehaviour
 		UpdateCurveData();
 
 		Vector2 position = CurvePoints[0];
-		var joint = Instantiate(m_Joint, position, Quaternion.identity) as GameObject;
+		var joint = Instantiate(m_Joint, position, Quaternion.identity);
 		TentacleJoints[0] = joint.GetComponent<TentacleJoint>();
 		var  tentacleJoint = TentacleJoints[0];
 		tentacleJoint.Transform.parent = jointContainer;
