@@ -16,12 +16,12 @@ namespace Babies.Play {
             set {
                 // Viewport point (0.5, 0) is the bottom-centre of the view.
                 Vector3 origin = new Vector3(0.5f, 0f, 0);
-                Vector3 origin0 = Camera.ViewportToWorldPoint(origin);
+                Vector3 originBefore = Camera.ViewportToWorldPoint(origin);
                 Camera.orthographicSize = value;
-                Vector3 origin1 = Camera.ViewportToWorldPoint(origin);
+                Vector3 originAfter = Camera.ViewportToWorldPoint(origin);
                 // The camera shifts so the bottom-centre stays at the same world point, so zooming
                 // grows or shrinks the view from the floor.
-                Transform.position = Transform.position + origin0 - origin1;
+                Transform.position = Transform.position + originBefore - originAfter;
             }
         }
 

@@ -65,7 +65,7 @@ namespace Babies.Play
 		public HandOverlay NearestEmptyHand(Vector2 otherPosition)
 		{
 			var smallestDistance = float.PositiveInfinity;
-			var closestHand = (HandOverlay) null;
+			HandOverlay closestHand = null;
 			
 			foreach (var hand in Hands)
 			{
@@ -87,7 +87,7 @@ namespace Babies.Play
 		public HandOverlay NearestHand(Vector2 otherPosition)
 		{
 			var smallestDistance = float.PositiveInfinity;
-			var closestHand = (HandOverlay) null;
+			HandOverlay closestHand = null;
 			
 			foreach (var hand in Hands)
 			{

@@ -375,7 +375,7 @@ namespace Babies.Play
 		/// </summary>
 		protected float GetNearestOrientation (float rotation)
 		{
-			float initialRotation = rotation;
+			float nearestRotation = rotation;
 			float shortestAngle = 360f;
 			float angle = shortestAngle;
 			
@@ -386,11 +386,11 @@ namespace Babies.Play
 				if (angle < shortestAngle)
 				{
 					shortestAngle = angle;
-					initialRotation = orientation;
+					nearestRotation = orientation;
 				}
 			}
 			
-			return initialRotation;
+			return nearestRotation;
 		}
 
 		#endregion
