@@ -112,7 +112,7 @@ namespace Babies.Swing
       while (true)
       {
         Bounds cameraBounds = default(Bounds);
-        cameraBounds.SetMinMax(this.Camera.ViewportToWorldPoint((Vector3) Vector2.zero), this.Camera.ViewportToWorldPoint((Vector3) Vector2.one));
+        cameraBounds.SetMinMax(this.Camera.ViewportToWorldPoint(Vector2.zero), this.Camera.ViewportToWorldPoint(Vector2.one));
         Bounds worldBounds = this.Scene.Background.Bounds;
         // Shrinks the background by 1 unit on each side so the camera never shows its border.
         worldBounds.size -= Vector3.one * 2f;

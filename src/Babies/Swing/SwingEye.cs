@@ -237,7 +237,7 @@ namespace Babies.Swing
       {
         // Pupil moves up to 0.05 sideways and 0.1 vertically toward the swing, using only the
         // direction, not the distance.
-        Vector2 offset = (Vector2) (swingTransform.position - eyeTransform.position).normalized;
+        Vector2 offset = (swingTransform.position - eyeTransform.position).normalized;
         offset.x *= 0.05f;
         offset.y *= 0.1f;
         Vector3 localPosition = Vector3.zero;
