@@ -143,14 +143,14 @@ namespace Babies.Swing
 
     private void OnDisable()
     {
-      if ((UnityEngine.Object) TouchDispatcher.Instance != (UnityEngine.Object) null)
-        TouchDispatcher.Instance.Remove((ISingleTouchObserver) this);
+      if (TouchDispatcher.Instance != null)
+        TouchDispatcher.Instance.Remove(this);
     }
 
     private void OnEnable()
     {
-      if ((UnityEngine.Object) TouchDispatcher.Instance != (UnityEngine.Object) null)
-        TouchDispatcher.Instance.Add((ISingleTouchObserver) this, 0, true);
+      if (TouchDispatcher.Instance != null)
+        TouchDispatcher.Instance.Add(this, 0, true);
     }
 
     private void OnHitAnimatorStop(MeshAnimator animator)
@@ -177,10 +177,9 @@ namespace Babies.Swing
     private void Respawn(float delay)
     {
       // Playing null hides both animators until the delay in UpdateAsync ends.
-      this.Mux.Play((MeshAnimator) null);
+      this.Mux.Play(null);
       this.State = SwingBalloonState.Respawn;
-      Vector3 zero = Vector3.zero;
-      this.Shape.localPosition = zero;
+      this.Shape.localPosition = Vector3.zero;
       Vector3 position = this.Transform.position;
       // Picks a random x within the middle quarter-extent of the fence on each side; for extents.x
       // = 4 that is center.x ± 1.
@@ -202,7 +201,7 @@ namespace Babies.Swing
     private void Start()
     {
       // The observer is added once here; Respawn depends on it to recycle popped balloons.
-      this.HitAnimator.gameObject.AddComponent<MeshAnimatorObserver>().StopDelegate = new MeshAnimatorObserver.Delegate(this.OnHitAnimatorStop);
+      this.HitAnimator.gameObject.AddComponent<MeshAnimatorObserver>().StopDelegate = this.OnHitAnimatorStop;
       this.Respawn(UnityEngine.Random.Range(MinDelay, MaxDelay));
     }
 
@@ -210,15 +209,15 @@ namespace Babies.Swing
     {
       // State stays Respawn during the delay, so touches and bumps are ignored until the balloon
       // reappears.
-      yield return (object) new WaitForSeconds(delay);
+      yield return new WaitForSeconds(delay);
       this.Mux.Play(this.IdleAnimator);
       this.State = SwingBalloonState.Idle;
-      Vector3 targetPosition1 = this.Transform.position;
-      targetPosition1.y = this.FenceBounds.center.y;
-      Vector3 targetPosition2 = this.Transform.position;
-      // Target lies one balloon height above the world top, so the balloon is fully off screen
+      Vector3 startPosition = this.Transform.position;
+      startPosition.y = this.FenceBounds.center.y;
+      Vector3 endPosition = this.Transform.position;
+      // The end lies one balloon height above the world top, so the balloon is fully off screen
       // before respawning.
-      targetPosition2.y = this.WorldBounds.max.y + this.IdleAnimator.Bounds.size.y;
+      endPosition.y = this.WorldBounds.max.y + this.IdleAnimator.Bounds.size.y;
       float speed = UnityEngine.Random.value;
       // One random speed sets both values: speed 0 gives 20 s at frequency 1, speed 1 gives 10 s
       // at frequency 2.
@@ -233,8 +232,8 @@ namespace Babies.Swing
         // line.
         this.Shape.localEulerAngles = Vector3.back * Mathf.Cos(elapsed * frequency) * 15f;
         this.Shape.localPosition = Vector3.right * Mathf.Sin(elapsed * frequency) * 0.5f;
-        this.Transform.position = Vector3.Lerp(targetPosition1, targetPosition2, t);
-        yield return (object) null;
+        this.Transform.position = Vector3.Lerp(startPosition, endPosition, t);
+        yield return null;
       }
       this.Respawn(UnityEngine.Random.Range(MinDelay, MaxDelay));
     }

@@ -64,8 +64,8 @@ namespace Babies.Swing
     {
       get
       {
-        // Maps orthographic size 3.2–4 to 0–1; 0.79999995 is Max minus Min.
-        return Mathf.Clamp((this.Camera.orthographicSize - MinOrthographicSize) / 0.79999995f, 0.0f, 1f);
+        // Maps orthographic size 3.2–4 to 0–1.
+        return Mathf.Clamp((this.Camera.orthographicSize - MinOrthographicSize) / (MaxOrthographicSize - MinOrthographicSize), 0.0f, 1f);
       }
     }
 
@@ -112,7 +112,7 @@ namespace Babies.Swing
       while (true)
       {
         Bounds cameraBounds = default(Bounds);
-        cameraBounds.SetMinMax(this.Camera.ViewportToWorldPoint((Vector3) Vector2.zero), this.Camera.ViewportToWorldPoint((Vector3) Vector2.one));
+        cameraBounds.SetMinMax(this.Camera.ViewportToWorldPoint(Vector2.zero), this.Camera.ViewportToWorldPoint(Vector2.one));
         Bounds worldBounds = this.Scene.Background.Bounds;
         // Shrinks the background by 1 unit on each side so the camera never shows its border.
         worldBounds.size -= Vector3.one * 2f;
@@ -146,7 +146,7 @@ namespace Babies.Swing
         nextPosition.x = Mathf.Clamp(nextPosition.x, targetBounds.min.x, targetBounds.max.x);
         nextPosition.y = Mathf.Clamp(nextPosition.y, targetBounds.min.y, targetBounds.max.y);
         this.Transform.position = nextPosition;
-        yield return (object) null;
+        yield return null;
       }
     }
 
@@ -185,7 +185,7 @@ namespace Babies.Swing
         }
         elapsed += Time.deltaTime;
         this.Camera.orthographicSize = SagoEasing.Cubic.EaseInOut(initialValue, targetValue, Mathf.Clamp(elapsed / duration, 0.0f, 1f));
-        yield return (object) null;
+        yield return null;
       }
     }
   }
