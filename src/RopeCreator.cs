@@ -14,15 +14,15 @@ public class RopeCreator : MonoBehaviour
     {
         this.transform.position = StartTransform.position;
 
-        Transform a = StartTransform;
-        Transform b = TargetTransform;
+        Transform start = StartTransform;
+        Transform target = TargetTransform;
 
         SagoPointMass prev = null;
         for (int i = 0; i < RopeSegments; i++)
         {
             // Masses are spread evenly from start to target before slack or gravity act; a single
             // mass sits at the start.
-            Vector3 lerpPoint = Vector3.Lerp(a.position, b.position, (float)i / (float)Mathf.Max(1, RopeSegments - 1));
+            Vector3 lerpPoint = Vector3.Lerp(start.position, target.position, (float)i / Mathf.Max(1, RopeSegments - 1));
 
             SagoPointMass cur = PhysicsController.CreatePointMass();
             PhysicsController.PointMasses.Add(cur);
@@ -34,7 +34,7 @@ public class RopeCreator : MonoBehaviour
                 prev.Transform.position = lerpPoint;
                 // The first mass is pinned before Initialize so Initialize takes the transform pin
                 // path with zero offset.
-                prev.PinTo(a);
+                prev.PinTo(start);
                 prev.Initialize(PhysicsController);
             }
             else

@@ -115,10 +115,9 @@ public class SagoLink : MonoBehaviour
             return;
         }
 
-        float restingDistance = RestingDistance;
         // Relative error: positive when compressed, negative when stretched; coincident masses
         // divide by zero.
-        float difference = (restingDistance - distance) / distance;
+        float difference = (RestingDistance - distance) / distance;
         float m1 = 1.0f / P1.Mass;
         float m2 = 1.0f / P2.Mass;
 
@@ -143,13 +142,13 @@ public class SagoLink : MonoBehaviour
             f2 = Stiffness - f1;
         }
 
-        Vector3 ok = P1.CurrentPosition - P2.CurrentPosition;
+        Vector3 offset = P1.CurrentPosition - P2.CurrentPosition;
 
         //move stuffs
-        Vector3 push = new Vector3(ok.x * f1 * difference, ok.y * f1 * difference, 0);
+        Vector3 push = new Vector3(offset.x * f1 * difference, offset.y * f1 * difference, 0);
         P1.CurrentPosition += push;
 
-        Vector3 pull = new Vector3(ok.x * f2 * difference, ok.y * f2 * difference, 0);
+        Vector3 pull = new Vector3(offset.x * f2 * difference, offset.y * f2 * difference, 0);
         P2.CurrentPosition -= pull;
 
         WasSolved = true;
@@ -157,11 +156,7 @@ public class SagoLink : MonoBehaviour
 
     public void UpdateLineRenderer()
     {
-        LineRenderer.SetPosition(
-            0,
-            new Vector3(P1.transform.position.x, P1.transform.position.y, P1.transform.position.z));
-        LineRenderer.SetPosition(
-            1,
-            new Vector3(P2.transform.position.x, P2.transform.position.y, P2.transform.position.z));
+        LineRenderer.SetPosition(0, P1.transform.position);
+        LineRenderer.SetPosition(1, P2.transform.position);
     }
 }

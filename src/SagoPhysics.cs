@@ -141,15 +141,13 @@ public class SagoPhysics : MonoBehaviour
             go = Instantiate(Resources.Load<GameObject>("PointMass"));
         }
 
-        SagoPointMass cur = go.GetComponent<SagoPointMass>();
-        return cur;
+        return go.GetComponent<SagoPointMass>();
     }
 
     public SagoLink CreateLink()
     {
         GameObject go = Instantiate(Resources.Load<GameObject>("Link"));
-        SagoLink l = go.GetComponent<SagoLink>();
-        return l;
+        return go.GetComponent<SagoLink>();
     }
 
     //Create a rope link between 2 point masses

@@ -128,8 +128,7 @@ public class SagoPointMass : MonoBehaviour, ISingleTouchObserver
     {
         PhysicsController = physicsController;
         // Previous equals current so the mass starts at rest.
-        Vector3 initPos = Transform.position;
-        CurrentPosition = initPos;
+        CurrentPosition = Transform.position;
         PreviousPosition = CurrentPosition;
         Acceleration = Vector3.zero;
 
@@ -148,15 +147,7 @@ public class SagoPointMass : MonoBehaviour, ISingleTouchObserver
             PinTo(Transform.parent, Transform.position - Transform.parent.position);
         }
 
-        Rigidbody2D body = GetComponent<Rigidbody2D>();
-        if (body != null)
-        {
-            Body = body;
-        }
-        else
-        {
-            Body = null;
-        }
+        Body = GetComponent<Rigidbody2D>();
 
         Init();
     }
@@ -224,7 +215,7 @@ public class SagoPointMass : MonoBehaviour, ISingleTouchObserver
         velocity *= PhysicsController.Damping;
         float timeStepSqr = timeStep * timeStep;
         // Z is taken from the transform, so the simulation stays in the XY plane.
-        Vector3 evalPos3 = new Vector3(
+        Vector3 newPosition = new Vector3(
                                CurrentPosition.x + velocity.x + 0.5f * Acceleration.x * timeStepSqr,
                                CurrentPosition.y + velocity.y + 0.5f * Acceleration.y * timeStepSqr, 
                                Transform.position.z);
@@ -232,11 +223,11 @@ public class SagoPointMass : MonoBehaviour, ISingleTouchObserver
         //apply it
         Acceleration = Vector3.zero;
         PreviousPosition = CurrentPosition;
-        CurrentPosition = evalPos3;
+        CurrentPosition = newPosition;
 
         if (Body != null)
         {
-            Body.MovePosition(evalPos3);
+            Body.MovePosition(newPosition);
         }
     }
 
