@@ -272,7 +272,7 @@ namespace BabyPuppet
 				pointA = part.EndPoint;
 				// The eased target is recomputed from the live end point each frame, so it
 				// approaches the target as count reaches frames.
-				pointB = SagoEasing.Sine.EaseInOut((Vector3)pointA, (Vector3)targetPoint, (float)(++count) / frames);
+				pointB = SagoEasing.Sine.EaseInOut((Vector3)pointA, (Vector3)targetPoint, ++count / frames);
 				PullPartTowardPoint(part, pointA, pointB, strength);
 				yield return null;
 			}

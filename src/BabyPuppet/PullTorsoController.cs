@@ -94,7 +94,7 @@ namespace BabyPuppet
 				pointB = (Vector2)SagoEasing.Sine.EaseInOut(
 					pointA,
 					targetPoint,
-					++count / (float)frames
+					++count / frames
 				);
 
 				PullTowardPoint(pointA, pointB, strength, strength);

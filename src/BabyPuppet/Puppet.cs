@@ -410,7 +410,7 @@ namespace BabyPuppet
 
         private void Start()
         {
-            SagoDebug.DevUI.DebugOnGUIClient client = SagoDebug.DevUI.AddDebugOnGUI("Puppet", this, (SagoDebug.DevUI.DebugOnGUI)DebugOnGUI);
+            SagoDebug.DevUI.DebugOnGUIClient client = SagoDebug.DevUI.AddDebugOnGUI("Puppet", this, DebugOnGUI);
             // When no debug client is returned, ShowDebug has no effect.
             if (client != null)
             {

@@ -138,7 +138,7 @@ namespace BabyPuppet
             float angleRight = ReachWithArm(this.ArmRight, targetPoint);
 
             // Change the wagging progress
-            this.FramesWagging = (int)MathUtil.WrappedPeriodic((float)(this.FramesWagging + 1), this.ArmWagPeriodInFrames, 0.5f * this.ArmWagPeriodInFrames);
+            this.FramesWagging = (int)MathUtil.WrappedPeriodic(this.FramesWagging + 1, this.ArmWagPeriodInFrames, 0.5f * this.ArmWagPeriodInFrames);
             float wagAmount = this.ArmWagAmplitude * Mathf.Sin(2 * Mathf.PI * this.FramesWagging / (1f * this.ArmWagPeriodInFrames));
 
             // Calculate rotation targets in such a way that the arms don't cross
