@@ -80,10 +80,10 @@ namespace BabyPuppet
             // Update the range of key values
             this.m_MinKeyValue = Mathf.Infinity;
             this.m_MaxKeyValue = Mathf.NegativeInfinity;
-            foreach (Keyframe i in this.Curve.keys)
+            foreach (Keyframe key in this.Curve.keys)
             {
-                this.m_MinKeyValue = Mathf.Min(this.m_MinKeyValue, i.value);
-                this.m_MaxKeyValue = Mathf.Max(this.m_MaxKeyValue, i.value);
+                this.m_MinKeyValue = Mathf.Min(this.m_MinKeyValue, key.value);
+                this.m_MaxKeyValue = Mathf.Max(this.m_MaxKeyValue, key.value);
             }
         }
 

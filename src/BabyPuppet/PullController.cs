@@ -149,12 +149,12 @@ namespace BabyPuppet
 		{
 			// The first free handle that is hit wins. HashSet order is unspecified, so overlapping
 			// handles have no defined precedence.
-			foreach (BodyPartHandle part in Handles)
+			foreach (BodyPartHandle handle in Handles)
 			{
 				// hit test part
-				if (!part.IsGrabbed && part.HitTest(WorldPointForTouch(touch)))
+				if (!handle.IsGrabbed && handle.HitTest(WorldPointForTouch(touch)))
 				{
-					GrabHandle(part, touch);
+					GrabHandle(handle, touch);
 					return true;
 				}
 			}
@@ -327,12 +327,12 @@ namespace BabyPuppet
 		{
 			BodyPartHandle handle = GrabbedHandlesByTouch[touch];
 
-			Vector3 point0 = handle.GrabPoint;
-			Vector3 point1 = WorldPointForTouch(touch);
+			Vector3 grabPoint = handle.GrabPoint;
+			Vector3 touchPoint = WorldPointForTouch(touch);
 
 			LineRenderer renderer = GetLineRendererForTouch(touch);
-			renderer.SetPosition(0, point0);
-			renderer.SetPosition(1, point1);
+			renderer.SetPosition(0, grabPoint);
+			renderer.SetPosition(1, touchPoint);
 		}
 
 		LineRenderer GetLineRendererForTouch(Touch touch)
