@@ -234,7 +234,7 @@ namespace Babies.Activity {
 
                     if (s_Current == null) {
                         var resource = Resources.Load<GameObject>("Activity/Continue Button");
-                        var instance = GameObject.Instantiate(resource) as GameObject;
+                        var instance = GameObject.Instantiate(resource);
                         instance.name = "Continue Button";
 
                         GameObject.DontDestroyOnLoad(instance);

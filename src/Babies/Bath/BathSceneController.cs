@@ -119,7 +119,7 @@ namespace Babies.Bath
 
       foreach (Collider2D collider in colliders)
       {
-        ILather lather = collider.GetComponent(typeof(ILather)) as ILather;
+        ILather lather = collider.GetComponent<ILather>();
 
         if (lather != null)
         {
@@ -158,7 +158,7 @@ namespace Babies.Bath
 
       foreach (Collider2D collider in colliders)
       {
-        ILather lather = collider.GetComponent(typeof(ILather)) as ILather;
+        ILather lather = collider.GetComponent<ILather>();
 
         if (lather != null)
         {

@@ -55,8 +55,7 @@ namespace Babies.Bath {
         private IHoseStreamObserver Observer {
             get {
                 if (m_Observer == null) {
-                    m_Observer = GetComponentInParent(typeof(IHoseStreamObserver))
-                                 as IHoseStreamObserver;
+                    m_Observer = GetComponentInParent<IHoseStreamObserver>();
                 }
                 return m_Observer;
             }

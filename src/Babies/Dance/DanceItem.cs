@@ -181,7 +181,7 @@ public class DanceItem : MonoBehaviour, ITouchAreaObserver, IDepthGroupElement
     protected IDanceItemObserver Observer {
         get {
             if(m_Observer == null) {
-                m_Observer = GetComponentInParent(typeof(IDanceItemObserver)) as IDanceItemObserver;
+                m_Observer = GetComponentInParent<IDanceItemObserver>();
             }
             return m_Observer;
         }

@@ -67,7 +67,7 @@ namespace Babies.Diaper
         /// </summary>
         public void CreateDirtyDiaper(Vector3 fromPos, SagoTouch.Touch touch)
         {
-            GameObject dirtyDiaperObj = Object.Instantiate(DirtyDiaperObject, fromPos, Quaternion.identity) as GameObject;
+            GameObject dirtyDiaperObj = Object.Instantiate(DirtyDiaperObject, fromPos, Quaternion.identity);
             dirtyDiaperObj.SetActive(true);
             DirtyDiaper = dirtyDiaperObj.GetComponent<DirtyDiaper>();
             DirtyDiaper.Transform.parent = this.transform;

@@ -118,7 +118,7 @@ namespace Babies.Food
 					bowlPrefab = BowlPrefabs[Random.Range(0, BowlPrefabs.Count)];
 				}
 				UsedBowls.Add(bowlPrefab);
-				GameObject bowlObj = Instantiate(bowlPrefab) as GameObject;
+				GameObject bowlObj = Instantiate(bowlPrefab);
 				bowlObj.GetComponent<Transform>().parent = BowlParent;
 				BowlController bowl = bowlObj.GetComponent<BowlController>();
 				Bowls.Add(bowl);
@@ -209,7 +209,7 @@ namespace Babies.Food
 				bowlPrefab = BowlPrefabs[Random.Range(0, BowlPrefabs.Count)];
 			}
 			UsedBowls.Add(bowlPrefab);
-			GameObject bowlObj = Instantiate(bowlPrefab) as GameObject;
+			GameObject bowlObj = Instantiate(bowlPrefab);
 			bowlObj.GetComponent<Transform>().parent = BowlParent;
 			BowlController bowl = bowlObj.GetComponent<BowlController>();
 			Bowls.Add(bowl);

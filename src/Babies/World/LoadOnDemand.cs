@@ -168,7 +168,7 @@ namespace Babies.World
                     {
                         // Placed at the parent's position and rotation, not this object's, and
                         // then parented to it.
-                        this.InstantiatedPrefab = Instantiate(this.LoadedResourcePrefab, this.Transform.parent.position, this.Transform.parent.rotation) as GameObject;
+                        this.InstantiatedPrefab = Instantiate(this.LoadedResourcePrefab, this.Transform.parent.position, this.Transform.parent.rotation);
                         this.InstantiatedPrefab.transform.parent = this.Transform.parent; // So it might be affected by a parent backdrop's animation.
                     }
                 }
